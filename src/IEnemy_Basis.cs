@@ -1,0 +1,10 @@
+using Systems;
+using UnityEngine;
+
+/// <summary>
+/// TargetDetection takes no arguments, so implementers detect targets from their own state.
+/// </summary>
+public interface IEnemy_Basis
+{
+    public void TargetDetection();
+}

@@ -1,0 +1,9 @@
+using Loot;
+
+/// <summary>
+/// All behaviour comes from DatabaseTemplate, with this class passed as its second type argument.
+/// </summary>
+public class InventoryDataDB : DatabaseTemplate<InventoryData, InventoryDataDB>
+{
+
+}

@@ -1,0 +1,9 @@
+namespace Loot
+{
+    
+    public readonly struct SelectedItemEventData : IItemEventData
+    {
+        public ItemEventType EventType => ItemEventType.OnSelected;
+    }
+
+}

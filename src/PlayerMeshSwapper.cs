@@ -1,0 +1,67 @@
+using System.Collections.Generic;
+using Online.Client;
+using Online.Shared.Game;
+using UnityEngine;
+
+public class PlayerMeshSwapper : MonoBehaviour
+{
+    public List<PlayerMesh> plrMeshes = new List<PlayerMesh>();
+
+    [SerializeField]
+    private string currentMeshId;
+
+    [SerializeField]
+    private SkinnedMeshRenderer skndMesh;
+
+    public Color meshColor;
+
+
+    private void Start()
+    {
+        if (NetworkClient.GetInstance().GetState() != NetworkClient.clientState.OFFLINE)
+        {
+            // Online players alternate between the first two meshes by ID parity, so the list
+            // needs at least two entries. Offline always uses the first.
+            SetPlayerMesh(plrMeshes[transform.parent.GetComponent<PlayerObject>().GetID() % 2].id);
+        }
+        else
+        {
+            SetPlayerMesh(plrMeshes[0].id);
+        }
+    }
+
+    private void Update()
+    {
+    }
+
+    public void SetPlayerMesh(string _plrMeshId)
+    {
+        PlayerMesh plrMesh = GetPlrMesh(_plrMeshId);
+
+        // SET MODEL
+        if(skndMesh != null)
+        {
+            skndMesh.sharedMesh = plrMesh.mesh;
+            skndMesh.materials = plrMesh.materials;
+        }
+
+        // SET SKINS
+        foreach (var mat in plrMesh.materials)
+        {
+            mat.SetColor("_Swap_Color", meshColor);
+        }
+    }
+
+    private PlayerMesh GetPlrMesh(string _meshId)
+    {
+        foreach(PlayerMesh plrMesh in plrMeshes)
+        {
+            if(plrMesh.id == _meshId){
+                return plrMesh;
+            }
+        }
+        // An unknown id returns a freshly constructed PlayerMesh instead of null.
+        return new PlayerMesh();
+    }
+
+}
