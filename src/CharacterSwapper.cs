@@ -18,7 +18,7 @@ public class CharacterSwapper : MonoBehaviour
         if (skinnedMeshRenderer == null)
             skinnedMeshRenderer = GetComponent<SkinnedMeshRenderer>();
 
-        if (NetworkClient.GetInstance().GetState() != NetworkClient.NetworkState.offline)
+        if (NetworkClient.GetInstance().GetState() != NetworkClient.ClientState.DISCONNECTED)
         {
             // IDs alternate between two models: even IDs get entry 0, odd IDs entry 1. A negative
             // ID gives a negative remainder, which SetCharacter rejects.

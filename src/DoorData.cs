@@ -19,6 +19,16 @@ public enum Door_State
     Candidate,
     Door
 }
+/// <summary>
+/// One door of a room: its main and sub direction and its state.
+/// </summary>
+[System.Serializable]
+public struct doorsData
+{
+    public GridDirection mainDirection;
+    public GridDirection subDirection;
+    public Door_State state;
+}
 public struct DoorInfo
 {
     public Vector2Int position;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using Online.Shared.Game;
 using Online.Shared.Utils;
-using Online.Shared.Entity;
 using Online.Client;
 
 public interface IDamageable

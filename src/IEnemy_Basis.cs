@@ -1,4 +1,3 @@
-using Systems;
 using UnityEngine;
 
 /// <summary>

@@ -6,6 +6,11 @@ using UnityEngine;
 public interface IReference
 {
     /// <summary>
+    /// ID of a value that has not been given one yet.
+    /// </summary>
+    public const int DefaultID = -1;
+
+    /// <summary>
     /// Server and client must hold the same ID for a value to refer to the same thing on both
     /// sides.
     /// </summary>

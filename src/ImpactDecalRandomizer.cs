@@ -90,7 +90,7 @@ public class ImpactDecalRandomizer : MonoBehaviour
         {
             other.gameObject.TryGetComponent(out Player_Movement player_Movement);
             if (player_Movement)
-                player_Movement.OnPaint(other.transform == playerOwner ? Player_Movement.paintState.INK : Player_Movement.paintState.ANTIINK);
+                player_Movement.OnPaint(other.transform == playerOwner ? Player_Movement.paintState.OWN : Player_Movement.paintState.ENNEMY);
         }
     }
 

@@ -1,5 +1,4 @@
 using System;
-using Menu.Inventory;
 using UnityEngine;
 
 [Serializable]

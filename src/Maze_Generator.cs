@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using webXR_Fantasy;
 
 /// <summary>
 /// North maps to Up, South to Down, West to Left, East to Right.

@@ -204,7 +204,7 @@ public class Player_Controller : MonoBehaviour
     private void HandleServerSide()
     {
         NetworkClient client;
-        if (net.TryGet(out client) && client.GetState() != NetworkClient.clientState.OFFLINE && !inputs.wasSent)
+        if (net.TryGet(out client) && client.GetState() != NetworkClient.ClientState.DISCONNECTED && !inputs.wasSent)
         {
             client.SendInputs(inputs);
             inputs.wasSent = true;
@@ -372,7 +372,7 @@ public class Player_Controller : MonoBehaviour
             ST_Speed_Lines sl = ST_Speed_Lines.Instance;
 
             if(sl != null){
-                sl.AddLines();
+                sl.AddLines(false);
                 Debug.Log("Draw lines !");
             } 
             else Debug.LogWarning("[PLAYER_CONTROLLER] SpeedLines singleton not found !");

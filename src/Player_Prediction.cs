@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Online.Client;
 using Online.Shared.Game;
 using Online.Shared.Networking;
-using Online.Shared.Networking.Packets;
 using Online.Shared.Utils;
 
 using UnityEngine;

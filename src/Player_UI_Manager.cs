@@ -1,8 +1,5 @@
 using System;
 using Unity.VisualScripting;
-using Online.Shared.Weapons;
-using UI;
-using UI.Hint;
 using UnityEngine;
 using UnityEngine.UI;
 using Online.Client;
@@ -69,7 +66,7 @@ public class Player_UI_Manager : TeamColorObserver
 
     void Start()
     {
-        if (NetworkClient.GetInstance().GetState() != NetworkState.OFFLINE)
+        if (NetworkClient.GetInstance().GetState() != NetworkClient.ClientState.DISCONNECTED)
         {
             // The icon follows the parity of the client ID: ID 4 uses entry 0 and ID 5 uses entry
             // 1. spriteIcon and spriteMask need at least two entries each.

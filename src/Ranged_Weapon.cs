@@ -10,24 +10,24 @@ public class Ranged_Weapon : TeamColorObserver, IWeapon, IWeaponFeedback
     [Header("References")]
     [SerializeField] private Transform shootOrigin;
     [SerializeField] private Transform player;
-    [SerializeField] private LayerMask hitMask;
+    [SerializeField] protected LayerMask hitMask;
 
     [Header("Weapon settings")]
-    [SerializeField] private float fireRate = 0.25f;
+    [SerializeField] protected float fireRate = 0.25f;
     [SerializeField] private float range = 100f;
-    [SerializeField] private float damage = 10f;
+    [SerializeField] protected float damage = 10f;
 
     [Header("Dynamic Spread - Distance")]
-    [SerializeField] private bool spreadWithDistance = true;
+    [SerializeField] protected bool spreadWithDistance = true;
     [SerializeField] private float distanceStart = 10f;    // Distance à partir de laquelle l'ouverture commence à augmenter
     [SerializeField] private float distanceEnd = 80f;      // Distance maximale d'ouverture
     [SerializeField] private float maxExtraSpreadByDistance = 3f; // Degrés supplémentaires ajoutés à la distance maximale.
     [SerializeField] private AnimationCurve distanceSpreadCurve = AnimationCurve.EaseInOut(0, 0, 1, 1);
 
     [Header("Dynamic Spread - Consecutive shots (Bloom)")]
-    [SerializeField] private bool spreadWithBloom = true;
+    [SerializeField] protected bool spreadWithBloom = true;
     [SerializeField] private float bloomPerShot = 0.2f;     // Degrés d'ouverture ajoutés à chaque tir
-    [SerializeField] private float bloomMax = 2.5f;         // Limite maximale d'ouverture par chainage de bloom
+    [SerializeField] protected float bloomMax = 2.5f;         // Limite maximale d'ouverture par chainage de bloom
     [SerializeField] private float bloomRecovery = 8f;      // Vitesse à laquelle le bloom retourne à 0 (Degrés/seconde)
     [SerializeField] private float chainResetDelay = 0.25f; // Temps maximal entre 2 tirs pour maintenir le bloom
 
@@ -42,10 +42,10 @@ public class Ranged_Weapon : TeamColorObserver, IWeapon, IWeaponFeedback
     [SerializeField] private GameObject impactDecalPrefab;
 
     [Header("Ammunition")]
-    [SerializeField] private int maxAmmo = 30;
-    private float currentAmmo;
-    private float lastShootTime;
-    private float nextShootTime;
+    [SerializeField] protected int maxAmmo = 30;
+    protected float currentAmmo;
+    protected float lastShootTime;
+    protected float nextShootTime;
 
     [Header("Audio")]
     [SerializeField] private string shootSoundName = "Shoot";
@@ -73,7 +73,7 @@ public class Ranged_Weapon : TeamColorObserver, IWeapon, IWeaponFeedback
 
     private InputAction aimAction;
 
-    private float currentBloom;
+    protected float currentBloom;
     private float lastBloomShotTime = -999f;
 
     [Header("Splash Shoot")]
@@ -305,6 +305,10 @@ public class Ranged_Weapon : TeamColorObserver, IWeapon, IWeaponFeedback
 
         PlayAttackFeedback();
 
+        // The controller passes the shot on: WeaponController_Online sends it to the server, or
+        // resolves it at once outside an online game.
+        if (controller != null) controller.OnShootRequest?.Invoke(shootOrigin.position, finalDirection);
+
         // Calcul du raycast de tir, input pour appliquer les dégats
         if (Physics.Raycast(new Ray(shootOrigin.position, finalDirection), out RaycastHit shootHit, range, hitMask, QueryTriggerInteraction.Ignore))
         {
@@ -321,7 +325,7 @@ public class Ranged_Weapon : TeamColorObserver, IWeapon, IWeaponFeedback
     }
 
     // Lance une trainée visuelle sur la balle
-    private void SpawnTrail(Vector3 origin, Vector3 direction)
+    protected void SpawnTrail(Vector3 origin, Vector3 direction)
     {
         if (trailPrefab == null) return;
 
@@ -662,7 +666,7 @@ public class Ranged_Weapon : TeamColorObserver, IWeapon, IWeaponFeedback
     }
 
     // Si l'arme est trop loin, le shootOrigin est corrigé au barrel
-    private Vector3 GetCorrectedShootOrigin()
+    protected Vector3 GetCorrectedShootOrigin()
     {
         // The barrel's screen position in the weapon camera is re-projected through the main
         // camera at depth 0.5, so trails appear to leave the drawn barrel.

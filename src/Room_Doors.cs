@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using doorData = doorsData;
 
 /// <summary>
 /// Door list for one room. Each door keeps a main and a sub direction with its state.

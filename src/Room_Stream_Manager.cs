@@ -1,7 +1,6 @@
 using UnityEngine;
 using Online.Client;
 using Online.Shared.Game;
-using Online.Enums;
 
 /// <summary>
 /// Each frame, shows or hides every room by its distance from the local player.

@@ -160,7 +160,7 @@ public class Spawn_Generation
                 // its neighbour and occupies only its own cell.
                 if (!map.mapData.Any(c => c.GetPosition() == gridSpawnPos))
                 {
-                    map.mapData.Add(new Dungeon_Cell(gridSpawnPos, currentBestCell.GetDepth() + 1, RoomType.Spawn, new List<Vector2Int> { Vector2Int.zero }));
+                    map.mapData.Add(new Dungeon_Cell(gridSpawnPos, currentBestCell.GetDepth() + 1, RoomType.SPAWN, new List<Vector2Int> { Vector2Int.zero }));
                 }
             }
         }

@@ -54,7 +54,7 @@ public class StatItemUI : MonoBehaviour
             TextMeshProUGUI textMesh = inst.GetComponent<TextMeshProUGUI>();
 
             // Additive modifiers show a bare number. Every other modifier type gets a trailing %.
-            string prefix = statModifier.type == StatModifier.ModifierType.Additif
+            string prefix = statModifier.type == ModifierType.FLAT
                 ? ""
                 : "%";
 

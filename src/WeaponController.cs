@@ -25,7 +25,7 @@ public class WeaponController : MonoBehaviour
     public FireMode fireMode = FireMode.SemiAuto;
 
     [Header("Weapon Config")]
-    [SerializeField] private Weapon_Config weaponConfig;
+    public Weapon_Config weaponConfig;
 
     [Header("Burst")]
     public int burstCount = 3;
@@ -36,7 +36,7 @@ public class WeaponController : MonoBehaviour
     public System.Action<Vector3, Vector3> OnShootRequest; // (origin, direction)
     public System.Action<float, int> onAmmoChanged;
     
-    private bool isBursting;
+    protected bool isBursting;
     private Color colorTeam;
     private IWeapon weapon;
     InputAction attackAction;
@@ -85,6 +85,9 @@ public class WeaponController : MonoBehaviour
     {
         // When shootWeapon is false, no fire mode runs and attack input is ignored.
         if (!shootWeapon) return;
+
+        ChangeFireMode();
+        ChangeWeapon();
 
         switch (fireMode)
         {
@@ -205,7 +208,7 @@ public class WeaponController : MonoBehaviour
         }
     }
     
-    public void ChangeWeaponConfig(ScriptableObject scriptable)
+    public virtual void ChangeWeaponConfig(ScriptableObject scriptable)
     {
         Debug.LogError(" Je rentre dans la fonction ChangeWeaponConfig ");
         

@@ -2,14 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 
-public enum ItemRarity
-{
-    Common,
-    Rare,
-    Epic,
-    Legendary
-}
-
 public class WorldItem_UI : MonoBehaviour
 {
     [SerializeField] TextMeshProUGUI weaponNameText;

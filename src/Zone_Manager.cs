@@ -227,7 +227,7 @@ public class Zone_Manager : MonoBehaviour
             }
             else
             {
-                player.TakeDamage(zoneDamage, Vector3.zero);
+                player.TakeDamage(zoneDamage, Vector3.zero, Online.Shared.Utils.ID.ZONE_ID, false);
             }
         }
         canDealDamage = true;

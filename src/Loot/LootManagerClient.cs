@@ -2,11 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Online.Shared;
-using Helper;
 using LiteNetLib;
 using LiteNetLib.Utils;
 using Online.Client;
-using Online.Shared.ID;
 using Online.Shared.Game;
 using Logging = Online.Shared.Utils.Logs;
 

@@ -1,5 +1,11 @@
 namespace Loot
 {
+    public enum ItemEventType { OnSelected }
+
+    public interface IItemEventData
+    {
+        ItemEventType EventType { get; }
+    }
     
     public readonly struct SelectedItemEventData : IItemEventData
     {

@@ -1,7 +1,6 @@
 using System;
 using LiteNetLib;
 using LiteNetLib.Utils;
-using Online.Shared.Core;
 using Online.Shared.Game;
 using Online.Shared.Networking;
 using Online.Shared.Utils;

@@ -46,7 +46,8 @@ namespace Online.Client
         public System.Action                                onGameStart;
         public  System.Action<float>                        onPlayerHit;        
         //Server addresses
-        private static string[] SERVER_ADDRESSES = new string[] { "203.0.113.10", "203.0.113.11", "127.0.0.1"};
+        // The setting SERVER_ADDRESS, when set, is the only address tried.
+        private static string[] SERVER_ADDRESSES = System.Environment.GetEnvironmentVariable("SERVER_ADDRESS") is string address && address != "" ? new[] { address } : new string[] { "203.0.113.10", "203.0.113.11", "127.0.0.1"};
         private static NetworkClient Instance = null;
         [Header("Network Client")]
         [SerializeField] private GameObject lobbyPrefab;
@@ -282,7 +283,7 @@ namespace Online.Client
                 for (int j = 0; j < count; ++j)
                 {
                     int     player          = _reader.GetInt();
-                    lobby.AddPlayer(new Player(player, "UNKNOWN_PLAYER"));
+                    lobby.AddPlayer(new Player(player, "UNKNOWN_PLAYER"), false);
                 }
 
                 lobbies.Add(lobby);
@@ -309,7 +310,7 @@ namespace Online.Client
                 Player player = new Player(playerID, nickname);
                 player.SetColour(new Color(r, g, b));
                 player.SetColourIndex(colourIndex);
-                lobbyObject.AddPlayer(player);
+                lobbyObject.AddPlayer(player, false);
             }
         }
 
@@ -360,7 +361,7 @@ namespace Online.Client
                     int     colourIndex = _reader.GetInt();
                     lobbyObject.GetData().UpdateMask(mask);
                     Player player       = new Player(player_id, nickname);
-                    lobbyObject.AddPlayer(player);
+                    lobbyObject.AddPlayer(player, false);
 
                     if (player_id == this.id)
                     {
@@ -505,7 +506,7 @@ namespace Online.Client
 
         private void HandleLoot(NetPeer _peer, NetPacketReader _reader)
         {
-            LootManager.Instance.ReceiveLootEvent(_reader);
+            LootManager.Instance.ReceiveLootEvent(_reader, lobby.Get());
         }
 
         private void HandleTeamColourChange(NetPeer _peer, NetPacketReader _reader)

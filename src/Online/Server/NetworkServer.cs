@@ -100,7 +100,7 @@ namespace Online.Server
 
         // Creating and initializing server variables
         private void Create() {
-            net = new(this, null, true) { AutoRecycle = true };
+            net = new(this, null) { AutoRecycle = true };
             currentTick = 0;
             frameCounter = 0;
 

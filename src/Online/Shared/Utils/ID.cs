@@ -16,12 +16,18 @@ namespace Online.Shared.Utils
             Ennemy2 = 1 << 2,
             Ennemy3 = 1 << 3,
             None = 1 << 4,
+            Bullet = 1 << 5,
         }
 
         /// <summary>
         /// There is one counter per type, so IDs of different types can share a unique part and
         /// differ only in the top byte.
         /// </summary>
+        /// <summary>
+        /// Attacker ID of zone damage. Its top byte is no entity type, so CreateID never makes it.
+        /// </summary>
+        public const int ZONE_ID = int.MaxValue;
+
         private static Dictionary<EntityType, int> idCounter = new Dictionary<EntityType, int>();
         private const int TYPE_SHIIIIFT = 3 * 8; // 3 bytes for shift
         private const int ID_MASK = (1 << 8 << 8 << 8) - 1; // 3 bytes for unique id UNIQUE_ID_BITS = 3 * 8

@@ -1,0 +1,88 @@
+// The start: does the engine's part for the game. It registers the scenes that Scenes builds, loads the first one,
+// runs the frame loop in real time and hands the typed device commands (see README) to the device stand-in.
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using TMPro;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Host
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string mode = args.Length > 0 ? args[0] : "";
+            if (mode != "server" && mode != "client")
+            {
+                Console.Error.WriteLine("usage: Host server | client");
+                return 2;
+            }
+            Console.CancelKeyPress += (_, e) => { e.Cancel = true; Application.Quit(); };
+            TMP_Text.TextChanged += text => Console.WriteLine($"[ui] {text.name}: {text.text}");
+            Scenes.Register();
+            SceneManager.LoadScene(mode == "server" ? Scenes.Server : Scenes.MainMenu);
+
+            var commands = new ConcurrentQueue<string>();
+            var reader = new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null) commands.Enqueue(line);
+                commands.Enqueue("quit");
+            }) { IsBackground = true };
+            reader.Start();
+
+            var clock = Stopwatch.StartNew();
+            double last = 0;
+            while (!Application.quitRequested)
+            {
+                while (commands.TryDequeue(out var command)) Execute(command);
+                double now = clock.Elapsed.TotalSeconds;
+                Engine.Step((float)Math.Min(now - last, 0.1));
+                last = now;
+                Thread.Sleep(Math.Max(0, 16 - (int)((clock.Elapsed.TotalSeconds - now) * 1000)));
+            }
+            Engine.Reset();
+            return 0;
+        }
+
+        /// <summary>Runs one typed command: click NAME, type NAME TEXT, press ACTION, hold ACTION [x y], release ACTION, quit.</summary>
+        public static void Execute(string line)
+        {
+            var parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0) return;
+            string rest = parts.Length > 1 ? parts[1].Trim() : "";
+            switch (parts[0])
+            {
+                case "click":
+                    var button = Object.FindObjectsByType<Button>(FindObjectsSortMode.None).FirstOrDefault(b => b.name == rest);
+                    var toggle = Object.FindObjectsByType<Toggle>(FindObjectsSortMode.None).FirstOrDefault(b => b.name == rest);
+                    if (button != null) button.Press(); else if (toggle != null) toggle.Press(); else Console.WriteLine($"no button '{rest}'");
+                    break;
+                case "type":
+                    var words = rest.Split(' ', 2);
+                    var field = Object.FindObjectsByType<TMP_InputField>(FindObjectsSortMode.None).FirstOrDefault(f => f.name == words[0]);
+                    if (field != null) field.Submit(words.Length > 1 ? words[1] : ""); else Console.WriteLine($"no input field '{words[0]}'");
+                    break;
+                case "press": Device.Press(rest); break;
+                case "release": Device.Release(rest); break;
+                case "hold":
+                    var tokens = rest.Split(' ');
+                    if (tokens.Length >= 3 && float.TryParse(tokens[^2], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+                        && float.TryParse(tokens[^1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
+                        Device.Hold(string.Join(' ', tokens[..^2]), new Vector2(x, y));
+                    else Device.Hold(rest);
+                    break;
+                case "quit": Application.Quit(); break;
+                default: Console.WriteLine($"unknown command '{parts[0]}'"); break;
+            }
+        }
+    }
+}
