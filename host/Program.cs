@@ -2,7 +2,7 @@
 // runs the frame loop in real time and hands the typed device commands (see README) to the device stand-in.
 using System;
 using System.Collections.Concurrent;
-using System.Diagnostics;
+using Stopwatch = System.Diagnostics.Stopwatch;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
@@ -26,9 +26,7 @@ namespace Host
                 return 2;
             }
             Console.CancelKeyPress += (_, e) => { e.Cancel = true; Application.Quit(); };
-            TMP_Text.TextChanged += text => Console.WriteLine($"[ui] {text.name}: {text.text}");
-            Scenes.Register();
-            SceneManager.LoadScene(mode == "server" ? Scenes.Server : Scenes.MainMenu);
+            Start(mode, Console.WriteLine);
 
             var commands = new ConcurrentQueue<string>();
             var reader = new Thread(() =>
@@ -53,6 +51,27 @@ namespace Host
             return 0;
         }
 
+        /// <summary>Registers the scenes, sends logs and changed UI texts to output, and loads the first scene of a mode.</summary>
+        public static void Start(string mode, Action<string> output)
+        {
+            Debug.LogMessage += (text, type) => output(type == LogType.Log ? text : $"{type}: {text}");
+            TMP_Text.TextChanged += text => output($"[ui] {text.name}: {text.text}");
+            Scenes.Register();
+            SceneManager.LoadScene(mode == "server" ? Scenes.Server : Scenes.MainMenu);
+        }
+
+        /// <summary>
+        /// The active control named NAME; "ROW/NAME" picks the one in a row (a list entry) that shows the text ROW,
+        /// e.g. "MyLobby/Join" or "bob/Kick".
+        /// </summary>
+        static T Find<T>(string name) where T : Component
+        {
+            int slash = name.LastIndexOf('/');
+            string row = slash > 0 ? name[..slash] : null, last = slash > 0 ? name[(slash + 1)..] : name;
+            return Object.FindObjectsByType<T>(FindObjectsSortMode.None).FirstOrDefault(c => c.name == last
+                && (row == null || c.transform.parent != null && c.transform.parent.GetComponentsInChildren<TMP_Text>().Any(t => t.text == row)));
+        }
+
         /// <summary>Runs one typed command: click NAME, type NAME TEXT, press ACTION, hold ACTION [x y], release ACTION, quit.</summary>
         public static void Execute(string line)
         {
@@ -62,14 +81,14 @@ namespace Host
             switch (parts[0])
             {
                 case "click":
-                    var button = Object.FindObjectsByType<Button>(FindObjectsSortMode.None).FirstOrDefault(b => b.name == rest);
-                    var toggle = Object.FindObjectsByType<Toggle>(FindObjectsSortMode.None).FirstOrDefault(b => b.name == rest);
-                    if (button != null) button.Press(); else if (toggle != null) toggle.Press(); else Console.WriteLine($"no button '{rest}'");
+                    var button = Find<Button>(rest);
+                    var toggle = Find<Toggle>(rest);
+                    if (button != null) button.Press(); else if (toggle != null) toggle.Press(); else Debug.Log($"no button '{rest}'");
                     break;
                 case "type":
                     var words = rest.Split(' ', 2);
-                    var field = Object.FindObjectsByType<TMP_InputField>(FindObjectsSortMode.None).FirstOrDefault(f => f.name == words[0]);
-                    if (field != null) field.Submit(words.Length > 1 ? words[1] : ""); else Console.WriteLine($"no input field '{words[0]}'");
+                    var field = Find<TMP_InputField>(words[0]);
+                    if (field != null) field.Submit(words.Length > 1 ? words[1] : ""); else Debug.Log($"no input field '{words[0]}'");
                     break;
                 case "press": Device.Press(rest); break;
                 case "release": Device.Release(rest); break;
@@ -81,7 +100,7 @@ namespace Host
                     else Device.Hold(rest);
                     break;
                 case "quit": Application.Quit(); break;
-                default: Console.WriteLine($"unknown command '{parts[0]}'"); break;
+                default: Debug.Log($"unknown command '{parts[0]}'"); break;
             }
         }
     }

@@ -15,7 +15,8 @@ namespace Host
         public static void Register()
         {
             SceneManager.Register(Server, BuildServer);
-            SceneManager.Register(MainMenu, () => new GameObject("Main Menu"));
+            SceneManager.Register(MainMenu, OnlineScene.BuildMainMenu);
+            SceneManager.Register(OnlineScene.Name, OnlineScene.Build);
         }
 
         /// <summary>The dedicated server: NetworkServer and the lobby prefab it instantiates.</summary>

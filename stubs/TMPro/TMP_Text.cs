@@ -70,6 +70,8 @@ namespace TMPro
                 if (gameObject != null && gameObject.activeInHierarchy) TextChanged?.Invoke(this);
             }
         }
+        /// <summary>A text that comes into view with something to show raises TextChanged too (the screen would show it).</summary>
+        void OnEnable() { if (!string.IsNullOrEmpty(m_text)) TextChanged?.Invoke(this); }
         public TMP_FontAsset font { get => m_fontAsset; set => m_fontAsset = value; }
         public virtual Material fontSharedMaterial { get => m_sharedMaterial; set => m_sharedMaterial = value; }
         public virtual Material fontMaterial { get => m_sharedMaterial; set => m_sharedMaterial = value; }

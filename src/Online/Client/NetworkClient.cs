@@ -688,7 +688,7 @@ namespace Online.Client
             if (ID.CheckID(lobbyID) && 
                 lobby.TryGet(out LobbyObject lobbyObject) && 
                 lobbyObject.GetID() == lobbyID &&
-                (lobbyObject.ContainsPlayer(playerID) || playerID == id))
+                (lobbyObject.GetData().ContainsPlayer(playerID) || playerID == id))
             {
                 // Nickname, message and time are read only when the message is accepted.
                 string nickname     = _reader.GetString();

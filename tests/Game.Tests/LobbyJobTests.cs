@@ -1,0 +1,88 @@
+using System;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The lobby jobs from the start, with one server and two clients on loopback, driven by typed commands.</summary>
+    public class LobbyJobTests : IDisposable
+    {
+        readonly World server = new("server", "server");
+        readonly World alice = new("client", "alice");
+        readonly World bob = new("client", "bob");
+        World[] All => new[] { server, alice, bob };
+
+        public LobbyJobTests()
+        {
+            Environment.SetEnvironmentVariable("SERVER_ADDRESS", "127.0.0.1");
+            World.Until(() => server.Saw("Server started : [port=7777]"), "server start", server);
+        }
+        public void Dispose() { foreach (var w in All) w.Dispose(); }
+
+        void Connect(World w, string nickname)
+        {
+            w.Do("click Online");
+            w.Step();
+            w.Do($"type Nickname {nickname}");
+            w.Do("click Connect");
+            World.Until(() => w.Saw($"updated from 'UNKNOWN_PLAYER' to '{nickname}'"), nickname + " connects", All);
+        }
+
+        [Fact]
+        public void ConnectIntroduceAndDisconnect()
+        {
+            alice.Do("click Online");
+            alice.Step();
+            alice.Do("type Nickname  ");
+            World.Until(() => alice.Saw("[ui] ErrorPopupTitle: Invalid nickname"), "empty nickname refused", All);
+            Connect(alice, "alice");
+            Assert.True(alice.Saw("Received packet : [Welcome : id=0]"));
+            World.Until(() => alice.Saw("[ui] Ping: "), "ping shown", All);
+            alice.Do("click Disconnect");
+            World.Until(() => server.Saw("Client disconnected"), "disconnect", All);
+        }
+
+        [Fact]
+        public void CreateJoinChatColourPromoteKickAndLeave()
+        {
+            Connect(alice, "alice");
+            Connect(bob, "bob");
+            alice.Do("type LobbyName Fun");
+            alice.Do("type LobbyCapacity x");
+            alice.Do("click Create");
+            World.Until(() => alice.Saw("[ui] ErrorPopupTitle: Invalid lobby capacity"), "bad capacity refused", All);
+            alice.Do("type LobbyCapacity 2");
+            alice.Do("click Create");
+            World.Until(() => alice.Saw("[ui] RowPlayerName: alice") && bob.Saw("[ui] RowLobbyName: Fun"), "lobby listed", All);
+
+            bob.Do("type LobbyName Fun");
+            bob.Do("type LobbyCapacity 3");
+            bob.Do("click Create");
+            World.Until(() => bob.Saw("[ui] ErrorPopupMessage: The name 'Fun' is already taken"), "taken name refused", All);
+
+            bob.Do("click Fun/Join");
+            World.Until(() => alice.Saw("[ui] RowPlayerName: bob") && bob.Saw("[ui] CurrentLobbyCapacityText: 02/02"), "bob joins", All);
+
+            bob.Do("type ChatInput hi alice");
+            World.Until(() => alice.Saw("[ui] ChatMessage: hi alice"), "chat reaches alice", All);
+
+            // Taken colours' pickers do not answer: the first free one is sent.
+            alice.Do("click CurrentColour");
+            foreach (var colour in new[] { "Red", "Orange", "Yellow", "Green" }) alice.Do($"click {colour}_picker");
+            World.Until(() => bob.Saw("[ui] ChatMessage: hi alice") && bob.Saw("nb_players=2"), "colour change reaches bob", All);
+            Assert.Contains(server.Output, l => l.Contains("ChangeColour : new="));
+
+            alice.Do("click bob/Promote");
+            World.Until(() => alice.Saw("LOBBY_CAPTAIN_CHANGED : lobby_id=0, player_id=1"), "promote", All);
+            bob.Do("click alice/Kick");
+            World.Until(() => bob.Saw("[ui] CurrentLobbyCapacityText: 01/02"), "kick", All);
+            alice.Do("click Refresh");
+            World.Run(0.5f, All);
+            int mark = alice.Output.Count;
+            alice.Do("click Fun/Join");
+            World.Until(() => alice.Saw("[ui] ErrorPopupMessage: You have been kicked", mark), "kicked player refused", All);
+
+            bob.Do("click Leave");
+            World.Until(() => server.Saw("marked empty"), "leave empties the lobby", All);
+        }
+    }
+}

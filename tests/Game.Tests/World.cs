@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
+using System.Threading;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// One program as the start runs it (server or client), in its own load context so that several run side by side
+    /// like separate processes: its own engine stand-in, game statics and sockets. Driven by the start's typed commands.
+    /// </summary>
+    public sealed class World : IDisposable
+    {
+        static readonly string[] Own = { "UnityEngine", "Game", "Host", "LiteNetLib" };
+        readonly Context context;
+        readonly MethodInfo step, execute;
+        public readonly ConcurrentQueue<string> Output = new();
+        public readonly string Name;
+
+        sealed class Context : AssemblyLoadContext
+        {
+            public Context(string name) : base(name, isCollectible: true) { }
+            protected override Assembly Load(AssemblyName name) =>
+                Own.Contains(name.Name) ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
+        }
+
+        public World(string mode, string name)
+        {
+            Name = name;
+            context = new Context(name);
+            var engine = context.LoadFromAssemblyName(new AssemblyName("UnityEngine"));
+            var host = context.LoadFromAssemblyName(new AssemblyName("Host"));
+            engine.GetType("UnityEngine.PlayerPrefs").GetField("FilePath").SetValue(null, Path.Combine(Path.GetTempPath(), $"prefs-{name}-{Guid.NewGuid():N}.txt"));
+            step = engine.GetType("UnityEngine.Engine").GetMethod("Step");
+            execute = host.GetType("Host.Program").GetMethod("Execute");
+            host.GetType("Host.Program").GetMethod("Start").Invoke(null, new object[] { mode, (Action<string>)Output.Enqueue });
+        }
+
+        public void Step(float dt = 0.02f) => step.Invoke(null, new object[] { dt });
+        public void Do(string command) => execute.Invoke(null, new object[] { command });
+        public bool Saw(string text, int from = 0) => Output.Skip(from).Any(l => l.Contains(text));
+
+        /// <summary>Steps every world in real time until the condition holds; fails after the timeout.</summary>
+        public static void Until(Func<bool> condition, string what, params World[] worlds)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.Elapsed.TotalSeconds > 15) throw new TimeoutException($"{what}; last lines: " + string.Join(" | ", worlds.SelectMany(w => w.Output.TakeLast(6).Select(l => w.Name + ": " + l))));
+                foreach (var w in worlds) w.Step();
+                Thread.Sleep(5);
+            }
+        }
+        /// <summary>Steps every world for a while in real time.</summary>
+        public static void Run(float seconds, params World[] worlds)
+        {
+            var clock = Stopwatch.StartNew();
+            Until(() => clock.Elapsed.TotalSeconds >= seconds, "run", worlds);
+        }
+
+        public void Dispose()
+        {
+            // The process would end here and free its socket: the server's and client's NetManager are stopped instead.
+            var game = context.Assemblies.First(a => a.GetName().Name == "Game");
+            const BindingFlags any = BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            foreach (var (type, field) in new[] { ("Online.Server.NetworkServer", "instance"), ("Online.Client.NetworkClient", "Instance") })
+            {
+                var t = game.GetType(type);
+                var owner = t.GetField(field, any).GetValue(null);
+                var net = owner == null ? null : t.GetField("net", any).GetValue(owner);
+                net?.GetType().GetMethod("Stop", Type.EmptyTypes).Invoke(net, null);
+            }
+            context.Assemblies.First(a => a.GetName().Name == "UnityEngine").GetType("UnityEngine.Engine").GetMethod("Reset").Invoke(null, null);
+            context.Unload();
+        }
+    }
+}
