@@ -13,7 +13,7 @@ public class BillboardText : MonoBehaviour
         mainCamera = new();
 
         if (Camera.main != null)
-            mainCamera.Set(Camera.main);
+            mainCamera.Set(Camera.main, true);
     }
 
     public void SetText(string _text)

@@ -957,7 +957,7 @@ public class Enemy : TeamColorObserver, IEnemy_Basis, IDamageable, IAttacker
 
         if (_lobby != null)
         {
-            lobby.Set(_lobby);
+            lobby.Set(_lobby, true);
             return;
         }
         lobby.Invalidate();

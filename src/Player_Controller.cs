@@ -72,7 +72,7 @@ public class Player_Controller : MonoBehaviour
 
         // Set only when a client exists at Start. Sending then relies on TryGet to skip.
         net = new();
-        if (NetworkClient.GetInstance() != null) net.Set(NetworkClient.GetInstance());
+        if (NetworkClient.GetInstance() != null) net.Set(NetworkClient.GetInstance(), true);
 
         inputs = new InputsData();
         movement = GetComponent<Player_Movement>();

@@ -339,7 +339,7 @@ public class Player_Health : MonoBehaviour, IDamageable
 
         if (_lobby != null)
         {
-            lobby.Set(_lobby);
+            lobby.Set(_lobby, true);
             return;
         }
 

@@ -11,6 +11,8 @@ public class RoomStreamManager : MonoBehaviour
     void Start()
     {
         // The player is looked up once in Start. ChangePlayer must be used when it changes later.
+        // Without a client (the server) there is no player to stream rooms around.
+        if (!NetworkClient.GetInstance()) { enabled = false; return; }
         if(NetworkClient.GetInstance().GetLobby().TryGet(out LobbyObject tmp))
         {
             player = tmp.GetClientObject().transform.Find("Player").transform;

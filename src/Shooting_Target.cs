@@ -164,7 +164,7 @@ public class Shooting_Target : MonoBehaviour, IDamageable
 
         if (_lobby != null)
         {
-            lobby.Set(_lobby);
+            lobby.Set(_lobby, true);
         }
         else
         {

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Game.Tests
@@ -24,7 +26,7 @@ namespace Game.Tests
             w.Step();
             w.Do($"type Nickname {nickname}");
             w.Do("click Connect");
-            World.Until(() => w.Saw($"updated from 'UNKNOWN_PLAYER' to '{nickname}'"), nickname + " connects", All);
+            World.Until(() => w.Saw($"updated from 'UNKNOWN_PLAYER' to '{nickname}'"), nickname + " connects", All.Union(new[] { w }).ToArray());
         }
 
         [Fact]
@@ -39,6 +41,18 @@ namespace Game.Tests
             World.Until(() => alice.Saw("[ui] Ping: "), "ping shown", All);
             alice.Do("click Disconnect");
             World.Until(() => server.Saw("Client disconnected"), "disconnect", All);
+            // The saved nickname is introduced again on the next run's connection.
+            string prefs = Path.Combine(Path.GetTempPath(), $"prefs-again-{Guid.NewGuid():N}.txt");
+            using (var first = new World("client", "first", prefs))
+            {
+                Connect(first, "carol");
+                first.Do("quit");
+            }
+            using var again = new World("client", "again", prefs);
+            again.Do("click Online");
+            again.Step();
+            again.Do("click Connect");
+            World.Until(() => server.Output.Count(l => l.Contains("Introduce : nickname=carol")) == 2, "nickname sent again", server, again);
         }
 
         [Fact]

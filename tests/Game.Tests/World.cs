@@ -29,13 +29,13 @@ namespace Game.Tests
                 Own.Contains(name.Name) ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
         }
 
-        public World(string mode, string name)
+        public World(string mode, string name, string prefs = null)
         {
             Name = name;
             context = new Context(name);
             var engine = context.LoadFromAssemblyName(new AssemblyName("UnityEngine"));
             var host = context.LoadFromAssemblyName(new AssemblyName("Host"));
-            engine.GetType("UnityEngine.PlayerPrefs").GetField("FilePath").SetValue(null, Path.Combine(Path.GetTempPath(), $"prefs-{name}-{Guid.NewGuid():N}.txt"));
+            engine.GetType("UnityEngine.PlayerPrefs").GetField("FilePath").SetValue(null, prefs ?? Path.Combine(Path.GetTempPath(), $"prefs-{name}-{Guid.NewGuid():N}.txt"));
             step = engine.GetType("UnityEngine.Engine").GetMethod("Step");
             execute = host.GetType("Host.Program").GetMethod("Execute");
             host.GetType("Host.Program").GetMethod("Start").Invoke(null, new object[] { mode, (Action<string>)Output.Enqueue });
