@@ -298,7 +298,7 @@ public class Dungeon_Map
         };
 
 
-        // nbRoom is re-read on every pass and checked again per direction below.
+        // nbRoom is re-read on every pass and checked again per direction and per probe below.
         while (frontier.Count > 0 && roomsPlaced < Dungeon_Bootstrap.GetInstance().GetRuntimeGenerationSettings().nbRoom)
         {
             // 1. Pick random cell in frontier (can be empty or room)
@@ -325,6 +325,8 @@ public class Dungeon_Map
                 // Check all occupied offsets of the existing owner
                 foreach (Vector2Int offset in ownerCell.occupiedOffsets)
                 {
+                    if (roomsPlaced >= Dungeon_Bootstrap.GetInstance().GetRuntimeGenerationSettings().nbRoom)
+                        break;
                     int confirm = 0;
                     bool result = false;
                     // Probes one step in dir from every cell the source room covers. A 2x2 room
@@ -428,6 +430,8 @@ public class Dungeon_Map
 
             foreach (GridDirection dir in directionsToTry)
             {
+                // CanPlaceRoom walks occupiedOffsets, so they must be the cells this direction places.
+                cell.SetFootprint(ComputeFootprint(GetDirectionalOffsets(GetRoomFootprint(tryType), dir)));
                 if (CanPlaceRoom(position, cell))
                 {
                     Vector2Int footPrint = GetRoomFootprint(tryType);
