@@ -18,7 +18,7 @@ public class PlayerMeshSwapper : MonoBehaviour
 
     private void Start()
     {
-        if (NetworkClient.GetInstance().GetState() != NetworkClient.ClientState.DISCONNECTED)
+        if (NetworkClient.GetInstance() && NetworkClient.GetInstance().GetState() != NetworkClient.ClientState.DISCONNECTED)
         {
             // Online players alternate between the first two meshes by ID parity, so the list
             // needs at least two entries. Offline always uses the first.

@@ -115,13 +115,15 @@ namespace UnityEngine
                 foreach (var e in (IList)v) list.Add(CloneValue(e, map));
                 return list;
             }
-            if (t.IsValueType) return EngineType(t) || t.Namespace == "System" ? v : CopyInto(v, RuntimeHelpers.GetUninitializedObject(t), map);
+            if (t.IsValueType) return t.Namespace == "System" || EngineType(t) && Plain(t) ? v : CopyInto(v, RuntimeHelpers.GetUninitializedObject(t), map);
             if (!t.IsDefined(typeof(SerializableAttribute), false)) return v;
             var copy = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
                 ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
             map[v] = copy;
             return CopyInto(v, copy, map);
         }
+        /// <summary>A struct of numbers only (Vector3, Color...): copied as it is.</summary>
+        static bool Plain(Type t) => t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).All(f => f.FieldType.IsPrimitive || f.FieldType.IsEnum || f.FieldType.IsValueType && f.FieldType != t && Plain(f.FieldType));
         static object CopyInto(object src, object dst, Dictionary<object, object> map)
         {
             foreach (var f in Serialized(src.GetType())) f.SetValue(dst, CloneValue(f.GetValue(src), map));

@@ -100,6 +100,17 @@ namespace UnityEngine
             else if (!value && b.enabledCalled) { b.enabledCalled = false; Call(b, "OnDisable"); }
         }
 
+        /// <summary>An object put under a prefab asset becomes part of the asset: it leaves the scene and the loop.</summary>
+        internal static void MakeAsset(GameObject root)
+        {
+            foreach (var go in Subtree(root))
+            {
+                go.asset = true;
+                objects.Remove(go);
+                foreach (var c in go.components) if (c is MonoBehaviour b) behaviours.Remove(b);
+            }
+        }
+
         /// <summary>Runs a scene or prefab builder as Unity's loader would: fields are set before Awake and OnEnable run.</summary>
         public static void Load(Action build)
         {
@@ -109,7 +120,7 @@ namespace UnityEngine
             finally { loading--; }
             if (loading == 0)
                 foreach (var go in objects.ToArray())
-                    if (!before.Contains(go) && go.transform.parent == null && !go.destroyed) Activate(go);
+                    if (!before.Contains(go) && !go.destroyed && (go.transform.parent == null || before.Contains(go.transform.parent.gameObject)) && go.activeInHierarchy) Activate(go);
         }
 
         internal static void ScheduleDestroy(Object obj, float t)

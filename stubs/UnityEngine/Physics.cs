@@ -146,6 +146,7 @@ namespace UnityEngine
             if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0;
             linearVelocity = v;
             transform.position += v * dt;
+            if (v.y < 0 && Physics.SupportFromBelow(this, -v.y * dt)) linearVelocity = new Vector3(v.x, 0, v.z);
         }
     }
 
@@ -240,6 +241,28 @@ namespace UnityEngine
         public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => OverlapSphere(position, radius, layerMask, q).Length > 0;
         public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) { }
         public static void IgnoreLayerCollision(int a, int b, bool ignore = true) { }
+
+        /// <summary>The one collision response: a falling body that has just passed the top of a static collider rests on it.</summary>
+        internal static bool SupportFromBelow(Rigidbody rb, float fall)
+        {
+            var own = rb.GetComponentsInChildren<Collider>().Where(c => c.enabled && !c.isTrigger).ToArray();
+            float push = 0;
+            foreach (var c in own)
+            {
+                var b = c.bounds;
+                foreach (var o in Colliders(AllLayers, QueryTriggerInteraction.Ignore))
+                {
+                    if (own.Contains(o) || o.attachedRigidbody != null && !o.attachedRigidbody.isKinematic) continue;
+                    var ob = o.bounds;
+                    if (b.min.x < ob.max.x && b.max.x > ob.min.x && b.min.z < ob.max.z && b.max.z > ob.min.z
+                        && b.min.y < ob.max.y && b.min.y + fall >= ob.max.y - 0.01f)
+                        push = Math.Max(push, ob.max.y - b.min.y);
+                }
+            }
+            if (push <= 0) return false;
+            rb.transform.position += new Vector3(0, push, 0);
+            return true;
+        }
 
         static readonly HashSet<(Collider, Collider)> touching = new();
         /// <summary>Fires OnTriggerEnter/Stay/Exit where a trigger's bounds meet another collider's.</summary>

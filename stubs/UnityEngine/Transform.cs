@@ -89,6 +89,7 @@ namespace UnityEngine
             parentTransform?.children.Remove(this);
             parentTransform = p;
             p?.children.Add(this);
+            if (p != null && p.gameObject.asset && !gameObject.asset) Engine.MakeAsset(gameObject);
             if (worldPositionStays)
             {
                 position = wp; rotation = wr;

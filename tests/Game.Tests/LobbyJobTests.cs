@@ -87,11 +87,15 @@ namespace Game.Tests
 
             alice.Do("click bob/Promote");
             World.Until(() => alice.Saw("LOBBY_CAPTAIN_CHANGED : lobby_id=0, player_id=1"), "promote", All);
-            bob.Do("click alice/Kick");
-            World.Until(() => bob.Saw("[ui] CurrentLobbyCapacityText: 01/02"), "kick", All);
-            alice.Do("click Refresh");
-            World.Run(0.5f, All);
             int mark = alice.Output.Count;
+            bob.Do("click alice/Kick");
+            // The kicked player is back at the lobby list (its creation panel shows again).
+            World.Until(() => bob.Saw("[ui] CurrentLobbyCapacityText: 01/02") && alice.Saw("[ui] LobbyNameText: Fun", mark), "kick", All);
+            mark = alice.Output.Count;
+            alice.Do("click Refresh");
+            World.Until(() => alice.Saw("[ui] RowLobbyName: Fun", mark), "list refreshed", All);
+            World.Run(0.1f, All);
+            mark = alice.Output.Count;
             alice.Do("click Fun/Join");
             World.Until(() => alice.Saw("[ui] ErrorPopupMessage: You have been kicked", mark), "kicked player refused", All);
 
