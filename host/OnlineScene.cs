@@ -1,5 +1,4 @@
-// The start: the online scene (connection, lobby list and creation, current lobby, colours, chat, ping) and the
-// main menu that leads to it.
+// The start: the online scene (connection, lobby list and creation, current lobby, colours, chat, ping).
 using Online.Client;
 using Online.Client.UI;
 using Online.Shared.Game;
@@ -13,28 +12,14 @@ namespace Host
     {
         public const string Name = "Online";
 
-        /// <summary>Main menu: UI_Events buttons that load the other scenes and quit, and the settings manager.</summary>
-        public static void BuildMainMenu()
-        {
-            var canvas = UI.Node("Main Menu");
-            var events = canvas.AddComponent<UI_Events>();
-            UI.Button("Online", canvas.transform, () => events.LoadScene(Name));
-            UI.Button("Quit", canvas.transform, events.Quit);
-            var settings = new GameObject("Settings_Manager").AddComponent<Settings_Manager>();
-            Set(settings, "mainMixer", new AudioMixer { name = "Main" });
-            new GameObject("TeamColorManager").AddComponent<TeamColorManager>();
-        }
-
         public static void Build()
         {
             var canvas = UI.Node("Canvas").transform;
             var success = Popup("SuccessPopup", canvas);
             var error = Popup("ErrorPopup", canvas);
 
-            var lobbyAsset = GameObject.CreateAsset("Lobby");
-            lobbyAsset.AddComponent<LobbyObject>();
             var client = new GameObject("NetworkClient").AddComponent<NetworkClient>();
-            Set(client, "lobbyPrefab", lobbyAsset);
+            Set(client, "lobbyPrefab", LobbyPrefab());
             Set(client, "successManager", success);
             Set(client, "errorManager", error);
             if (TeamColorManager.instance == null) new GameObject("TeamColorManager").AddComponent<TeamColorManager>();
@@ -90,6 +75,8 @@ namespace Host
             Set(chat, "chatEntryPrefab", ChatRow());
             var ping = UI.Node("PingUI", canvas).AddComponent<PingUIManager>();
             Set(ping, "pingText", UI.Text("Ping", ping.transform));
+            PlayerPrefabs.InGameUI(canvas);
+            OfflineScenes.PauseMenu(canvas, new GameObject("Scene_Manager").AddComponent<Scene_Manager>());
         }
 
         static PopupUIManager Popup(string name, Transform parent)

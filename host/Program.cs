@@ -72,7 +72,7 @@ namespace Host
                 && (row == null || c.transform.parent != null && c.transform.parent.GetComponentsInChildren<TMP_Text>().Any(t => t.text == row)));
         }
 
-        /// <summary>Runs one typed command: click NAME, type NAME TEXT, press ACTION, hold ACTION [x y], release ACTION, quit.</summary>
+        /// <summary>Runs one typed command: click NAME, type NAME TEXT (an input field, a slider's value or a dropdown's option), press ACTION, hold ACTION [x y], release ACTION, quit.</summary>
         public static void Execute(string line)
         {
             var parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
@@ -87,8 +87,14 @@ namespace Host
                     break;
                 case "type":
                     var words = rest.Split(' ', 2);
+                    string value = words.Length > 1 ? words[1] : "";
                     var field = Find<TMP_InputField>(words[0]);
-                    if (field != null) field.Submit(words.Length > 1 ? words[1] : ""); else Debug.Log($"no input field '{words[0]}'");
+                    var slider = Find<Slider>(words[0]);
+                    var dropdown = Find<TMP_Dropdown>(words[0]);
+                    if (field != null) field.Submit(value);
+                    else if (slider != null && float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float number)) slider.value = number;
+                    else if (dropdown != null) dropdown.value = dropdown.options.FindIndex(o => o.text == value) is int i && i >= 0 ? i : int.TryParse(value, out int index) ? index : dropdown.value;
+                    else Debug.Log($"no input field, slider or dropdown '{words[0]}'");
                     break;
                 case "press": Device.Press(rest); break;
                 case "release": Device.Release(rest); break;

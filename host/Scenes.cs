@@ -15,17 +15,30 @@ namespace Host
         public static void Register()
         {
             SceneManager.Register(Server, BuildServer);
-            SceneManager.Register(MainMenu, OnlineScene.BuildMainMenu);
             SceneManager.Register(OnlineScene.Name, OnlineScene.Build);
+            OfflineScenes.Register();
         }
 
         /// <summary>The dedicated server: NetworkServer and the lobby prefab it instantiates.</summary>
         static void BuildServer()
         {
-            var lobby = GameObject.CreateAsset("Lobby");
-            lobby.AddComponent<LobbyObject>();
             var server = new GameObject("NetworkServer").AddComponent<NetworkServer>();
-            Set(server, "lobbyPrefab", lobby);
+            Set(server, "lobbyPrefab", LobbyPrefab());
+        }
+
+        /// <summary>The lobby prefab that the server and the client instantiate, with the game's prefabs.</summary>
+        public static GameObject LobbyPrefab()
+        {
+            var lobby = GameObject.CreateAsset("Lobby");
+            var lobbyObject = lobby.AddComponent<LobbyObject>();
+            Set(lobbyObject, "clientPrefab", PlayerPrefabs.Client());
+            Set(lobbyObject, "playerPrefab", PlayerPrefabs.Player());
+            Set(lobbyObject, "mapGeneratorPrefab", MapPrefabs.MapGenerator());
+            Set(lobbyObject, "prefabEnemy1_CAC", EnemyPrefabs.CacMirror());
+            Set(lobbyObject, "prefabEnemy2_DIST", EnemyPrefabs.DistMirror());
+            Set(lobbyObject, "prefabEnemy3_FLY", EnemyPrefabs.FlyMirror());
+            MapPrefabs.SetEnemyPrefabs(EnemyPrefabs.Cac(), EnemyPrefabs.Dist(), EnemyPrefabs.Fly());
+            return lobby;
         }
 
         /// <summary>Sets a serialized field, as the scene file would.</summary>

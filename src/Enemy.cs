@@ -67,6 +67,7 @@ public class Enemy : TeamColorObserver, IEnemy_Basis, IDamageable, IAttacker
     Rigidbody rb;
 
     float life;
+    int lastAttackerID = -1;
     bool isDead;
     Vector3 enemyOrigin;
     EnemyStates state;
@@ -534,8 +535,10 @@ public class Enemy : TeamColorObserver, IEnemy_Basis, IDamageable, IAttacker
                     }
                     
                     // Experience is randomised by ±10 around the base. For example, 50 gives
-                    // 40–60, and a buffed 100 gives 90–110.
-                    PlayerLevel.Instance?.AddXP(expPointsAmount + UnityEngine.Random.Range(-10f,10f));
+                    // 40–60, and a buffed 100 gives 90–110. In a lobby it goes to the player who
+                    // dealt the last hit; outside one, to the only player.
+                    PlayerLevel killerLevel = lobby != null && lobby.TryGet(out LobbyObject _killerLobby) ? (_killerLobby.GetEntities().TryGetValue(lastAttackerID, out var _killer) && _killer.Item1 != null ? _killer.Item1.GetComponentInChildren<PlayerLevel>() : null) : PlayerLevel.Instance;
+                    killerLevel?.AddXP(expPointsAmount + UnityEngine.Random.Range(-10f,10f));
                     
                     Destroy(gameObject);
                 }
@@ -763,6 +766,7 @@ public class Enemy : TeamColorObserver, IEnemy_Basis, IDamageable, IAttacker
         }
 
         life -= _amount;
+        lastAttackerID = _attackerID;
         if(imageHealth != null)
         {
             imageHealth.fillAmount = life / maxLife;

@@ -118,10 +118,9 @@ public class Keybinds_Settings_Panel : MonoBehaviour
 
     private void SaveBindingOverride()
     {
-        // The JSON holds every override of the action, so each row's key stores the whole action's
-        // overrides.
-        string json = actionReference.action.SaveBindingOverridesAsJson();
-        PlayerPrefs.SetString(GetSaveKey(), json);
+        // Each row's key holds only its own binding's override, so the rows of one action (the Move
+        // parts) load back without undoing one another.
+        PlayerPrefs.SetString(GetSaveKey(), actionReference.action.bindings[resolvedBindingIndex].overridePath);
         PlayerPrefs.Save();
     }
 
@@ -129,7 +128,7 @@ public class Keybinds_Settings_Panel : MonoBehaviour
     {
         string key = GetSaveKey();
         if (PlayerPrefs.HasKey(key))
-            actionReference.action.LoadBindingOverridesFromJson(PlayerPrefs.GetString(key));
+            actionReference.action.ApplyBindingOverride(resolvedBindingIndex, PlayerPrefs.GetString(key));
     }
 
     private string GetSaveKey()

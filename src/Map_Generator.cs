@@ -36,6 +36,7 @@ public class Map_Generator : MonoBehaviour
     public delegate void SetupGameLoop();
 
     private bool isSetupDone = false;
+    private GameObject spawnedPlayer;
 
     /// <summary>
     /// Setup is public and may already have been called before Start. The flag stops a second setup
@@ -130,8 +131,9 @@ public class Map_Generator : MonoBehaviour
         if (spawnPlayer)
         {
             // Uses the first spawn transform, so at least one spawn must exist when spawnPlayer is
-            // set.
-            Instantiate(Dungeon_Bootstrap.GetInstance().playerPrefab, context.currentMap.spawnsTransforms[0].position + new Vector3(0, 1.22f, 0), Quaternion.identity);
+            // set. The player of the previous generation is replaced.
+            Destroy(spawnedPlayer);
+            spawnedPlayer = Instantiate(Dungeon_Bootstrap.GetInstance().playerPrefab, context.currentMap.spawnsTransforms[0].position + new Vector3(0, 1.22f, 0), Quaternion.identity);
             setupPlayers?.Invoke();
         }
 

@@ -77,6 +77,13 @@ public class Minimap_Manager : MonoBehaviour
         GenerateZoneMap();
     }
 
+    // A destroyed minimap (the player of an earlier generation) stops answering ViewMap.
+    private void OnDestroy()
+    {
+        openMap.performed -= OnOpenMap;
+        openMap.canceled -= OnCloseMap;
+    }
+
     /// <summary>
     /// Both bounding box dimensions must be non-zero, since the integer division below would throw
     /// on zero.

@@ -22,7 +22,7 @@ public class Pause_Manager : MonoBehaviour
 
     List<InputAction> playerActions = new();
 
-    Slider sliderComp;
+    [SerializeField] Slider sliderComp;
 
     private void Awake()
     {

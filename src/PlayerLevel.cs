@@ -3,7 +3,8 @@ public class PlayerLevel : MonoBehaviour
 {   
 
     /// <summary>
-    /// Singleton set in Start, so a duplicate is removed only once its Start runs.
+    /// The first level to start (the local player's, offline). Every player keeps its own level:
+    /// the server holds one per player.
     /// </summary>
     public static PlayerLevel Instance { get; private set; }
 
@@ -15,13 +16,8 @@ public class PlayerLevel : MonoBehaviour
 
     void Start()
     {
-        if (Instance != null && Instance != this)
-        {
-            Destroy(gameObject);
-            return;
-        }
-
-        Instance = this;
+        if (Instance == null)
+            Instance = this;
     }
     
     public void AddXP(float _amount)

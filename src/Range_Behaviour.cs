@@ -22,10 +22,11 @@ public class Range_Behaviour : MonoBehaviour
 
     private void Awake()
     {
-        // A second copy, e.g. from a reloaded scene, destroys itself. The first copy's panel and
-        // weapon references are the ones kept.
+        // A second copy, e.g. from a reloaded scene, destroys itself. The first copy's panel is the
+        // one kept; it takes the weapon of the reloaded scene's player.
         if (instance != null && instance != this)
         {
+            instance.ranged_weapon = ranged_weapon;
             Destroy(gameObject);
             return;
         }

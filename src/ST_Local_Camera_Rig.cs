@@ -84,7 +84,7 @@ public class ST_Local_Camera_Rig : MonoBehaviour
             // GetFloat returns 0 for a missing key, so an unset or non-positive stored value falls
             // back to 0.5.
             float sensi = PlayerPrefs.GetFloat("mouse_sensitivity");
-            sensitivity = sensi <= 0 ? 0.5f : sensi;
+            oldSensitivity = sensitivity = sensi <= 0 ? 0.5f : sensi;
         }
 
 

@@ -16,7 +16,7 @@ public class Settings_Manager : MonoBehaviour
     const float DEFAULTSfxVolume = 0.7f;
     const float DEFAULTUiVolume = 0.7f;
     const bool DEFAULTMute = false;
-    const float DEFAULTSensitivity = 7f;
+    const float DEFAULTSensitivity = 0.5f;
     const int DEFAULTFullscreenMode = 0;
     const bool DEFAULTVsync = false;
     const int DEFAULTFpsLimit = 144;
@@ -188,6 +188,7 @@ public class Settings_Manager : MonoBehaviour
         SetMusicVolume(musicVolume);
         SetSfxVolume(sfxVolume);
         SetUiVolume(uiVolume);
+        SetMute(mute);
 
         // Video (hardware/engine)
         QualitySettings.vSyncCount = vsync ? 1 : 0;
@@ -215,8 +216,9 @@ public class Settings_Manager : MonoBehaviour
         vsync = DEFAULTVsync;
         fpsLimit = DEFAULTFpsLimit;
 
-        // Only the fields change. Nothing here calls the setters or ApplyAll, so the mixer, the
-        // screen and the stored keys keep their current values.
+        // The defaults are applied and stored: the setters write their keys, ApplyAll the volumes and mute.
+        SetSensitivity(sensitivity); SetFullscreenMode(fullscreenMode); SetVSync(vsync); SetFPSLimit(fpsLimit);
+        ApplyAll();
         PlayerPrefs.Save();
     }
 

@@ -219,11 +219,12 @@ public class Zone_Manager : MonoBehaviour
         // Do damages
         foreach (Player_Health player in playersOut)
         {
-            // Without playerHealth, each outside player triggers a SendZoneDamages call instead of
-            // local damage.
+            // Without playerHealth, the local player being outside triggers a SendZoneDamages call
+            // instead of local damage: the server charges it to the sender.
             if (!playerHealth)
             {
-                Online.Client.NetworkClient.GetInstance().SendZoneDamages(zoneDamage);
+                if (player.TryGetComponent(out Player_Controller _))
+                    Online.Client.NetworkClient.GetInstance().SendZoneDamages(zoneDamage);
             }
             else
             {

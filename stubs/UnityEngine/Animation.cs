@@ -26,8 +26,8 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        readonly Dictionary<string, object> parameters = new();
-        readonly Dictionary<string, float> lengths = new();
+        Dictionary<string, object> parameters = new();
+        Dictionary<string, float> lengths = new();
         string state = "Entry";
         float stateTime;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }

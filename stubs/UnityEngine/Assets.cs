@@ -26,8 +26,9 @@ namespace UnityEngine
         /// <summary>Registers an asset under a Resources path (the start does this for each asset it ships).</summary>
         public static void Register(string path, Object asset) => assets[path] = asset;
         public static Object Load(string path) => assets.TryGetValue(path, out var a) ? a : null;
-        public static T Load<T>(string path) where T : Object => Load(path) as T;
-        public static Object Load(string path, Type type) => Load(path) is Object a && type.IsInstanceOfType(a) ? a : null;
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+        /// <summary>A component type gets that component of a registered prefab, as in Unity.</summary>
+        public static Object Load(string path, Type type) => Load(path) is GameObject go && typeof(Component).IsAssignableFrom(type) ? go.GetComponent(type) : Load(path) is Object a && type.IsInstanceOfType(a) ? a : null;
         public static T[] LoadAll<T>(string path) where T : Object => assets.Where(p => p.Key == path || p.Key.StartsWith(path.TrimEnd('/') + "/") || path == "").Select(p => p.Value).OfType<T>().ToArray();
         public static void UnloadUnusedAssets() { }
     }

@@ -109,6 +109,7 @@ namespace UnityEngine
                 for (int i = 0; i < src.Length; i++) arr.SetValue(CloneValue(src.GetValue(i), map), i);
                 return arr;
             }
+            if (v is IDictionary && t.IsGenericType) return Activator.CreateInstance(t, v);
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
             {
                 var list = (IList)Activator.CreateInstance(t);

@@ -195,11 +195,11 @@ namespace UnityEngine
                     Coroutine.RunAll(Coroutine.Phase.FixedUpdate);
                 }
                 Starts();
-                foreach (var b in Live()) if (Runs(b)) Call(b, "Update");
+                foreach (var b in Live()) if (Runs(b) && b.started) Call(b, "Update");
                 EngineComponents(false, Time.deltaTime);
                 foreach (var b in Live()) if (Runs(b)) RunInvokes(b);
                 Coroutine.RunAll(Coroutine.Phase.Update);
-                foreach (var b in Live()) if (Runs(b)) Call(b, "LateUpdate");
+                foreach (var b in Live()) if (Runs(b) && b.started) Call(b, "LateUpdate");
                 Coroutine.RunAll(Coroutine.Phase.EndOfFrame);
                 EndFrame();
             }

@@ -272,7 +272,7 @@ namespace UnityEngine
             var now = new HashSet<(Collider, Collider)>();
             foreach (var t in all.Where(c => c.isTrigger))
                 foreach (var o in all)
-                    if (o != t && o.gameObject != t.gameObject && t.bounds.Intersects(o.bounds) && (t.attachedRigidbody != null || o.attachedRigidbody != null))
+                    if (o != t && o.gameObject != t.gameObject && !(o.isTrigger && o.GetInstanceID() < t.GetInstanceID()) && t.bounds.Intersects(o.bounds) && (t.attachedRigidbody != null || o.attachedRigidbody != null))
                         now.Add((t, o));
             foreach (var (t, o) in now)
             {

@@ -20,14 +20,7 @@ namespace Game.Tests
         }
         public void Dispose() { foreach (var w in All) w.Dispose(); }
 
-        void Connect(World w, string nickname)
-        {
-            w.Do("click Online");
-            w.Step();
-            w.Do($"type Nickname {nickname}");
-            w.Do("click Connect");
-            World.Until(() => w.Saw($"updated from 'UNKNOWN_PLAYER' to '{nickname}'"), nickname + " connects", All.Union(new[] { w }).ToArray());
-        }
+        void Connect(World w, string nickname) => w.Connect(nickname, All);
 
         [Fact]
         public void ConnectIntroduceAndDisconnect()

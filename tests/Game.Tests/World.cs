@@ -41,9 +41,37 @@ namespace Game.Tests
             host.GetType("Host.Program").GetMethod("Start").Invoke(null, new object[] { mode, (Action<string>)Output.Enqueue });
         }
 
+        /// <summary>The live objects of a type of this world (by full name), as FindObjectsByType gives them.</summary>
+        public dynamic[] All(string typeName)
+        {
+            var type = context.Assemblies.Select(a => a.GetType(typeName)).First(t => t != null);
+            var find = context.Assemblies.First(a => a.GetName().Name == "UnityEngine").GetType("UnityEngine.Object").GetMethods()
+                .First(m => m.Name == "FindObjectsByType" && m.GetParameters().Length == 1).MakeGenericMethod(type);
+            return ((Array)find.Invoke(null, new object[] { 0 })).Cast<object>().Select(o => (dynamic)o).ToArray();
+        }
+        /// <summary>A Vector3 of this world.</summary>
+        public dynamic Vector(float x, float y, float z) => Activator.CreateInstance(context.Assemblies.First(a => a.GetName().Name == "UnityEngine").GetType("UnityEngine.Vector3"), x, y, z);
+        /// <summary>A field of an object of this world, private ones too.</summary>
+        public static object Field(object target, string name)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+                if (t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo f) return f.GetValue(target);
+            throw new MissingFieldException(target.GetType().Name, name);
+        }
+
         public void Step(float dt = 0.02f) => step.Invoke(null, new object[] { dt });
         public void Do(string command) => execute.Invoke(null, new object[] { command });
         public bool Saw(string text, int from = 0) => Output.Skip(from).Any(l => l.Contains(text));
+
+        /// <summary>Opens the online scene, types a nickname and connects, as a player would.</summary>
+        public void Connect(string nickname, params World[] others)
+        {
+            Do("click Online");
+            Step();
+            Do($"type Nickname {nickname}");
+            Do("click Connect");
+            Until(() => Saw($"updated from 'UNKNOWN_PLAYER' to '{nickname}'"), nickname + " connects", others.Append(this).Distinct().ToArray());
+        }
 
         /// <summary>Steps every world in real time until the condition holds; fails after the timeout.</summary>
         public static void Until(Func<bool> condition, string what, params World[] worlds)
@@ -51,10 +79,19 @@ namespace Game.Tests
             var clock = Stopwatch.StartNew();
             while (!condition())
             {
-                if (clock.Elapsed.TotalSeconds > 15) throw new TimeoutException($"{what}; last lines: " + string.Join(" | ", worlds.SelectMany(w => w.Output.TakeLast(6).Select(l => w.Name + ": " + l))));
+                if (clock.Elapsed.TotalSeconds > 30)
+                {
+                    foreach (var w in worlds) File.WriteAllLines(Path.Combine(Path.GetTempPath(), $"world-{w.Name}.log"), w.Output);
+                    throw new TimeoutException($"{what}; whole output in {Path.GetTempPath()}world-*.log; last lines: " + string.Join(" | ", worlds.SelectMany(w => w.Output.TakeLast(6).Select(l => w.Name + ": " + l))));
+                }
                 foreach (var w in worlds) w.Step();
                 Thread.Sleep(5);
             }
+        }
+        /// <summary>Steps every world a number of frames (0.02 s each), letting packets through between them.</summary>
+        public static void Frames(int count, params World[] worlds)
+        {
+            for (int i = 0; i < count; i++) { foreach (var w in worlds) w.Step(); Thread.Sleep(2); }
         }
         /// <summary>Steps every world for a while in real time.</summary>
         public static void Run(float seconds, params World[] worlds)

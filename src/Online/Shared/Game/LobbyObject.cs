@@ -152,6 +152,8 @@ namespace Online.Shared.Game
             lobbyData.ChangeState(Lobby.LobbyState.START);
 
             GenerateMap(_seed, _nbPlayers, _nbRooms, out List<Transform> spawns, out List<Enemy_Spawner> spawners);
+            // Enemies come from the server's snapshots: the client's spawners stay idle.
+            foreach (Enemy_Spawner spawner in spawners) spawner.enabled = false;
             SpawnPlayers(_data, _clientID);
 
             return true;
@@ -409,7 +411,8 @@ namespace Online.Shared.Game
                 SendDeath(_victimID, _attackerID);
                 lobbyData.KillPlayer(victim.GetID(), _victimID, _attackerID);
 
-                if (victim.GetHealth().IsReallyDead() && players.Count <= 1)
+                // A dead player stays in players: the players still alive are counted instead.
+                if (victim.GetHealth().IsReallyDead() && --alivePlayers <= 1)
                 {
                     lobbyData.ChangeState(Lobby.LobbyState.END);
                     counter = 0f;
