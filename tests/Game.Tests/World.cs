@@ -29,8 +29,15 @@ namespace Game.Tests
                 Own.Contains(name.Name) ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
         }
 
+        /// <summary>Held by a server world: one server at a time on port 7777, across test processes too.</summary>
+        FileStream portLock;
+
         public World(string mode, string name, string prefs = null)
         {
+            var waitLock = Stopwatch.StartNew();
+            while (mode == "server" && portLock == null)
+                try { portLock = new FileStream(Path.Combine(Path.GetTempPath(), "game-port-7777.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None); }
+                catch (IOException) when (waitLock.Elapsed.TotalMinutes < 20) { Thread.Sleep(200); }
             Name = name;
             context = new Context(name);
             var engine = context.LoadFromAssemblyName(new AssemblyName("UnityEngine"));
@@ -114,6 +121,7 @@ namespace Game.Tests
             }
             context.Assemblies.First(a => a.GetName().Name == "UnityEngine").GetType("UnityEngine.Engine").GetMethod("Reset").Invoke(null, null);
             context.Unload();
+            portLock?.Dispose();
         }
     }
 }
