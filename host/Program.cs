@@ -41,7 +41,8 @@ namespace Host
             double last = 0;
             while (!Application.quitRequested)
             {
-                while (commands.TryDequeue(out var command)) Execute(command);
+                // One typed line a frame, as input arrives: a scene that a line loads has run its first frame before the next.
+                if (commands.TryDequeue(out var command)) Execute(command);
                 double now = clock.Elapsed.TotalSeconds;
                 Engine.Step((float)Math.Min(now - last, 0.1));
                 last = now;
