@@ -45,7 +45,7 @@ namespace Host
             var creation = map.AddComponent<Room_Creation>();
             Set(creation, "wallPrefab", wall);
             Set(creation, "doorPrefab", door);
-            Set(creation, "dropTables", new List<DropTable>());
+            Set(creation, "dropTables", new List<DropTable> { LootAssets.Table });
             Set(creation, "platformsPrefabsTab", new GameObject[0]);
             Set(creation, "propsPrefabsTab", new GameObject[0]);
             Set(creation, "stuffPrefabTab", new GameObject[0]);

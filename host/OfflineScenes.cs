@@ -365,6 +365,7 @@ namespace Host
         static void BuildRange()
         {
             var (_, player) = Gameplay(new Vector3(0, -0.1f, 10), new Vector3(30, 0.2f, 40));
+            new GameObject("LootManager").AddComponent<LootSinglePlayerInit>();   // single player: the loot manager is the local server
             var range = new GameObject("RangeManager").AddComponent<Range_Behaviour>();
             // Range_Behaviour stays across scenes: its menu is its child.
             var menu = UI.Node("RangeMenu", range.transform);

@@ -83,7 +83,7 @@ namespace Host
             var movement = body.AddComponent<Player_Movement>();
             var controller = local ? body.AddComponent<Player_Controller>() : null;
 
-            // The level sits on its own object: PlayerLevel is a singleton that destroys the object of a second copy.
+            // The level sits on its own object, as PlayerLevel expects.
             var level = Part("Level", body.transform).AddComponent<PlayerLevel>();
             Set(level, "xpCurve", AnimationCurve.Linear(1, 100, 10, 1000));
             stats.statClass = StatClass();
@@ -204,6 +204,8 @@ namespace Host
             var spectate = spectateObject.AddComponent<Player_Spectate>();
 
             Hud(root.transform, health, model.transform, spectate);
+            // Loot: hotbar, interaction, stat inventory and panel, explosive and heal stocks, level bar (LootAssets).
+            LootAssets.PlayerParts(root.transform);
             return root;
         }
 
@@ -233,6 +235,8 @@ namespace Host
             controller.weaponConfig = Weapon();
             Set(controller, "weaponBehaviour", ranged);
             Set(controller, "shootWeapon", local);
+            // A burst's shots wait burstInterval, and one sooner than the fire rate is refused (CanShoot): 3 rounds a press.
+            controller.burstInterval = Weapon().fireRate;
             Set(ranged, "shootOrigin", origin.transform);
             Set(ranged, "player", owner);
             Set(ranged, "hitMask", Weapon().hitMask);
@@ -321,7 +325,7 @@ namespace Host
         }
 
         /// <summary>The weapon: Weapon_Config values of a plain automatic rifle.</summary>
-        static Weapon_Config Weapon()
+        internal static Weapon_Config Weapon()
         {
             if (weapon != null) return weapon;
             weapon = ScriptableObject.CreateInstance<Weapon_Config>();

@@ -17,6 +17,7 @@ namespace Host
             SceneManager.Register(Server, BuildServer);
             SceneManager.Register(OnlineScene.Name, OnlineScene.Build);
             OfflineScenes.Register();
+            LootAssets.Register();
         }
 
         /// <summary>The dedicated server: NetworkServer and the lobby prefab it instantiates.</summary>

@@ -28,10 +28,11 @@ public class HotbarComponent : MonoBehaviour
     {
         foreach (ItemData item in m_startingItems)
         {
-            // Null entries are skipped. Items that fit no slot are silently discarded.
+            // Null entries are skipped. The loot manager adds each (online: the server adds it to its
+            // copy and sends the slot back), so the server's copy and this one hold the same items.
             if (item == null) continue;
 
-            m_hotbar.TryAddItem(new Item(item), out _);
+            LootManager.Instance.TryAddInventoryItem(m_hotbar, item);
         }
     }
 

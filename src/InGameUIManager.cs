@@ -49,11 +49,11 @@ public class InGameUIManager : MonoBehaviour {
             // Relies on the count text holding an integer, set in SetupOnGameStart; each known
             // victim lowers it by one.
             playerCountText.text = (int.Parse(playerCountText.text) - 1).ToString();
-            // The kill banner needs a lobby to look up the victim's nickname; without one nothing
-            // is shown.
-            if (_attackerDamageableID == net.GetID()) {
-                if(net.GetLobby().TryGet(out LobbyObject _lobby))
-                    DisplayKill(_lobby.GetData().GetPlayer(_victimID).GetNickname());
+            // The kill banner is for the killer: the attacker is an entity ID, so it is compared
+            // with the local player's object. Without a lobby nothing is shown.
+            if (net.GetLobby().TryGet(out LobbyObject _lobby) &&
+                _lobby.GetEntities().TryGetValue(_attackerDamageableID, out var _attacker) && _attacker.Item1 == _lobby.GetClientObject()) {
+                DisplayKill(_lobby.GetData().GetPlayer(_victimID).GetNickname());
             }
         }
     }

@@ -153,13 +153,13 @@ public class PlayerInteractionComponent : MonoBehaviour, IInteractor, IReference
                 // The pickup is removed only if the inventory accepted it; otherwise it stays in
                 // the world.
                 if (ExplosiveInventory.Instance.Add(weapon_Config, 1))
-                    Destroy(_item.gameObject);
+                    _item.DeleteItem();
                 return;
             }
             if (weapon_Config.weaponType == WeaponType.Heal)
             {
                 if (HealInventory.Instance.Add(weapon_Config, _item.Item.Data.Rarity))
-                    Destroy(_item.gameObject);
+                    _item.DeleteItem();
                 return;
             }
         }
@@ -173,8 +173,8 @@ public class PlayerInteractionComponent : MonoBehaviour, IInteractor, IReference
             {
                 AudioManager.instance.PlaySoundAtLocation("PickUp", transform.position);
             }
-            // Stat pickups are always destroyed once added.
-            Destroy(_item.gameObject);
+            // Stat pickups are always removed once added, on every peer.
+            _item.DeleteItem();
             return;
         }
 
@@ -185,7 +185,8 @@ public class PlayerInteractionComponent : MonoBehaviour, IInteractor, IReference
             AudioManager.instance.PlaySoundAtLocation("PickUp", transform.position);
         }
         LootManager.Log($"Trying to add item (id:{_item.ID}) to inventory (id:{m_hotbar.Hotbar.ID})", false, LootDebugType.InteractionEvent);
-        LootManager.Instance.AddItemToInventory(m_hotbar.Hotbar, _item, default(Vector3), default(Quaternion));
+        // The item's place is where an item swapped out of a full hotbar drops back.
+        LootManager.Instance.AddItemToInventory(m_hotbar.Hotbar, _item, _item.transform.position, _item.transform.rotation);
     }
 
     public void OnInteractWith(ItemEntity_Collectible _collectibleEntity)

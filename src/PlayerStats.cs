@@ -13,11 +13,11 @@ public class PlayerStats : MonoBehaviour
     public Action<StatType, StatModifier> onStatModified;
 
     /// <summary>
-    /// Must run exactly once. Dictionary.Add throws on a second call, and each call subscribes to
-    /// OnLevelUp again.
+    /// Loads once: a later call (PlayerObject.Start after StatContainer.Awake) keeps the loaded stats.
     /// </summary>
     public void LoadStats()
     {
+        if (stats.Count > 0) return;
         stats.Add(StatType.HEALTH, new Stat(statClass.health_value));
         stats.Add(StatType.MOVE_SPEED, new Stat(statClass.moveSpeed_value));
         stats.Add(StatType.DAMAGE, new Stat(statClass.damage_value));

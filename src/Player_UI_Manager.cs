@@ -89,7 +89,8 @@ public class Player_UI_Manager : TeamColorObserver
         playerHealth.healthDelegate += UpdateHealthBar;
         playerHealth.dieDelegate += ShowLoose;
         // This is a plain assignment, so this handler replaces any earlier dash listener. The zone
-        // delegates below are assigned the same way.
+        // timer below is assigned the same way; the zone indication is added, since each
+        // Player_Health has already subscribed DisableRespawn to it.
         transform.parent.Find("Player").GetComponent<Player_Movement>().updateDashDelegate = UpdateDashBar;
 
         // The win and zone hookups only happen in scenes that contain a GameLoop_Manager.
@@ -99,11 +100,12 @@ public class Player_UI_Manager : TeamColorObserver
             
             Zone_Manager zoneManager = GameObject.Find("GameLoop_Manager").transform.Find("Zone").GetComponent<Zone_Manager>();
             zoneManager.zoneTimerDelegate = UpdateTimer;
-            zoneManager.indicationDelegate = ShowZoneIndication;
+            zoneManager.indicationDelegate += ShowZoneIndication;
         }
 
         // ajouter un listenner pour la mouse ammo
-        WeaponController_Online mouseAmmo = FindAnyObjectByType<WeaponController_Online>();
+        // The local player's weapon, in this HUD's prefab: the scene also holds the other players' weapons.
+        WeaponController_Online mouseAmmo = transform.parent.GetComponentInChildren<WeaponController_Online>();
         if(mouseAmmo != null)
         {
             mouseAmmo.onAmmoChanged += (current, max) => UpdateAmmoBar(current / max);

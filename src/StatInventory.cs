@@ -81,7 +81,7 @@ public class StatInventory : MonoBehaviour
         {
             StatModifier clonedMod = new StatModifier(_modifier);
             clonedMod.value = clonedMod.value * GetRarityFactor(_statItem.rarity);
-            playerStats.AddModifier(_modifier);
+            playerStats.AddModifier(clonedMod);
         }
     }
 

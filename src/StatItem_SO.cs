@@ -16,7 +16,7 @@ public class StatItem_SO : ScriptableObject
     public Color rarityColor;
 
     /// <summary>
-    /// These instances are passed to PlayerStats as they are.
+    /// StatInventory gives PlayerStats copies scaled by the rarity's factor, not these instances.
     /// </summary>
     public List<StatModifier> modifiers = new List<StatModifier>();
 }

@@ -61,8 +61,8 @@ namespace Loot
 		};
 
 		/// <summary>
-		/// Becomes true only when CreateInstance(true) builds the server instance. WriteLog reads
-		/// it to pick the file name, so anything logged earlier goes to the client file.
+		/// True while the instance is the server's (CreateInstance(true)); creating a client instance
+		/// sets it back. WriteLog reads it to pick the file name.
 		/// </summary>
 		public static bool IsServer { get; protected set; }
 
@@ -109,6 +109,7 @@ namespace Loot
 			if (!isServer)
 			{
 				m_instance = new LootManagerClient();
+				IsServer = false;
 			}
 			else
 			{

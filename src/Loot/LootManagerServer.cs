@@ -211,7 +211,8 @@ namespace Loot
                 false, LootDebugType.Message);
             try
             {
-                s.SendPacket(_packet, DeliveryMethod.ReliableUnordered);
+                if (target != -1) s.GetPlayer(target)?.GetPeer()?.Send(_packet, DeliveryMethod.ReliableUnordered);
+                else s.SendPacket(_packet, DeliveryMethod.ReliableUnordered);
             }
             catch (Exception e)
             {
@@ -237,7 +238,7 @@ namespace Loot
                 case DeleteLootEntityNetworkEventData _eventData:
                     DeleteLootEntityEvent(_eventData, _lobby);
                     break;
-                case AddItemNetworkEventData _eventData: AddItemEvent(_eventData, _lobby); break;
+                case AddItemNetworkEventData _eventData: AddItemEvent(_eventData, _lobby, _source); break;
                 default:
                     LootManager.LogWarning("Received Invalid Message", true);
                     break;
@@ -247,7 +248,7 @@ namespace Loot
             base.ReadNetworkEvent(_event, _lobby, _source);
         }
 
-        void AddItemEvent(AddItemNetworkEventData _eventData, LobbyObject _lobby)
+        void AddItemEvent(AddItemNetworkEventData _eventData, LobbyObject _lobby, int _source)
         {
             var _itemData = GetItemDataObjectFromID(_eventData.ItemDataID);
             if (_itemData == null)
@@ -266,7 +267,7 @@ namespace Loot
 
             if (_inventory.TryAddItem(new Item(_itemData), out var _slot))
             {
-                WriteNetworkEvent(new AddItemNetworkEventData(_eventData.InventoryID, _itemData.ID, _slot), _lobby);
+                WriteNetworkEvent(new AddItemNetworkEventData(_eventData.InventoryID, _itemData.ID, _slot), _lobby, _source);
             }
             else
             {

@@ -269,11 +269,17 @@ namespace UnityEngine
         internal static void Step()
         {
             var all = Colliders(AllLayers, QueryTriggerInteraction.Collide).ToArray();
+            // Each collider's bounds and body once a step: each trigger meets every collider, and a bounds walks the hierarchy.
+            var bounds = all.Select(c => c.bounds).ToArray();
+            var bodies = all.Select(c => c.attachedRigidbody != null).ToArray();
             var now = new HashSet<(Collider, Collider)>();
-            foreach (var t in all.Where(c => c.isTrigger))
-                foreach (var o in all)
-                    if (o != t && o.gameObject != t.gameObject && !(o.isTrigger && o.GetInstanceID() < t.GetInstanceID()) && t.bounds.Intersects(o.bounds) && (t.attachedRigidbody != null || o.attachedRigidbody != null))
+            for (int i = 0; i < all.Length; i++)
+                for (int j = 0; j < all.Length; j++)
+                {
+                    Collider t = all[i], o = all[j];
+                    if (t.isTrigger && o != t && o.gameObject != t.gameObject && !(o.isTrigger && o.GetInstanceID() < t.GetInstanceID()) && bounds[i].Intersects(bounds[j]) && (bodies[i] || bodies[j]))
                         now.Add((t, o));
+                }
             foreach (var (t, o) in now)
             {
                 var msg = touching.Contains((t, o)) ? "OnTriggerStay" : "OnTriggerEnter";

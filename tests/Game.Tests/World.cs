@@ -58,6 +58,13 @@ namespace Game.Tests
         }
         /// <summary>A Vector3 of this world.</summary>
         public dynamic Vector(float x, float y, float z) => Activator.CreateInstance(context.Assemblies.First(a => a.GetName().Name == "UnityEngine").GetType("UnityEngine.Vector3"), x, y, z);
+        /// <summary>An object of a type of this world (by full name), made with the constructor of that many arguments; an int
+        /// passed for an enum parameter is that enum's value.</summary>
+        public dynamic New(string typeName, params object[] args)
+        {
+            var ctor = context.Assemblies.Select(a => a.GetType(typeName)).First(t => t != null).GetConstructors().First(c => c.GetParameters().Length == args.Length);
+            return ctor.Invoke(ctor.GetParameters().Select((p, i) => p.ParameterType.IsEnum ? Enum.ToObject(p.ParameterType, args[i]) : args[i]).ToArray());
+        }
         /// <summary>A field of an object of this world, private ones too.</summary>
         public static object Field(object target, string name)
         {

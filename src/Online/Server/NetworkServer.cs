@@ -500,7 +500,7 @@ namespace Online.Server
         private void HandleLoot(NetPeer _peer, NetPacketReader _reader) {
             Player p = peers[_peer].GetPlayer();
             if (TryGetPlayerLobby(p, out LobbyObject lo)) {
-                LootManager.Instance.ReceiveLootEvent(_reader, lo, -1);
+                LootManager.Instance.ReceiveLootEvent(_reader, lo, p.GetID());
             }
         }
 

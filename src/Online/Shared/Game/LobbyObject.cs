@@ -367,9 +367,6 @@ namespace Online.Shared.Game
         private void SpawnClient(Player _client, Tuple<int, Vector3, Quaternion> _playerData)
         {
             GameObject parent = Instantiate(clientPrefab, transform);
-            Player_Health player_Health;
-            parent.transform.Find("Player").TryGetComponent<Player_Health>(out player_Health);
-            player_Health.respawnPos = _playerData.Item2;
 
             // set the transform stuff
             parent.transform.SetPositionAndRotation(this.transform.position, this.transform.rotation);
@@ -529,7 +526,8 @@ namespace Online.Shared.Game
                     var _taken = health.GetHealth();
                     entities[_victimDamageableID].Item2.TakeDamage(_taken, Vector3.zero, 0, false, isSelfInflicted, false);
 
-                    if (ID.GetEntityType(_attackerDamageableID) == ID.EntityType.Player)
+                    // Final when the victim's health says so: a player's or the zone's kill, or a bot's once respawn is off.
+                    if (((Player_Health)health).IsReallyDead())
                     {
                         Debug.Log("Death client.");
                         isKilled = true;
@@ -541,7 +539,7 @@ namespace Online.Shared.Game
                 }
                 else if (entities.ContainsKey(_victimDamageableID) && entities[_victimDamageableID].Item1.transform.Find("Player").TryGetComponent<PlayerObject>(out PlayerObject otherPlayer))
                 {
-                    if (ID.GetEntityType(_attackerDamageableID) == ID.EntityType.Player)
+                    if (((Player_Health)entities[_victimDamageableID].Item2).IsReallyDead())
                     {
                         entities.Remove(_victimDamageableID);
                         Destroy(players[otherPlayer.GetID()].gameObject);

@@ -1,0 +1,266 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Shooting, enemies, player health, death, respawn and spectating, in a match from the start (enemies released one
+    /// at a time where a job needs them).</summary>
+    public class CombatJobTests : IDisposable
+    {
+        readonly World server = new("server", "server");
+        readonly World alice = new("client", "alice");
+        readonly World bob = new("client", "bob");
+        readonly List<World> worlds = new();
+        World[] All => worlds.ToArray();
+
+        public CombatJobTests()
+        {
+            Environment.SetEnvironmentVariable("SERVER_ADDRESS", "127.0.0.1");
+            worlds.AddRange(new[] { server, alice, bob });
+            World.Until(() => server.Saw("Server started"), "server start", server);
+            alice.Connect("alice", All);
+            bob.Connect("bob", All);
+            alice.Do("type LobbyName Arena");
+            alice.Do("type LobbyCapacity 3");
+            alice.Do("click Create");
+            World.Until(() => bob.Saw("[ui] RowLobbyName: Arena"), "lobby listed", All);
+            Join(bob);
+        }
+        public void Dispose() { foreach (var w in All) w.Dispose(); }
+
+        void Join(World w)
+        {
+            w.Do("click Arena/Join");
+            World.Until(() => alice.Saw("[ui] RowPlayerName: " + w.Name) && w.Saw("[ui] RowPlayerName: alice"), w.Name + " joins", All);
+        }
+        /// <summary>The captain starts the match; the rooms' spawners are switched off (see Release).</summary>
+        void StartMatch()
+        {
+            alice.Do("click Start");
+            World.Until(() => server.Saw("Sending packet : [InitiateGame"), "game start", All);
+            foreach (var spawner in server.All("Enemy_Spawner")) spawner.enabled = false;
+            World.Until(() => server.Saw("Every player is ready to play !"), "ready check", All);
+        }
+
+        static void SetField(object target, string name, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+                if (t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo f)
+                { f.SetValue(target, f.FieldType.IsEnum ? Enum.ToObject(f.FieldType, value) : value); return; }
+        }
+        static dynamic Body(World w, string nickname) => w.All("Online.Shared.Game.Player_Movement").First(m => m.transform.parent.name == nickname);
+        static dynamic Health(World w, string nickname) => w.All("Player_Health").First(h => h.transform.parent.name == nickname);
+        /// <summary>The local player's weapon and its controller (the one that reads the device).</summary>
+        static dynamic Controller(World w) => w.All("WeaponController_Online").First(c => (bool)World.Field(c, "shootWeapon"));
+        static dynamic Weapon(World w) => w.All("Ranged_Weapon_Online").First(r => r.gameObject == Controller(w).gameObject);
+        static string Id(World w) => w.Output.First(l => l.Contains("Received packet : [Welcome : id=")).Split("id=")[1].TrimEnd(']');
+        static dynamic Level(World w, string nickname) => w.All("PlayerLevel").First(l => l.transform.parent.parent.name == nickname);
+        static float F(object value) => Convert.ToSingle(value);
+        /// <summary>The server's point that far ahead of a client's view, at the height of its player's body.</summary>
+        dynamic Ahead(World viewer, float distance, float up = 0)
+        {
+            var f = viewer.All("UnityEngine.Camera").First(c => c.CompareTag("MainCamera")).transform.forward;
+            var p = Body(server, viewer.Name).transform.position;
+            return server.Vector(p.x + f.x * distance, p.y + up, p.z + f.z * distance);
+        }
+        /// <summary>One of the server's room spawners, moved ahead of a player, releases one enemy of a type (0 melee, 1 ranged).</summary>
+        dynamic Release(World near, int type, float distance)
+        {
+            var spawner = server.All("Enemy_Spawner")[0];
+            spawner.transform.position = Ahead(near, distance, -1);
+            foreach (var (k, v) in new (string, object)[] { ("isEnemyRandomised", false), ("enemyType", type), ("isSpawnRateRandomised", false), ("spawnRate", 1),
+                ("enemyAmount", 100), ("spawnInterval", 1000f), ("spawnTimer", 0f), ("isActivatedByPlayerPresence", false), ("isActive", true) }) SetField(spawner, k, v);
+            spawner.enabled = true;
+            World.Frames(2, All);
+            spawner.enabled = false;
+            return server.All("Enemy").Single();
+        }
+        int Frames(Func<bool> until, string what, int max = 1500)
+        {
+            int n = 0;
+            for (; !until(); n++) { if (n == max) throw new TimeoutException(what); World.Frames(1, All); }
+            return n;
+        }
+
+        [Fact]
+        public void FireModesAmmoRegenerationSpreadAndBloom()
+        {
+            StartMatch();
+            var weapon = Weapon(bob);
+            Assert.Equal(4.5f, F(weapon.GetCurrentTotalAngle()), 3);       // 1.5 degrees, and 3 more at the full range
+            bob.Do("hold Aim");
+            World.Frames(2, All);
+            Assert.Equal(1.8f, F(weapon.GetCurrentTotalAngle()), 3);       // aiming keeps 0.4 of it
+            bob.Do("release Aim");
+
+            bob.Do("press Attack");                                         // semi-automatic: one round a press
+            World.Frames(20, All);
+            Assert.Equal(29f, F(weapon.CurrentAmmo));
+            Assert.Equal(29f / 30f, F(World.Field(bob.All("Player_UI_Manager").Single(), "ammoBar").fillAmount), 3);   // its HUD's bar
+            bob.Do("press ChangeFireMode");
+            World.Frames(2, All);
+            Assert.Equal("Burst", Controller(bob).fireMode.ToString());
+            bob.Do("press Attack");                                         // burst: three rounds a press
+            World.Frames(40, All);
+            Assert.Equal(26f, F(weapon.CurrentAmmo));
+            bob.Do("press ChangeFireMode");
+            World.Frames(2, All);
+            Assert.Equal("Automatic", Controller(bob).fireMode.ToString());
+            bob.Do("hold Attack");                                          // automatic: one round each 0.2 s while held
+            int lastShot = 0;
+            for (int i = 1; i <= 50; i++) { float before = F(weapon.CurrentAmmo); World.Frames(1, All); if (F(weapon.CurrentAmmo) < before) lastShot = i; }
+            bob.Do("release Attack");
+            float left = F(weapon.CurrentAmmo);
+            Assert.Equal(21f, left);
+
+            // Regeneration waits 1.5 s after the last round, then gives 10 rounds a second up to 30.
+            int wait = 50 - lastShot + Frames(() => F(weapon.CurrentAmmo) > left, "regeneration");
+            Assert.InRange(wait * 0.02f, 1.5f, 1.56f);
+            Assert.InRange(Frames(() => F(weapon.CurrentAmmo) >= 30f, "ammo full") * 0.02f, 0.85f, 0.95f);
+
+            // Bloom: chained shots widen the spread up to bloomMax (2.5), and it drains once firing stops.
+            SetField(weapon, "fireRate", 0.02f);
+            weapon.Debug_InfiniteAmmo = true;
+            bob.Do("hold Attack");
+            float bloom = 0, angle = 0;
+            for (int i = 0; i < 150; i++) { World.Frames(1, All); bloom = Math.Max(bloom, F(weapon.CurrentBloom)); angle = Math.Max(angle, F(weapon.GetCurrentTotalAngle())); }
+            bob.Do("release Attack");
+            Assert.InRange(bloom, 2.3f, 2.5f);                              // sampled after the frame's drain (0.16)
+            Assert.InRange(angle, 6.8f, 7f);
+            World.Frames(20, All);
+            Assert.Equal(0f, F(weapon.CurrentBloom));
+        }
+
+        [Fact]
+        public void AShotIsResolvedByTheServerAndItsDamageShownOnEverySide()
+        {
+            StartMatch();
+            Body(server, "bob").transform.position = Ahead(alice, 5);
+            World.Frames(30, All);
+            alice.Do("hold Aim");
+            alice.Do("press Attack");
+            World.Until(() => bob.Saw("[ui] Health: 90%"), "bob's health bar", All);
+            string hit = $"UPDATE_HIT : attacker_id={Health(server, "alice").DamageableID}, victim_id={Health(server, "bob").DamageableID}, damages=10, health=90";
+            World.Until(() => server.Saw("Sending packet : [" + hit) && alice.Saw(hit) && bob.Saw(hit) && bob.Saw("Received packet : [BroadcastShot"), "the hit to all, the shot to the others", All);
+            Assert.False(alice.Saw("Received packet : [BroadcastShot"));
+            Assert.Equal(90f, F(Health(alice, "bob").GetHealth()));
+
+            // The damage is the weapon's times the shooter's DAMAGE stat: +0.5 makes 15.
+            server.All("PlayerStats").First(s => s.transform.parent.name == "alice").AddModifier(server.New("StatModifier", 3, 0.5f, 0));
+            World.Frames(20, All);
+            alice.Do("press Attack");
+            World.Until(() => bob.Saw("[ui] Health: 75%"), "a stronger hit", All);
+            Assert.True(alice.Saw("damages=15, health=75"));
+        }
+
+        [Fact]
+        public void AnEnemyChasesAttacksIsShotDownEverywhereAndGivesItsKillerXP()
+        {
+            StartMatch();
+            var enemy = Release(alice, 0, 8);
+            var states = new List<string>();
+            Frames(() => { states.Add(World.Field(enemy, "state").ToString()); return F(Health(server, "alice").GetHealth()) < 100; }, "melee hit");
+            Assert.True(states.IndexOf("CHASE") >= 0 && states.IndexOf("CHASE") < states.IndexOf("ATTACK"), string.Join(",", states.Distinct()));
+            World.Until(() => alice.Output.Any(l => l.StartsWith("[ui] Health: ") && l != "[ui] Health: 100%"), "alice's health bar", All);
+            Assert.Equal(1, alice.All("Enemy_Object").Length);
+            Assert.Equal(1, bob.All("Enemy_Object").Length);
+            SetField(enemy, "damages", 1f);                                 // alice outlives it, whatever its buff
+            enemy.transform.position = Ahead(alice, 2.5f, -1);              // where she looks (it roamed before it chased)
+
+            alice.Do("press ChangeFireMode");
+            World.Frames(2, All);
+            alice.Do("press ChangeFireMode");
+            World.Frames(2, All);
+            alice.Do("hold Aim");
+            alice.Do("hold Attack");
+            Frames(() => F(enemy.GetHealth()) <= 0, "enemy shot down");
+            alice.Do("release Attack");
+            Assert.Equal("DIE", World.Field(enemy, "state").ToString());
+            Assert.True(alice.Saw("[ui] DamageText: 10") && bob.Saw("[ui] DamageText: 10"), "damage popups on the mirrors");
+            World.Until(() => server.All("Enemy").Length + alice.All("Enemy_Object").Length + bob.All("Enemy_Object").Length == 0, "enemy removed", All);
+            World.Until(() => F(World.Field(Level(alice, "alice"), "currentXP")) > 0, "XP on the killer's side", All);
+            Assert.True(F(World.Field(Level(server, "alice"), "currentXP")) > 0);
+            Assert.Equal(0f, F(World.Field(Level(bob, "bob"), "currentXP")));
+        }
+
+        [Fact]
+        public void BotDeathsRespawnUntilTheZoneClosesThenAreFinal()
+        {
+            StartMatch();
+            var enemy = Release(bob, 1, 6);                                 // a ranged enemy: its bullets hit bob
+            SetField(Health(server, "bob"), "playerHealth", 16f);
+            Frames(() => F(Health(server, "bob").GetHealth()) <= 0, "bob shot down");
+            SetField(enemy, "isActive", false);
+            World.Until(() => bob.Saw("[ui] Health: 0%") && bob.Saw("DiedByBot"), "bob dies", All);
+            int frames = Frames(() => F(Health(server, "bob").GetHealth()) > 0 && F(Health(bob, "bob").GetHealth()) > 0, "respawn");
+            Assert.InRange(frames * 0.02f, 4f, 6f);                         // the overlay, the texts, then 2 s
+            World.Frames(10, All);                                          // the server's place, which the client's follows
+            Assert.True(Math.Abs(F(Body(bob, "bob").transform.position.z) - F(Body(server, "bob").transform.position.z)) < 1);
+            Assert.False(alice.Saw("[ui] AliveCount: 1"));
+
+            // Once the zone starts closing, respawn is off on every side.
+            foreach (var w in All) foreach (var zone in w.All("Zone_Manager")) SetField(zone, "prepPhaseTimer", 0.1f);
+            World.Frames(20, All);
+            Assert.All(All.SelectMany(w => w.All("Player_Health")), h => Assert.False((bool)World.Field(h, "canRespawn")));
+            SetField(Health(server, "bob"), "playerHealth", 16f);
+            SetField(enemy, "isActive", true);
+            World.Until(() => server.Saw("Only one player is still standing."), "final death", All);
+            World.Until(() => bob.Saw("[ui] ResultTitle: Defeat") && alice.Saw("[ui] ResultTitle: Victory") && alice.Saw("[ui] AliveCount: 1"), "loss, win and count", All);
+        }
+
+        [Fact]
+        public void APlayerKillIsFinalAndTheDeadSpectateThenLeave()
+        {
+            var carol = new World("client", "carol");
+            worlds.Add(carol);
+            carol.Connect("carol", All);
+            carol.Do("click Refresh");
+            World.Until(() => carol.Saw("[ui] RowLobbyName: Arena"), "lobby listed", All);
+            Join(carol);
+            StartMatch();
+            Body(server, "bob").transform.position = Ahead(alice, 5);
+            World.Frames(30, All);
+            alice.Do("press ChangeFireMode");
+            World.Frames(2, All);
+            alice.Do("press ChangeFireMode");
+            alice.Do("hold Aim");
+            alice.Do("hold Attack");
+            World.Until(() => server.Saw("Sending packet : [BroadcastKill"), "bob killed", All);
+            alice.Do("release Attack");
+            World.Until(() => All.Skip(1).All(w => w.Saw("[ui] AliveCount: 2") && w.Saw("[ui] Alert: <u>bob</u> was eliminated.")), "kill broadcast", All);
+            World.Until(() => alice.Saw("[ui] KilledPlayer: bob") && bob.Saw("[ui] ResultTitle: Defeat"), "kill feed and loss", All);
+            Assert.False(server.Saw("Ending the game"));
+
+            int mark = bob.Output.Count;
+            bob.Do("click StartSpectate");
+            World.Frames(2, All);
+            bob.Do("click NextPlayer");
+            World.Frames(2, All);
+            bob.Do("click PreviousPlayer");
+            World.Frames(2, All);
+            var shown = bob.Output.Skip(mark).Where(l => l.StartsWith("[ui] SpectatedPlayer: ")).Select(l => l[22..]).ToArray();
+            Assert.Equal(new[] { "alice", "carol", "alice" }, shown);
+
+            bob.Do("click LeaveGame");
+            World.Until(() => server.Saw($"Player removed from lobby : [id={Id(bob)}]"), "bob leaves", All);
+        }
+        [Fact]
+        public void ExplorePerf()
+        {
+            alice.Do("click Start");
+            World.Until(() => server.Saw("Every player is ready to play !"), "ready", All);
+            for (int k = 0; k < 4; k++)
+            {
+                var sw = System.Diagnostics.Stopwatch.StartNew();
+                for (int i = 0; i < 50; i++) server.Step();
+                var cs = System.Diagnostics.Stopwatch.StartNew();
+                for (int i = 0; i < 50; i++) alice.Step();
+                System.IO.File.AppendAllText("/tmp/cw/explore.txt", $"server {sw.ElapsedMilliseconds - cs.ElapsedMilliseconds} ms / 50 frames, alice {cs.ElapsedMilliseconds} ms, enemies {server.All("Enemy").Length}\n");
+                World.Frames(100, All);
+            }
+        }
+    }
+}
