@@ -44,10 +44,10 @@ public class InGameUIManager : MonoBehaviour {
     }
 
     private void OnPlayerKilled( int _victimID, int _victimDamageableid, int _attackerDamageableID) {
-        if (players.ContainsKey(_victimID)) {
-            players[_victimID].GrayOut();
+        if (players.Remove(_victimID, out PlayerIconEntry _icon)) {
+            _icon.GrayOut();
             // Relies on the count text holding an integer, set in SetupOnGameStart; each known
-            // victim lowers it by one.
+            // victim lowers it by one, once.
             playerCountText.text = (int.Parse(playerCountText.text) - 1).ToString();
             // The kill banner is for the killer: the attacker is an entity ID, so it is compared
             // with the local player's object. Without a lobby nothing is shown.

@@ -78,6 +78,7 @@ namespace Game.Tests
             spawner.enabled = false;
             return server.All("Enemy").Single();
         }
+        /// <summary>Steps every world a frame at a time until the condition holds; returns the frames it took.</summary>
         int Frames(Func<bool> until, string what, int max = 1500)
         {
             int n = 0;
@@ -152,8 +153,7 @@ namespace Game.Tests
             server.All("PlayerStats").First(s => s.transform.parent.name == "alice").AddModifier(server.New("StatModifier", 3, 0.5f, 0));
             World.Frames(20, All);
             alice.Do("press Attack");
-            World.Until(() => bob.Saw("[ui] Health: 75%"), "a stronger hit", All);
-            Assert.True(alice.Saw("damages=15, health=75"));
+            World.Until(() => bob.Saw("[ui] Health: 75%") && alice.Saw("damages=15, health=75"), "a stronger hit", All);
         }
 
         [Fact]
@@ -165,8 +165,8 @@ namespace Game.Tests
             Frames(() => { states.Add(World.Field(enemy, "state").ToString()); return F(Health(server, "alice").GetHealth()) < 100; }, "melee hit");
             Assert.True(states.IndexOf("CHASE") >= 0 && states.IndexOf("CHASE") < states.IndexOf("ATTACK"), string.Join(",", states.Distinct()));
             World.Until(() => alice.Output.Any(l => l.StartsWith("[ui] Health: ") && l != "[ui] Health: 100%"), "alice's health bar", All);
-            Assert.Equal(1, alice.All("Enemy_Object").Length);
-            Assert.Equal(1, bob.All("Enemy_Object").Length);
+            Assert.Single(alice.All("Enemy_Object"));
+            Assert.Single(bob.All("Enemy_Object"));
             SetField(enemy, "damages", 1f);                                 // alice outlives it, whatever its buff
             enemy.transform.position = Ahead(alice, 2.5f, -1);              // where she looks (it roamed before it chased)
 
@@ -232,7 +232,6 @@ namespace Game.Tests
             alice.Do("release Attack");
             World.Until(() => All.Skip(1).All(w => w.Saw("[ui] AliveCount: 2") && w.Saw("[ui] Alert: <u>bob</u> was eliminated.")), "kill broadcast", All);
             World.Until(() => alice.Saw("[ui] KilledPlayer: bob") && bob.Saw("[ui] ResultTitle: Defeat"), "kill feed and loss", All);
-            Assert.False(server.Saw("Ending the game"));
 
             int mark = bob.Output.Count;
             bob.Do("click StartSpectate");
@@ -246,21 +245,8 @@ namespace Game.Tests
 
             bob.Do("click LeaveGame");
             World.Until(() => server.Saw($"Player removed from lobby : [id={Id(bob)}]"), "bob leaves", All);
-        }
-        [Fact]
-        public void ExplorePerf()
-        {
-            alice.Do("click Start");
-            World.Until(() => server.Saw("Every player is ready to play !"), "ready", All);
-            for (int k = 0; k < 4; k++)
-            {
-                var sw = System.Diagnostics.Stopwatch.StartNew();
-                for (int i = 0; i < 50; i++) server.Step();
-                var cs = System.Diagnostics.Stopwatch.StartNew();
-                for (int i = 0; i < 50; i++) alice.Step();
-                System.IO.File.AppendAllText("/tmp/cw/explore.txt", $"server {sw.ElapsedMilliseconds - cs.ElapsedMilliseconds} ms / 50 frames, alice {cs.ElapsedMilliseconds} ms, enemies {server.All("Enemy").Length}\n");
-                World.Frames(100, All);
-            }
+            World.Frames(50, All);
+            Assert.False(server.Saw("Ending the game"));                   // alice and carol play on
         }
     }
 }
