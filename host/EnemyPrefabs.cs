@@ -6,7 +6,7 @@
 // Layout of an AI enemy (root on the Default layer, which the weapons' hitMask holds and the enemies' target mask, the
 // Player_Damageable layer, does not):
 //   Enemy_X        Enemy, NavMeshAgent, Rigidbody (no gravity: the agent carries it; the knockback force pushes it), a
-//                  trigger capsule (its presence, switched off by the death state), AnimatorStateLengths, ExplosionModuleProvider
+//                  trigger capsule (its presence, switched off by the death state), ExplosionModuleProvider
 //     Model        Animator, SkinnedMeshRenderer (modelRenderer)
 //       Weapon_Mesh  SkinnedMeshRenderer (weaponRenderer)
 //     Canvas       Canvas: HealthBarBG, HealthBar (Image tagged Enemy_Health_Bar), DamagePopUp (DamagePopUpGenerator)
@@ -90,7 +90,7 @@ namespace Host
             presence.center = new Vector3(0, kind.modelY + 1f, 0);
 
             var (animator, modelRenderer, weaponRenderer) = Model(root.transform, kind);
-            Lengths(root, animator, kind);
+            Lengths(animator, kind);
             root.AddComponent<ExplosionModuleProvider>();
             var popUpGenerator = Canvas(root.transform, kind);
 
@@ -143,7 +143,7 @@ namespace Host
             box.center = new Vector3(0, type == Enemy.EnemyTypes.FLY ? kind.modelY + 0.2f : 1f, 0);
 
             var (animator, modelRenderer, weaponRenderer) = Model(root.transform, kind);
-            Lengths(root, animator, kind);
+            Lengths(animator, kind);
             root.AddComponent<ExplosionModuleProvider>();
             var popUpGenerator = Canvas(root.transform, kind);
             Set(mirror, "animator", animator);
@@ -166,13 +166,12 @@ namespace Host
             return (animator, skin, weapon);
         }
 
-        /// <summary>The animator clips' lengths, set when the instance wakes (see AnimatorStateLengths).</summary>
-        static void Lengths(GameObject root, Animator animator, Kind kind)
+        /// <summary>The animator clips' lengths, as its animator controller holds them (instances copy them).</summary>
+        static void Lengths(Animator animator, Kind kind)
         {
-            var lengths = root.AddComponent<AnimatorStateLengths>();
-            Set(lengths, "animator", animator);
-            Set(lengths, "states", new[] { Run, Attack, Death });
-            Set(lengths, "seconds", new[] { 1f, kind.attackLength, DeathLength });
+            animator.SetStateLength(Run, 1f);
+            animator.SetStateLength(Attack, kind.attackLength);
+            animator.SetStateLength(Death, DeathLength);
         }
 
         /// <summary>"Canvas" above the head: the health bar (the child tagged Enemy_Health_Bar that Enemy and Enemy_Object fill)
@@ -278,31 +277,6 @@ namespace Host
             explosionDecal.AddComponent<DecalProjector>().material = material;
             explosionDecal.AddComponent<ImpactDecalRandomizer>();
             return explosionDecal;
-        }
-
-        // A part of a prefab: an asset itself, so nothing of it joins the loop until the prefab is instantiated.
-        static GameObject Part(string name, Transform parent, bool rect = false)
-        {
-            var go = GameObject.CreateAsset(name);
-            if (rect) go.AddComponent<RectTransform>();
-            go.transform.SetParent(parent, false);
-            return go;
-        }
-    }
-
-    /// <summary>
-    /// The lengths of an enemy's animator clips, as its animator controller holds them: set on the instance's Animator when it
-    /// wakes (the Animator stand-in keeps SetStateLength values per object, and Instantiate does not carry them over).
-    /// </summary>
-    public class AnimatorStateLengths : MonoBehaviour
-    {
-        [SerializeField] Animator animator;
-        [SerializeField] string[] states;
-        [SerializeField] float[] seconds;
-
-        void Awake()
-        {
-            for (int i = 0; i < states.Length; i++) animator.SetStateLength(states[i], seconds[i]);
         }
     }
 

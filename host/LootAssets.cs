@@ -162,7 +162,7 @@ namespace Host
         // ---- Prefabs.
 
         /// <summary>An item picked up with Interact: a solid box that rests on the floor and a trigger sphere that the
-        /// interaction ray finds, a rigidbody that the drop throws, the model's attach point, the hover prompt and the
+        /// interaction ray finds, a rigidbody that the drop throws, the model's attach point, the hover prompt (hidden until hovered) and the
         /// world label (WorldItem_UI: name, rarity, silhouette, four stars).</summary>
         static GameObject PickupPrefab()
         {
@@ -175,6 +175,8 @@ namespace Host
             root.AddComponent<Rigidbody>().freezeRotation = true;
             Set(entity, "m_attachPoint", Part("Model", root.transform).transform);
             var prompt = Part("PickupPrompt", root.transform, true);
+            Text("Prompt", prompt.transform, "Pick up");
+            prompt.SetActive(false);
             Set(entity, "canvas", prompt);
 
             var label = Part("ItemUI", root.transform, true);
@@ -209,7 +211,7 @@ namespace Host
         }
 
         /// <summary>The chest: a solid box that the interaction ray hits, its model's Animator ("Open" trigger), the hover
-        /// prompt, and the spawn point the drops leave from. The spawn point faces backwards in the chest: the drop's
+        /// prompt (hidden until hovered), and the spawn point the drops leave from. The spawn point faces backwards in the chest: the drop's
         /// rotation is a yaw of its local rotation's y times its world rotation, so the two half turns give the chest's
         /// own facing (a spawn point without a turn would give a zero rotation).</summary>
         static GameObject ChestPrefab()
@@ -226,7 +228,10 @@ namespace Host
             spawn.transform.localPosition = new Vector3(0, 1f, 0.5f);
             spawn.transform.localRotation = Quaternion.Euler(0, 180f, 0);
             Set(chest, "m_itemSpawnPoint", spawn.transform);
-            Set(chest, "canvas", Part("ChestPrompt", root.transform, true));
+            var prompt = Part("ChestPrompt", root.transform, true);
+            Text("Prompt", prompt.transform, "Open");
+            prompt.SetActive(false);
+            Set(chest, "canvas", prompt);
             Set(chest, "itemToDrop", (byte)4);
             Set(chest, "itemDelay", 0.3f);
             Set(chest, "throwPower", 4f);
@@ -414,13 +419,6 @@ namespace Host
 
         // ---- Builders (parts of a prefab are assets themselves until it is instantiated).
 
-        static GameObject Part(string name, Transform parent, bool rect = false)
-        {
-            var go = GameObject.CreateAsset(name);
-            if (rect) go.AddComponent<RectTransform>();
-            go.transform.SetParent(parent, false);
-            return go;
-        }
         static TextMeshProUGUI Text(string name, Transform parent, string text = "")
         {
             var t = Part(name, parent, true).AddComponent<TextMeshProUGUI>();

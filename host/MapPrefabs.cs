@@ -59,7 +59,7 @@ namespace Host
             Set(generator, "generateContext", true);
             map.AddComponent<RoomStreamManager>();
 
-            var loop = Child("GameLoop_Manager", map.transform);
+            var loop = Part("GameLoop_Manager", map.transform);
             var gameLoop = loop.AddComponent<GameLoop_Manager>();
             Set(gameLoop, "generator", generator);
             Set(gameLoop, "roomInstanciate", instanciate);
@@ -68,7 +68,7 @@ namespace Host
 
             // The zone: a vertical cylinder (local z up, as the closing lerp keeps z) that GameLoop_Manager activates,
             // with a trigger that players leave, a renderer that InitZone turns on and the material it feeds.
-            var zoneObject = Child("Zone", loop.transform);
+            var zoneObject = Part("Zone", loop.transform);
             zoneObject.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
             var zone = zoneObject.AddComponent<Zone_Manager>();
             Set(zone, "zoneDamage", ZoneDamage);
@@ -101,14 +101,6 @@ namespace Host
             }
         }
 
-        /// <summary>A child of a prefab asset (created as an asset, so it takes no part in the loop either).</summary>
-        static GameObject Child(string name, Transform parent)
-        {
-            var go = GameObject.CreateAsset(name);
-            go.transform.SetParent(parent, false);
-            return go;
-        }
-
         /// <summary>
         /// A room: children in the order Room_Instanciate reads them: 0 the model (a floor that the players' ground
         /// ray hits), 1 the inside (platforms, props, chests), 2 the doors, 3 the enemy spawners, 4 the grass.
@@ -117,15 +109,15 @@ namespace Host
         static GameObject Room(string name, Vector2Int size, Vector3[] spawnerPositions)
         {
             var room = GameObject.CreateAsset(name);
-            var floor = Child("Model", room.transform).AddComponent<BoxCollider>();
+            var floor = Part("Model", room.transform).AddComponent<BoxCollider>();
             floor.size = new Vector3(size.x, 0.2f, size.y);
             floor.center = new Vector3(0, -0.1f, 0);
-            Child("Inside", room.transform).transform.localPosition = Vector3.up;
-            Child("Doors", room.transform);
-            var enemies = Child("EnemySpawners", room.transform);
+            Part("Inside", room.transform).transform.localPosition = Vector3.up;
+            Part("Doors", room.transform);
+            var enemies = Part("EnemySpawners", room.transform);
             for (int i = 0; i < spawnerPositions.Length; i++)
             {
-                var spawnerObject = Child("Enemy_Spawner_" + i, enemies.transform);
+                var spawnerObject = Part("Enemy_Spawner_" + i, enemies.transform);
                 spawnerObject.transform.localPosition = spawnerPositions[i];
                 var spawner = spawnerObject.AddComponent<Enemy_Spawner>();
                 // Waves start when a player comes near, a few enemies at a time.
@@ -134,7 +126,7 @@ namespace Host
                 Set(spawner, "maxSpawnRate", 3);
                 spawners.Add(spawner);
             }
-            Child("Grass", room.transform);
+            Part("Grass", room.transform);
             return room;
         }
 

@@ -216,23 +216,15 @@ namespace Host
             // Visit_Manager marks the rooms that a collider on layer 7 carrying the Minimap_Manager enters.
             body.layer = 7;
             var minimapManager = body.AddComponent<Minimap_Manager>();
-            var panel = AssetNode("Minimap", root.transform.Find("HUD"));
-            Set(minimapManager, "visitMap", AssetNode("VisitMap", panel.transform).AddComponent<RawImage>());
-            Set(minimapManager, "zoneMap", AssetNode("ZoneMap", panel.transform).AddComponent<RawImage>());
+            var panel = Part("Minimap", root.transform.Find("HUD"), true);
+            Set(minimapManager, "visitMap", Part("VisitMap", panel.transform, true).AddComponent<RawImage>());
+            Set(minimapManager, "zoneMap", Part("ZoneMap", panel.transform, true).AddComponent<RawImage>());
             Set(minimapManager, "visitedMapShader", new ComputeShader { name = "VisitedMap" });
             Set(minimapManager, "zoneShader", new ComputeShader { name = "ZoneMap" });
-            Set(minimapManager, "cursor", AssetNode("MapCursor", panel.transform).transform);
+            Set(minimapManager, "cursor", Part("MapCursor", panel.transform, true).transform);
             Watch.Add(panel.transform, "MapVisited", minimapManager, "visitedCells.Count", "Visited rooms: {0}", true);
             Watch.Add(panel.transform, "MapOpen", minimapManager, "isUpdating", "Map open: {0}", true, invert: true);
             return dungeonPlayer = root;
-        }
-
-        static GameObject AssetNode(string name, Transform parent)
-        {
-            var go = GameObject.CreateAsset(name);
-            go.AddComponent<RectTransform>();
-            go.transform.SetParent(parent, false);
-            return go;
         }
 
         static void Floor(Vector3 center, Vector3 size)
@@ -432,7 +424,7 @@ namespace Host
             Set(animation, "opacityCurve", AnimationCurve.Linear(0, 1, 1, 0));
             Set(animation, "scaleCurve", AnimationCurve.Constant(0, 1, 1));
             Set(animation, "heightCurve", AnimationCurve.Linear(0, 0, 1, 0.5f));
-            AssetNode("DamagePopupText", popup.transform).AddComponent<TextMeshProUGUI>();
+            Part("DamagePopupText", popup.transform, true).AddComponent<TextMeshProUGUI>();
             return popup;
         }
 

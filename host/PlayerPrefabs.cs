@@ -80,6 +80,9 @@ namespace Host
             rigidbody.freezeRotation = true;
             var presence = body.AddComponent<CapsuleCollider>();
             presence.isTrigger = true;
+            // Wider and taller than the hitbox by more than an enemy bullet moves in a frame: the bullet meets it first and hurts once.
+            presence.radius = 0.9f;
+            presence.height = 2.8f;
             var movement = body.AddComponent<Player_Movement>();
             var controller = local ? body.AddComponent<Player_Controller>() : null;
 
@@ -395,13 +398,6 @@ namespace Host
 
         // Parts of a prefab: each is an asset itself, so nothing of it joins the loop, the queries or the physics
         // until the prefab is instantiated.
-        static GameObject Part(string name, Transform parent, bool rect = false)
-        {
-            var go = GameObject.CreateAsset(name);
-            if (rect) go.AddComponent<RectTransform>();
-            go.transform.SetParent(parent, false);
-            return go;
-        }
         static RectTransform Rect(string name, Transform parent, Vector2 size)
         {
             var rect = (RectTransform)Part(name, parent, true).transform;

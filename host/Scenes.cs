@@ -42,6 +42,15 @@ namespace Host
             return lobby;
         }
 
+        /// <summary>A part of a prefab: an asset itself, so nothing of it joins the loop until the prefab is instantiated.</summary>
+        public static GameObject Part(string name, Transform parent, bool rect = false)
+        {
+            var go = GameObject.CreateAsset(name);
+            if (rect) go.AddComponent<RectTransform>();
+            go.transform.SetParent(parent, false);
+            return go;
+        }
+
         /// <summary>Sets a serialized field, as the scene file would.</summary>
         public static void Set(object target, string field, object value)
         {
