@@ -68,7 +68,8 @@ namespace Host
 
             // "Player": the body that moves. Its trigger capsule is what zones, doors, decals and enemy bullets meet
             // (they compare the collider's object with Player_Health's or Player_Movement's); the solid capsule on
-            // "Player_Model" is the hitbox that shots hit and that crouching shrinks.
+            // "Player_Model" is the hitbox that shots hit and that crouching shrinks (not tagged Player: an enemy bullet hurts once,
+            // through the body's capsule, and the solid hitbox only stops it).
             var body = Part("Player", root.transform);
             body.tag = "Player";
             body.layer = layer;
@@ -80,9 +81,6 @@ namespace Host
             rigidbody.freezeRotation = true;
             var presence = body.AddComponent<CapsuleCollider>();
             presence.isTrigger = true;
-            // Wider and taller than the hitbox by more than an enemy bullet moves in a frame: the bullet meets it first and hurts once.
-            presence.radius = 0.9f;
-            presence.height = 2.8f;
             var movement = body.AddComponent<Player_Movement>();
             var controller = local ? body.AddComponent<Player_Controller>() : null;
 
@@ -93,7 +91,6 @@ namespace Host
             Set(stats, "playerLevel", level);
 
             var model = Part("Player_Model", body.transform);
-            model.tag = "Player";
             model.layer = layer;
             model.AddComponent<CapsuleCollider>();
             var head = Part("Head_Target", model.transform);
