@@ -79,7 +79,8 @@ namespace Game.Tests
             Assert.Contains(server.Output, l => l.Contains("ChangeColour : new="));
 
             alice.Do("click bob/Promote");
-            World.Until(() => alice.Saw("LOBBY_CAPTAIN_CHANGED : lobby_id=0, player_id=1"), "promote", All);
+            // bob's own client must know he is captain before his Kick buttons answer.
+            World.Until(() => alice.Saw("LOBBY_CAPTAIN_CHANGED : lobby_id=0, player_id=1") && bob.Saw("LOBBY_CAPTAIN_CHANGED : lobby_id=0, player_id=1"), "promote", All);
             int mark = alice.Output.Count;
             bob.Do("click alice/Kick");
             // The kicked player is back at the lobby list (its creation panel shows again).
