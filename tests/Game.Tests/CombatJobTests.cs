@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Xunit;
 
 namespace Game.Tests
@@ -20,50 +19,24 @@ namespace Game.Tests
         {
             Environment.SetEnvironmentVariable("SERVER_ADDRESS", "127.0.0.1");
             worlds.AddRange(new[] { server, alice, bob });
-            World.Until(() => server.Saw("Server started"), "server start", server);
-            alice.Connect("alice", All);
-            bob.Connect("bob", All);
-            alice.Do("type LobbyName Arena");
-            alice.Do("type LobbyCapacity 3");
-            alice.Do("click Create");
-            World.Until(() => bob.Saw("[ui] RowLobbyName: Arena"), "lobby listed", All);
-            Join(bob);
+            World.Lobby("Arena", 3, server, new[] { alice, bob }, All);
         }
         public void Dispose() { foreach (var w in All) w.Dispose(); }
 
-        void Join(World w)
-        {
-            w.Do("click Arena/Join");
-            World.Until(() => alice.Saw("[ui] RowPlayerName: " + w.Name) && w.Saw("[ui] RowPlayerName: alice"), w.Name + " joins", All);
-        }
         /// <summary>The captain starts the match; the rooms' spawners are switched off (see Release).</summary>
-        void StartMatch()
-        {
-            alice.Do("click Start");
-            World.Until(() => server.Saw("Sending packet : [InitiateGame"), "game start", All);
-            foreach (var spawner in server.All("Enemy_Spawner")) spawner.enabled = false;
-            World.Until(() => server.Saw("Every player is ready to play !"), "ready check", All);
-        }
+        void StartMatch() => World.StartMatch(server, alice, All);
 
-        static void SetField(object target, string name, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-                if (t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo f)
-                { f.SetValue(target, f.FieldType.IsEnum ? Enum.ToObject(f.FieldType, value) : value); return; }
-        }
-        static dynamic Body(World w, string nickname) => w.All("Online.Shared.Game.Player_Movement").First(m => m.transform.parent.name == nickname);
         static dynamic Health(World w, string nickname) => w.All("Player_Health").First(h => h.transform.parent.name == nickname);
         /// <summary>The local player's weapon and its controller (the one that reads the device).</summary>
         static dynamic Controller(World w) => w.All("WeaponController_Online").First(c => (bool)World.Field(c, "shootWeapon"));
         static dynamic Weapon(World w) => w.All("Ranged_Weapon_Online").First(r => r.gameObject == Controller(w).gameObject);
-        static string Id(World w) => w.Output.First(l => l.Contains("Received packet : [Welcome : id=")).Split("id=")[1].TrimEnd(']');
         static dynamic Level(World w, string nickname) => w.All("PlayerLevel").First(l => l.transform.parent.parent.name == nickname);
         static float F(object value) => Convert.ToSingle(value);
         /// <summary>The server's point that far ahead of a client's view, at the height of its player's body.</summary>
         dynamic Ahead(World viewer, float distance, float up = 0)
         {
             var f = viewer.All("UnityEngine.Camera").First(c => c.CompareTag("MainCamera")).transform.forward;
-            var p = Body(server, viewer.Name).transform.position;
+            var p = server.Body(viewer.Name).transform.position;
             return server.Vector(p.x + f.x * distance, p.y + up, p.z + f.z * distance);
         }
         /// <summary>One of the server's room spawners, moved ahead of a player, releases one enemy of a type (0 melee, 1 ranged).</summary>
@@ -72,7 +45,7 @@ namespace Game.Tests
             var spawner = server.All("Enemy_Spawner")[0];
             spawner.transform.position = Ahead(near, distance, -1);
             foreach (var (k, v) in new (string, object)[] { ("isEnemyRandomised", false), ("enemyType", type), ("isSpawnRateRandomised", false), ("spawnRate", 1),
-                ("enemyAmount", 100), ("spawnInterval", 1000f), ("spawnTimer", 0f), ("isActivatedByPlayerPresence", false), ("isActive", true) }) SetField(spawner, k, v);
+                ("enemyAmount", 100), ("spawnInterval", 1000f), ("spawnTimer", 0f), ("isActivatedByPlayerPresence", false), ("isActive", true) }) World.SetField(spawner, k, v);
             spawner.enabled = true;
             World.Frames(2, All);
             spawner.enabled = false;
@@ -123,7 +96,7 @@ namespace Game.Tests
             Assert.InRange(Frames(() => F(weapon.CurrentAmmo) >= 30f, "ammo full") * 0.02f, 0.85f, 0.95f);
 
             // Bloom: chained shots widen the spread up to bloomMax (2.5), and it drains once firing stops.
-            SetField(weapon, "fireRate", 0.02f);
+            World.SetField(weapon, "fireRate", 0.02f);
             weapon.Debug_InfiniteAmmo = true;
             bob.Do("hold Attack");
             float bloom = 0, angle = 0;
@@ -139,7 +112,7 @@ namespace Game.Tests
         public void AShotIsResolvedByTheServerAndItsDamageShownOnEverySide()
         {
             StartMatch();
-            Body(server, "bob").transform.position = Ahead(alice, 5);
+            server.Body("bob").transform.position = Ahead(alice, 5);
             World.Frames(30, All);
             alice.Do("hold Aim");
             alice.Do("press Attack");
@@ -167,7 +140,7 @@ namespace Game.Tests
             World.Until(() => alice.Output.Any(l => l.StartsWith("[ui] Health: ") && l != "[ui] Health: 100%"), "alice's health bar", All);
             Assert.Single(alice.All("Enemy_Object"));
             Assert.Single(bob.All("Enemy_Object"));
-            SetField(enemy, "damages", 1f);                                 // alice outlives it, whatever its buff
+            World.SetField(enemy, "damages", 1f);                           // alice outlives it, whatever its buff
             enemy.transform.position = Ahead(alice, 2.5f, -1);              // where she looks (it roamed before it chased)
 
             alice.Do("press ChangeFireMode");
@@ -191,22 +164,22 @@ namespace Game.Tests
         {
             StartMatch();
             var enemy = Release(bob, 1, 6);                                 // a ranged enemy: its bullets hit bob
-            SetField(Health(server, "bob"), "playerHealth", 16f);
+            World.SetField(Health(server, "bob"), "playerHealth", 16f);
             Frames(() => F(Health(server, "bob").GetHealth()) <= 0, "bob shot down");
-            SetField(enemy, "isActive", false);
+            World.SetField(enemy, "isActive", false);
             World.Until(() => bob.Saw("[ui] Health: 0%") && bob.Saw("DiedByBot"), "bob dies", All);
             int frames = Frames(() => F(Health(server, "bob").GetHealth()) > 0 && F(Health(bob, "bob").GetHealth()) > 0, "respawn");
             Assert.InRange(frames * 0.02f, 4f, 6f);                         // the overlay, the texts, then 2 s
             World.Frames(10, All);                                          // the server's place, which the client's follows
-            Assert.True(Math.Abs(F(Body(bob, "bob").transform.position.z) - F(Body(server, "bob").transform.position.z)) < 1);
+            Assert.True(Math.Abs(F(bob.Body("bob").transform.position.z) - F(server.Body("bob").transform.position.z)) < 1);
             Assert.False(alice.Saw("[ui] AliveCount: 1"));
 
             // Once the zone starts closing, respawn is off on every side.
-            foreach (var w in All) foreach (var zone in w.All("Zone_Manager")) SetField(zone, "prepPhaseTimer", 0.1f);
+            foreach (var w in All) foreach (var zone in w.All("Zone_Manager")) World.SetField(zone, "prepPhaseTimer", 0.1f);
             World.Frames(20, All);
             Assert.All(All.SelectMany(w => w.All("Player_Health")), h => Assert.False((bool)World.Field(h, "canRespawn")));
-            SetField(Health(server, "bob"), "playerHealth", 16f);
-            SetField(enemy, "isActive", true);
+            World.SetField(Health(server, "bob"), "playerHealth", 16f);
+            World.SetField(enemy, "isActive", true);
             World.Until(() => server.Saw("Only one player is still standing."), "final death", All);
             World.Until(() => bob.Saw("[ui] ResultTitle: Defeat") && alice.Saw("[ui] ResultTitle: Victory") && alice.Saw("[ui] AliveCount: 1"), "loss, win and count", All);
         }
@@ -218,10 +191,9 @@ namespace Game.Tests
             worlds.Add(carol);
             carol.Connect("carol", All);
             carol.Do("click Refresh");
-            World.Until(() => carol.Saw("[ui] RowLobbyName: Arena"), "lobby listed", All);
-            Join(carol);
+            carol.Join("Arena", alice, All);
             StartMatch();
-            Body(server, "bob").transform.position = Ahead(alice, 5);
+            server.Body("bob").transform.position = Ahead(alice, 5);
             World.Frames(30, All);
             alice.Do("press ChangeFireMode");
             World.Frames(2, All);
@@ -244,7 +216,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "alice", "carol", "alice" }, shown);
 
             bob.Do("click LeaveGame");
-            World.Until(() => server.Saw($"Player removed from lobby : [id={Id(bob)}]"), "bob leaves", All);
+            World.Until(() => server.Saw($"Player removed from lobby : [id={bob.Id}]"), "bob leaves", All);
             World.Frames(50, All);
             Assert.False(server.Saw("Ending the game"));                   // alice and carol play on
         }

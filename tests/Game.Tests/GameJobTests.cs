@@ -15,15 +15,7 @@ namespace Game.Tests
         public GameJobTests()
         {
             Environment.SetEnvironmentVariable("SERVER_ADDRESS", "127.0.0.1");
-            World.Until(() => server.Saw("Server started"), "server start", server);
-            alice.Connect("alice", All);
-            bob.Connect("bob", All);
-            alice.Do("type LobbyName Arena");
-            alice.Do("type LobbyCapacity 2");
-            alice.Do("click Create");
-            World.Until(() => bob.Saw("[ui] RowLobbyName: Arena"), "lobby listed", All);
-            bob.Do("click Arena/Join");
-            World.Until(() => alice.Saw("[ui] RowPlayerName: bob") && bob.Saw("[ui] RowPlayerName: alice"), "bob joins", All);
+            World.Lobby("Arena", 2, server, new[] { alice, bob }, All);
         }
 
         /// <summary>The captain starts the match (the other's start button does not answer); the worlds given step on.</summary>
@@ -39,10 +31,6 @@ namespace Game.Tests
         protected virtual bool enemies => false;
         public void Dispose() { foreach (var w in All) w.Dispose(); }
 
-        static string Id(World w) => w.Output.First(l => l.Contains("Received packet : [Welcome : id=")).Split("id=")[1].TrimEnd(']');
-        static void SetField(object target, string name, object value) =>
-            target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
-        static dynamic Body(World w, string nickname) => w.All("Online.Shared.Game.Player_Movement").First(m => m.transform.parent.name == nickname);
         static string Rooms(World w) =>
             string.Join(";", ((System.Collections.IEnumerable)w.All("Dungeon_Bootstrap")[0].GetDungeonContext().roomsGo).Cast<dynamic>().Select(r => (string)(r.name + r.transform.position.ToString())));
 
@@ -64,7 +52,7 @@ namespace Game.Tests
             alice.Do("press Escape");
             World.Frames(2, All);
             alice.Do("click Leave");
-            World.Until(() => server.Saw($"Player removed from lobby : [id={Id(alice)}]") && alice.Saw("[ui] LobbyNameText: Arena", mark), "left the game", All);
+            World.Until(() => server.Saw($"Player removed from lobby : [id={alice.Id}]") && alice.Saw("[ui] LobbyNameText: Arena", mark), "left the game", All);
         }
 
         [Fact]
@@ -75,7 +63,7 @@ namespace Game.Tests
             World.Until(() => server.Saw("Sending packet : [InitiateGame"), "game start", server, alice);
             foreach (var spawner in server.All("Enemy_Spawner")) spawner.enabled = false;
             World.Frames(3100, server, alice);
-            Assert.Contains(server.Output, l => l.Contains($"Player '{Id(bob)}' was not ready on time."));
+            Assert.Contains(server.Output, l => l.Contains($"Player '{bob.Id}' was not ready on time."));
             Assert.Contains(server.Output, l => l.Contains("Every player is ready to play !"));
         }
 
@@ -83,24 +71,24 @@ namespace Game.Tests
         public void MovementZoneDamageAndGameEnd()
         {
             StartMatch(All);
-            float start = Body(server, "alice").transform.position.z;
+            float start = server.Body("alice").transform.position.z;
             alice.Do("hold Move 0 1");
             World.Frames(50, All);
             alice.Do("release Move");
             World.Frames(50, All);
-            Assert.True(Body(server, "alice").transform.position.z > start + 1, "inputs move the server's player");
-            Assert.True(Math.Abs(Body(bob, "alice").transform.position.z - Body(server, "alice").transform.position.z) < 1, "snapshots move it on the other client");
-            Assert.True(Math.Abs(Body(alice, "alice").transform.position.z - Body(server, "alice").transform.position.z) < 1, "the local prediction follows the server");
+            Assert.True(server.Body("alice").transform.position.z > start + 1, "inputs move the server's player");
+            Assert.True(Math.Abs(bob.Body("alice").transform.position.z - server.Body("alice").transform.position.z) < 1, "snapshots move it on the other client");
+            Assert.True(Math.Abs(alice.Body("alice").transform.position.z - server.Body("alice").transform.position.z) < 1, "the local prediction follows the server");
 
             // Outside the zone bob takes its damage, reported to the server and broadcast.
-            var bobBody = Body(server, "bob");
+            var bobBody = server.Body("bob");
             bobBody.transform.position = bobBody.transform.position + server.Vector(5000, 0, 0);
             World.Until(() => alice.Saw("UPDATE_HIT : attacker_id=2147483647, victim_id=16777217"), "zone damage broadcast", All);
             World.Frames(100, All);
             Assert.DoesNotContain(server.Output, l => l.Contains("UPDATE_HIT : attacker_id=2147483647, victim_id=16777216"));
 
             // The zone's death is final: the last one standing wins and the ended lobby goes away.
-            SetField(bob.All("Zone_Manager")[0], "zoneDamage", 50f);
+            World.SetField(bob.All("Zone_Manager")[0], "zoneDamage", 50f);
             World.Until(() => server.Saw("Only one player is still standing. Ending the game."), "game end", All);
             World.Until(() => alice.Saw("[ui] ResultTitle: Victory") && bob.Saw("[ui] ResultTitle: Defeat"), "win and loss panels", All);
             World.Until(() => server.Saw("marked empty"), "ended lobby removed", All);

@@ -54,17 +54,8 @@ public class LootJobTests : IDisposable
     public LootJobTests()
     {
         Environment.SetEnvironmentVariable("SERVER_ADDRESS", "127.0.0.1");
-        World.Until(() => server.Saw("Server started"), "server start", server);
-        alice.Connect("alice", All);
-        bob.Connect("bob", All);
-        foreach (var c in new[] { "type LobbyName Loot", "type LobbyCapacity 2", "click Create" }) alice.Do(c);
-        World.Until(() => bob.Saw("[ui] RowLobbyName: Loot"), "lobby listed", All);
-        bob.Do("click Loot/Join");
-        World.Until(() => alice.Saw("[ui] RowPlayerName: bob") && bob.Saw("[ui] RowPlayerName: alice"), "bob joins", All);
-        alice.Do("click Start");
-        World.Until(() => server.Saw("Sending packet : [InitiateGame"), "game start", All);
-        foreach (var spawner in server.All("Enemy_Spawner")) spawner.enabled = false;
-        World.Until(() => server.Saw("Every player is ready to play !"), "ready check", All);
+        World.Lobby("Loot", 2, server, new[] { alice, bob }, All);
+        World.StartMatch(server, alice, All);
         World.Until(() => new[] { alice, bob }.All(w => In.Hotbar(w).ID > 0 && Slots(w) == "Blaster Shotgun -"), "hotbars registered", All);
     }
     public void Dispose() { foreach (var w in All) w.Dispose(); }
@@ -72,8 +63,7 @@ public class LootJobTests : IDisposable
     static string Slots(World w) => In.Slots(In.Hotbar(w));
     /// <summary>The server's copy of a client's hotbar (same id).</summary>
     string OnServer(World client) => In.Slots(((IEnumerable)World.Field(In.Loot(server), "m_inventoryList")).Cast<dynamic>().Single(i => i.ID == In.Hotbar(client).ID));
-    dynamic Body(World w, string nickname) => w.All("Online.Shared.Game.Player_Movement").First(m => m.transform.parent.name == nickname);
-    dynamic Near(string nickname, float dz = 3) => Body(server, nickname).transform.position + server.Vector(0, 0, dz);
+    dynamic Near(string nickname, float dz = 3) => server.Body(nickname).transform.position + server.Vector(0, 0, dz);
     /// <summary>The server drops an item into the lobby; it appears on both clients.</summary>
     int Drop(string item, dynamic at)
     {
@@ -82,7 +72,7 @@ public class LootJobTests : IDisposable
         return id;
     }
     bool Gone(int id) => All.All(w => In.Entity(w, id) == null);
-    int Attacker(string nickname) => Body(server, nickname).GetComponent(In.T(server, "Player_Health")).DamageableID;
+    int Attacker(string nickname) => server.Body(nickname).GetComponent(In.T(server, "Player_Health")).DamageableID;
 
     [Fact]
     public void ChestsHaveIdsOnEveryClientAndOpenOnceDroppingItemsEverywhere()
@@ -121,7 +111,7 @@ public class LootJobTests : IDisposable
         Assert.Equal(Slots(alice), OnServer(alice));
         var blaster = In.Items(server)[0];
         Assert.Equal("Blaster", (string)blaster.Item.Data.Name);
-        Assert.True((float)(blaster.transform.position - Body(server, "alice").transform.position).magnitude < 4, $"dropped by alice: {blaster.transform.position}");
+        Assert.True((float)(blaster.transform.position - server.Body("alice").transform.position).magnitude < 4, $"dropped by alice: {blaster.transform.position}");
         In.Interact(bob, In.Entity(bob, blaster.ID));
         World.Until(() => Slots(bob) == "Blaster Shotgun Blaster" && Gone(blaster.ID), "bob takes it", All);
         Assert.Equal(Slots(bob), OnServer(bob));
@@ -173,7 +163,7 @@ public class LootJobTests : IDisposable
 
         // alice's landmine on the server at bob's feet: once armed its sensor sets it off, and bob loses 50 health.
         var types = new[] { "Object", "Vector3", "Quaternion" }.Select(t => In.T(server, "UnityEngine." + t)).ToArray();
-        dynamic mine = types[0].GetMethod("Instantiate", types).Invoke(null, new object[] { In.S(server, "Host.LootAssets", "Mine"), Body(server, "bob").transform.position, In.S(server, "UnityEngine.Quaternion", "identity") });
+        dynamic mine = types[0].GetMethod("Instantiate", types).Invoke(null, new object[] { In.S(server, "Host.LootAssets", "Mine"), server.Body("bob").transform.position, In.S(server, "UnityEngine.Quaternion", "identity") });
         In.T(server, "MineProjectile").GetField("attackerID", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(mine.GetComponent(In.T(server, "MineProjectile")), Attacker("alice"));
         World.Until(() => bob.Saw("[ui] Health: 50%"), "mine damage reaches bob", All);
         Assert.Empty(server.All("MineProjectile"));

@@ -87,6 +87,43 @@ namespace Game.Tests
             Until(() => Saw($"updated from 'UNKNOWN_PLAYER' to '{nickname}'"), nickname + " connects", others.Append(this).Distinct().ToArray());
         }
 
+        /// <summary>After the server's start, each client connects under its world's name; the first creates the lobby and the
+        /// others join it.</summary>
+        public static void Lobby(string name, int capacity, World server, World[] clients, params World[] all)
+        {
+            Until(() => server.Saw("Server started"), "server start", server);
+            foreach (var client in clients) client.Connect(client.Name, all);
+            foreach (var command in new[] { $"type LobbyName {name}", $"type LobbyCapacity {capacity}", "click Create" }) clients[0].Do(command);
+            foreach (var client in clients.Skip(1)) client.Join(name, clients[0], all);
+        }
+        /// <summary>The captain starts the match, the server's room spawners are switched off as soon as the map is
+        /// built (a job that needs an enemy releases it), and every player is ready.</summary>
+        public static void StartMatch(World server, World captain, params World[] all)
+        {
+            captain.Do("click Start");
+            Until(() => server.Saw("Sending packet : [InitiateGame"), "game start", all);
+            foreach (var spawner in server.All("Enemy_Spawner")) spawner.enabled = false;
+            Until(() => server.Saw("Every player is ready to play !"), "ready check", all);
+        }
+        /// <summary>Joins a listed lobby from its row; done once the captain and this client see each other in it.</summary>
+        public void Join(string lobby, World captain, params World[] all)
+        {
+            Until(() => Saw($"[ui] RowLobbyName: {lobby}"), "lobby listed", all);
+            Do($"click {lobby}/Join");
+            Until(() => captain.Saw("[ui] RowPlayerName: " + Name) && Saw("[ui] RowPlayerName: " + captain.Name), Name + " joins", all);
+        }
+        /// <summary>This client's id, from the server's welcome.</summary>
+        public string Id => Output.First(l => l.Contains("Received packet : [Welcome : id=")).Split("id=")[1].TrimEnd(']');
+        /// <summary>A player's moving body in this world, by nickname.</summary>
+        public dynamic Body(string nickname) => All("Online.Shared.Game.Player_Movement").First(m => m.transform.parent.name == nickname);
+        /// <summary>Sets a field of an object of this world, private ones too; an int given for an enum field is that enum's value.</summary>
+        public static void SetField(object target, string name, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+                if (t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo f)
+                { f.SetValue(target, f.FieldType.IsEnum ? Enum.ToObject(f.FieldType, value) : value); return; }
+        }
+
         /// <summary>Steps every world in real time until the condition holds; fails after the timeout.</summary>
         public static void Until(Func<bool> condition, string what, params World[] worlds)
         {
