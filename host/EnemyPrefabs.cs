@@ -183,13 +183,13 @@ namespace Host
             canvasObject.transform.localScale = Vector3.one * 0.01f;
             canvasObject.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
             ((RectTransform)canvasObject.transform).sizeDelta = new Vector2(100, 12);
-            var background = Part("HealthBarBG", canvasObject.transform, true).AddComponent<Image>();
+            var background = Image("HealthBarBG", canvasObject.transform);
             background.color = new Color(0, 0, 0, 0.6f);
             var bar = Part("HealthBar", canvasObject.transform, true);
             bar.tag = "Enemy_Health_Bar";
             var fill = bar.AddComponent<Image>();
-            fill.type = Image.Type.Filled;
-            fill.fillMethod = Image.FillMethod.Horizontal;
+            fill.type = UnityEngine.UI.Image.Type.Filled;
+            fill.fillMethod = UnityEngine.UI.Image.FillMethod.Horizontal;
             fill.fillAmount = 1f;
             var popUpObject = Part("DamagePopUp", canvasObject.transform, true);
             var generator = popUpObject.AddComponent<DamagePopUpGenerator>();
@@ -239,7 +239,7 @@ namespace Host
             Set(animation, "opacityCurve", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(0.5f, 1f), new Keyframe(0.8f, 0f)));
             Set(animation, "scaleCurve", new AnimationCurve(new Keyframe(0f, 0.5f), new Keyframe(0.15f, 1.2f), new Keyframe(0.8f, 1f)));
             Set(animation, "heightCurve", AnimationCurve.Linear(0f, 0f, 0.8f, 0.6f));
-            var text = Part("DamageText", popUp.transform, true).AddComponent<TextMeshProUGUI>();
+            var text = Text("DamageText", popUp.transform);
             Set(text, "m_fontSize", 24f);
             return popUp;
         }

@@ -188,9 +188,9 @@ namespace Host
             var silhouetteImage = silhouette.AddComponent<Image>();
             silhouette.AddComponent<AdaptiveSilhouette>();
             Set(ui, "silhouette", silhouetteImage);
-            Set(ui, "raretyImage", Part("RarityBackground", label.transform, true).AddComponent<Image>());
+            Set(ui, "raretyImage", Image("RarityBackground", label.transform));
             var stars = Part("Stars", label.transform, true);
-            for (int i = 0; i < 4; i++) Part("Star" + i, stars.transform, true).AddComponent<Image>();
+            for (int i = 0; i < 4; i++) Image("Star" + i, stars.transform);
             Set(ui, "starsParent", stars);
             return root;
         }
@@ -330,13 +330,13 @@ namespace Host
         static void ConsumableHud(Transform hud)
         {
             var explosives = Part("ExplosiveHUD", hud, true);
-            var icons = new[] { Icon("GrenadeIcon", explosives.transform), Icon("LandmineIcon", explosives.transform) };
+            var icons = new[] { Image("GrenadeIcon", explosives.transform), Image("LandmineIcon", explosives.transform) };
             Set(explosives.AddComponent<ExplosiveHud_Manager>(), "explosiveSprites", icons);
             Set(explosives.AddComponent<ExplosiveQuantity_HUD>(), "quantityText", Text("ExplosiveCount", explosives.transform));
             Caption(explosives.transform, "ExplosiveSelected", icons.Select(i => i.gameObject).ToArray());
 
             var heals = Part("HealHUD", hud, true);
-            var entries = Rarities.Select(r => new HealHUD_Manager.HealSpriteEntry { image = Icon("Heal" + r, heals.transform), rarity = r }).ToArray();
+            var entries = Rarities.Select(r => new HealHUD_Manager.HealSpriteEntry { image = Image("Heal" + r, heals.transform), rarity = r }).ToArray();
             var manager = heals.AddComponent<HealHUD_Manager>();
             Set(manager, "healSprites", entries);
             Set(manager, "quantityText", Text("HealCount", heals.transform));
@@ -391,9 +391,9 @@ namespace Host
             Set(ui, "itemRarity", Text("StatItemRarity", card.transform));
             Set(ui, "statItemDescription", Text("StatItemDescription", card.transform));
             ui.itemAmountText = Text("StatItemAmount", card.transform);
-            Set(ui, "statItemIcon", Icon("StatItemIcon", card.transform));
-            Set(ui, "statItemPanelIcon", Icon("StatItemPanelIcon", card.transform));
-            Set(ui, "rarityPanel", Icon("StatItemRarityPanel", card.transform));
+            Set(ui, "statItemIcon", Image("StatItemIcon", card.transform));
+            Set(ui, "statItemPanelIcon", Image("StatItemPanelIcon", card.transform));
+            Set(ui, "rarityPanel", Image("StatItemRarityPanel", card.transform));
             return card;
         }
 
@@ -419,13 +419,6 @@ namespace Host
 
         // ---- Builders (parts of a prefab are assets themselves until it is instantiated).
 
-        static TextMeshProUGUI Text(string name, Transform parent, string text = "")
-        {
-            var t = Part(name, parent, true).AddComponent<TextMeshProUGUI>();
-            Set(t, "m_text", text);
-            return t;
-        }
-        static Image Icon(string name, Transform parent) => Part(name, parent, true).AddComponent<Image>();
         static GameObject Mesh(string name, Transform parent, string material)
         {
             var go = Part(name, parent);

@@ -286,7 +286,7 @@ namespace Host
             var tutoUI = UI.Node("TutoUI");
             var tuto = tutoUI.AddComponent<Tuto_Manager>();
             var bar = UI.Image("TutoProgressBar", tutoUI.transform);
-            bar.type = Image.Type.Filled;
+            bar.type = UnityEngine.UI.Image.Type.Filled;
             Set(tuto, "tutoProgressBar", bar);
             Set(tuto, "tutoProgressText", UI.Text("TutoProgress", tutoUI.transform));
             var tick = UI.Node("TaskComplete", tutoUI.transform);
@@ -398,7 +398,7 @@ namespace Host
             head.AddComponent<Hitbox>();
             var ui = UI.Node(name + "UI", root.transform);
             var health = UI.Image(name + "Health", ui.transform);
-            health.type = Image.Type.Filled;
+            health.type = UnityEngine.UI.Image.Type.Filled;
             var popups = UI.Node(name + "Popups", ui.transform).AddComponent<DamagePopUpGenerator>();
             Set(popups, "textPrefab", Popup());
             Set(target, "imageHealth", health);
@@ -424,7 +424,7 @@ namespace Host
             Set(animation, "opacityCurve", AnimationCurve.Linear(0, 1, 1, 0));
             Set(animation, "scaleCurve", AnimationCurve.Constant(0, 1, 1));
             Set(animation, "heightCurve", AnimationCurve.Linear(0, 0, 1, 0.5f));
-            Part("DamagePopupText", popup.transform, true).AddComponent<TextMeshProUGUI>();
+            Text("DamagePopupText", popup.transform);
             return popup;
         }
 

@@ -401,19 +401,6 @@ namespace Host
             rect.sizeDelta = size;
             return rect;
         }
-        /// <summary>The text is set as the prefab file holds it (no change is shown while building).</summary>
-        static TextMeshProUGUI Text(string name, Transform parent, string text = "")
-        {
-            var t = Part(name, parent, true).AddComponent<TextMeshProUGUI>();
-            Set(t, "m_text", text);
-            return t;
-        }
-        static Image Image(string name, Transform parent, Color? color = null)
-        {
-            var image = Part(name, parent, true).AddComponent<Image>();
-            if (color.HasValue) image.color = color.Value;
-            return image;
-        }
         static Sprite Sprite(string name) => new Sprite { name = name, texture = Texture2D.whiteTexture, rect = new Rect(0, 0, 4, 4) };
         static void Call(Transform parent, string name, MonoBehaviour target, string method, int? argument = null)
         {

@@ -4,6 +4,8 @@ using Online.Server;
 using Online.Shared.Game;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using TMPro;
 
 namespace Host
 {
@@ -49,6 +51,21 @@ namespace Host
             if (rect) go.AddComponent<RectTransform>();
             go.transform.SetParent(parent, false);
             return go;
+        }
+
+        /// <summary>A text part of a prefab, set as the prefab file holds it (no change is shown while building).</summary>
+        public static TextMeshProUGUI Text(string name, Transform parent, string text = "")
+        {
+            var t = Part(name, parent, true).AddComponent<TextMeshProUGUI>();
+            Set(t, "m_text", text);
+            return t;
+        }
+        /// <summary>An image part of a prefab.</summary>
+        public static Image Image(string name, Transform parent, Color? color = null)
+        {
+            var image = Part(name, parent, true).AddComponent<Image>();
+            if (color.HasValue) image.color = color.Value;
+            return image;
         }
 
         /// <summary>Sets a serialized field, as the scene file would.</summary>
