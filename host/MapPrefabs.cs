@@ -16,7 +16,7 @@ namespace Host
         public const float ZoneDamage = 5f;
         /// <summary>Room_Instanciate: world size of one map cell (Room_Settings: a spawn room is 15 x 15).</summary>
         public const float CellUnitSize = 15f;
-        public const string SmallRoom = "Room_Small", MediumRoom = "Room_Medium", LargeRoom = "Room_Large";
+        public const string SmallRoom = "Room_Small", MediumRoom = "Room_Medium", PvpRoom = "Room_Medium_PvP", LargeRoom = "Room_Large";
 
         static GameObject mapGenerator;
         static readonly List<Enemy_Spawner> spawners = new();
@@ -31,14 +31,16 @@ namespace Host
             var wall = Wall();
             var door = GameObject.CreateAsset("Door");
             var small = Room(SmallRoom, new Vector2Int(15, 15), new Vector3[0]);
-            var medium = Room(MediumRoom, new Vector2Int(30, 30), new[] { new Vector3(-7.5f, 0, 7.5f), new Vector3(7.5f, 0, -7.5f) });
+            var mediumSpawners = new[] { new Vector3(-7.5f, 0, 7.5f), new Vector3(7.5f, 0, -7.5f) };
+            var medium = Room(MediumRoom, new Vector2Int(30, 30), mediumSpawners);
+            var pvp = Pvp(Room(PvpRoom, new Vector2Int(30, 30), mediumSpawners));
             var large = Room(LargeRoom, new Vector2Int(30, 60), new[] { new Vector3(-7.5f, 0, -15f), new Vector3(7.5f, 0, 0), new Vector3(-7.5f, 0, 15f) });
 
             var map = GameObject.CreateAsset("Map_Generator");
             var generator = map.AddComponent<Map_Generator>();
             var instanciate = map.AddComponent<Room_Instanciate>();
             Set(instanciate, "SmallRoomPrefab", small);
-            Set(instanciate, "MediumRoomPrefabs", new List<GameObject> { medium });
+            Set(instanciate, "MediumRoomPrefabs", new List<GameObject> { medium, pvp });
             Set(instanciate, "LargeRoomPrefabs", new List<GameObject> { large });
             Set(instanciate, "cellUnitSize", CellUnitSize);
 
@@ -49,7 +51,7 @@ namespace Host
             Set(creation, "platformsPrefabsTab", new GameObject[0]);
             Set(creation, "propsPrefabsTab", new GameObject[0]);
             Set(creation, "stuffPrefabTab", new GameObject[0]);
-            Set(creation, "roomDatas", new[] { SmallData(), MediumData(), LargeData() });
+            Set(creation, "roomDatas", new[] { SmallData(), MediumData(MediumRoom), MediumData(PvpRoom), LargeData() });
 
             var bootstrap = map.AddComponent<Dungeon_Bootstrap>();
             bootstrap.dungeonContext = ScriptableObject.CreateInstance<Dungeon_Context>();
@@ -59,19 +61,28 @@ namespace Host
             Set(generator, "generateContext", true);
             map.AddComponent<RoomStreamManager>();
 
-            var loop = Part("GameLoop_Manager", map.transform);
-            var gameLoop = loop.AddComponent<GameLoop_Manager>();
+            var gameLoop = GameLoop(map.transform, ZoneDamage);
             Set(gameLoop, "generator", generator);
             Set(gameLoop, "roomInstanciate", instanciate);
             Set(gameLoop, "prepTimer", PrepTime);
             Set(gameLoop, "zoneClosingTimer", ZoneClosingTime);
+            // GameLoop_Manager activates it.
+            gameLoop.transform.Find("Zone").gameObject.SetActive(false);
 
-            // The zone: a vertical cylinder (local z up, as the closing lerp keeps z) that GameLoop_Manager activates,
-            // with a trigger that players leave, a renderer that InitZone turns on and the material it feeds.
+            SetEnemyPrefabs(enemyCac, enemyDist, enemyFly);
+            return mapGenerator = map;
+        }
+
+        /// <summary>GameLoop_Manager and its "Zone": a vertical cylinder (local z up, as the closing lerp keeps z) with a trigger
+        /// that players leave, a renderer that InitZone turns on and the material it feeds.</summary>
+        public static GameLoop_Manager GameLoop(Transform parent, float damage)
+        {
+            var loop = Part("GameLoop_Manager", parent);
+            var gameLoop = loop.AddComponent<GameLoop_Manager>();
             var zoneObject = Part("Zone", loop.transform);
             zoneObject.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
             var zone = zoneObject.AddComponent<Zone_Manager>();
-            Set(zone, "zoneDamage", ZoneDamage);
+            Set(zone, "zoneDamage", damage);
             Set(zone, "zonePaintMat", new Material((Shader)null) { name = "ZonePaint" });
             zoneObject.AddComponent<MeshRenderer>().enabled = false;
             var trigger = zoneObject.AddComponent<CapsuleCollider>();
@@ -79,10 +90,7 @@ namespace Host
             trigger.direction = 2;
             trigger.radius = 0.5f;
             trigger.height = 1f;
-            zoneObject.SetActive(false);
-
-            SetEnemyPrefabs(enemyCac, enemyDist, enemyFly);
-            return mapGenerator = map;
+            return gameLoop;
         }
 
         /// <summary>
@@ -127,6 +135,34 @@ namespace Host
                 spawners.Add(spawner);
             }
             Part("Grass", room.transform);
+            return room;
+        }
+
+        /// <summary>
+        /// A medium room that locks into a fight (its sixth child, "PvP"): a trigger over the floor with PvP_Room_Enabler, which
+        /// counts the players' hitboxes (the damageable layer), its post-process volume ("Post_Process", off), door sets of
+        /// hinged doors under "Doors" and the fences' animators under "Fences".
+        /// </summary>
+        static GameObject Pvp(GameObject room)
+        {
+            var zone = Part("PvP", room.transform);
+            var area = zone.AddComponent<BoxCollider>();
+            area.isTrigger = true;
+            area.size = new Vector3(30f, 4f, 30f);
+            area.center = new Vector3(0, 2f, 0);
+            var enabler = zone.AddComponent<PvP_Room_Enabler>();
+            Set(enabler, "layer", (LayerMask)LayerMask.GetMask(PlayerPrefabs.DamageableLayer));
+            Part("Post_Process", zone.transform).SetActive(false);
+            var doors = Part("Doors", zone.transform);
+            for (int set = 0; set < 2; set++)
+            {
+                var doorSet = Part("DoorSet" + set, doors.transform);
+                for (int i = 0; i < 2; i++) Part("Door" + i, doorSet.transform).AddComponent<HingeJoint>();
+            }
+            var fences = Part("Fences", zone.transform);
+            for (int i = 0; i < 2; i++) Part("Fence" + i, fences.transform).AddComponent<Animator>();
+            Set(enabler, "doors", doors.transform);
+            Set(enabler, "fences", fences.transform);
             return room;
         }
 
@@ -191,9 +227,9 @@ namespace Host
         }
 
         /// <summary>Hallway and loot rooms, 2 x 2 cells: two doors a side, one per cell (cell centres at 7 and 22).</summary>
-        static Room_Data MediumData()
+        static Room_Data MediumData(string name)
         {
-            var data = Data(MediumRoom, new Vector2Int(30, 30));
+            var data = Data(name, new Vector2Int(30, 30));
             data.doorPositions = new List<DoorData>
             {
                 Door(7, 0, GridDirection.South, GridDirection.South_West), Door(22, 0, GridDirection.South, GridDirection.South_East),

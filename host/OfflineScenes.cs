@@ -6,7 +6,9 @@ using System.Linq;
 using System.Reflection;
 using Online.Client;
 using TMPro;
+using Unity.AI.Navigation;
 using UnityEngine;
+using UnityEngine.AI;
 using UnityEngine.Audio;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;
@@ -277,11 +279,14 @@ namespace Host
         // ─── Tutorial ────────────────────────────────────────────────────────
 
         /// <summary>A row of trigger zones along +z: each shows its message (Tuto_Txt: the keys of its actions) while the
-        /// player is inside; doing the required action there ticks the task, then adds its progress. The last zone
-        /// counts down and loads the shooting range.</summary>
+        /// player is inside; doing the required action there ticks the task, then adds its progress. Then the zone (its
+        /// trigger starts the closing zone around (7.5, 100); a death there respawns the player at z 190.5), the practice
+        /// dummy, the fight room, and the last zone, which counts down and loads the shooting range.</summary>
         static void BuildTutorial()
         {
-            var (canvas, _) = Gameplay(new Vector3(0, -0.1f, 60), new Vector3(20, 0.2f, 140));
+            var (canvas, player) = Gameplay(new Vector3(0, -0.1f, 160), new Vector3(20, 0.2f, 340));
+            Floor(new Vector3(7.5f, -0.1f, 100), new Vector3(40, 0.2f, 40));   // the zone's circle
+            var health = player.GetComponentInChildren<Player_Health>();
 
             var tutoUI = UI.Node("TutoUI");
             var tuto = tutoUI.AddComponent<Tuto_Manager>();
@@ -301,9 +306,22 @@ namespace Host
             Message("InfoZone", 70, 0, "Stay here to read the rules", canvas);
             Set(Zone("ProgressPoint", 85).AddComponent<Tuto_Trigger_Progress>(), "progress", 20);
 
-            var zone = new GameObject("Zone").AddComponent<Zone_Manager>();
-            Set(zone, "zonePaintMat", new Material((Shader)null) { name = "ZonePaint" });
-            var rangeTrigger = Zone("RangeZone", 100).AddComponent<Keybind_Range_Trigger>();
+            // The zone: GameLoop_Manager only names it for the HUD's timer (no generator, no game loop); its damage is local.
+            var loop = MapPrefabs.GameLoop(null, TutorialZoneDamage);
+            Set(loop, "startGameLoop", false);
+            Set(loop, "initZone", false);
+            var zone = Object.Instantiate(loop.gameObject).transform.Find("Zone").GetComponent<Zone_Manager>();
+            zone.transform.parent.name = "GameLoop_Manager";
+            zone.transform.position = new Vector3(7.5f, 0.5f, 100);
+            Set(zone, "playerHealth", health);
+            var zoneTrigger = Zone("ZoneTrigger", 100).AddComponent<Zone_Trigger>();
+            Set(zoneTrigger, "zoneManager", zone);
+            Set(zoneTrigger, "player", health);
+
+            Dummy(health.gameObject, new Vector3(7.5f, 1, 205));
+            Fight(canvas, 235);
+
+            var rangeTrigger = Zone("RangeZone", 320).AddComponent<Keybind_Range_Trigger>();
             var panel = UI.Node("RangePanel", canvas);
             var transition = UI.Node("RangeTransition", canvas);
             var overlay = UI.Image("RangeTransitionImage", transition.transform);
@@ -316,6 +334,62 @@ namespace Host
             Set(rangeTrigger, "zm", zone);
             panel.SetActive(false);
             transition.SetActive(false);
+        }
+
+        /// <summary>Zone_Manager: damage a player outside the tutorial's zone takes each second.</summary>
+        public const float TutorialZoneDamage = 20f;
+
+        /// <summary>The fight room: on entering, Enemy_Counter shows how many of the spawner's enemies are still to come; the
+        /// spawner, 45 m further, releases them one at a time once the player is within its reach (50 m).</summary>
+        static void Fight(Transform canvas, float z)
+        {
+            var spawner = new GameObject("TutoEnemySpawner").AddComponent<Enemy_Spawner>();
+            spawner.transform.position = new Vector3(0, 0, z + 45);
+            Set(spawner, "EnemyCacPrefab", EnemyPrefabs.Cac());
+            Set(spawner, "EnemyDistPrefab", EnemyPrefabs.Dist());
+            Set(spawner, "EnemyFlyPrefab", EnemyPrefabs.Fly());
+            Set(spawner, "isActivatedByPlayerPresence", true);
+            Set(spawner, "isSpawnAmountRandomised", false);
+            Set(spawner, "enemyAmount", 4);
+            Set(spawner, "isSpawnRateRandomised", false);
+            Set(spawner, "spawnInterval", 2f);
+            var counter = Zone("FightRoom", z).AddComponent<Enemy_Counter>();
+            var panel = UI.Node("EnemyCounterPanel", canvas);
+            panel.SetActive(false);
+            Set(counter, "panel", panel);
+            Set(counter, "txt", UI.Text("EnemyCount", panel.transform));
+            Set(counter, "enemies", spawner);
+        }
+
+        /// <summary>The practice dummy, facing the way the player comes: it roams and chases the player it sees
+        /// (Tag_Player_Behaviour, NavMeshAgent, Animator "IsMoving"), takes the shots on its capsule through Player_Health
+        /// (isDummy) and, at 0 health, ragdolls (RagdollHandler on its model, whose hips hold the ragdoll's body).</summary>
+        static void Dummy(GameObject player, Vector3 position)
+        {
+            var dummy = new GameObject("Dummy");
+            dummy.transform.SetPositionAndRotation(position, Quaternion.Euler(0, 180, 0));
+            var animator = dummy.AddComponent<Animator>();
+            var agent = dummy.AddComponent<NavMeshAgent>();
+            agent.speed = 2f;
+            var surface = dummy.AddComponent<NavMeshSurface>();
+            dummy.AddComponent<CapsuleCollider>();
+            var health = dummy.AddComponent<Player_Health>();
+            health.isDummy = true;
+            Set(health, "stats", dummy.AddComponent<PlayerStats>());
+            var tag = dummy.AddComponent<Tag_Player_Behaviour>();
+            Set(tag, "player", player);
+            Set(tag, "roamingRange", 3f);   // its pen: the stand-in's NavMesh has no edges
+            var model = Child("DummyModel", dummy.transform);
+            var ragdoll = model.AddComponent<RagdollHandler>();
+            var hips = Child("Hips", model.transform);
+            hips.AddComponent<BoxCollider>().size = new Vector3(0.6f, 0.6f, 0.4f);
+            Set(ragdoll, "playerAnimator", animator);
+            Set(ragdoll, "mainRb", hips.AddComponent<Rigidbody>());
+            Set(health, "rh", ragdoll);
+            Set(health, "navMeshSurface", surface);
+            Set(health, "navMeshAgent", agent);
+            Watch.Add(dummy.transform, "DummyHealth", health, "playerHealth", "Dummy health {0}");
+            Watch.Add(dummy.transform, "DummyRagdoll", animator, "enabled", "Dummy ragdoll: {0}", invert: true);
         }
 
         /// <summary>A trigger box across the floor at z.</summary>

@@ -15,8 +15,9 @@ namespace Host
 {
     public static class PlayerPrefabs
     {
-        /// <summary>Layer of the player colliders: Enemy looks for targets on it (LayerMask.GetMask("Player_Damageable")).</summary>
-        const string DamageableLayer = "Player_Damageable";
+        /// <summary>Layer of the player's hitbox: Enemy looks for targets on it (LayerMask.GetMask("Player_Damageable")), and a
+        /// PvP room counts the players by it (one collider a player).</summary>
+        internal const string DamageableLayer = "Player_Damageable";
         const string WeaponID = "Blaster";
 
         static GameObject player, client, trail, decal, speedLine, playerIcon;
@@ -69,10 +70,9 @@ namespace Host
             // "Player": the body that moves. Its trigger capsule is what zones, doors, decals and enemy bullets meet
             // (they compare the collider's object with Player_Health's or Player_Movement's); the solid capsule on
             // "Player_Model" is the hitbox that shots hit and that crouching shrinks (not tagged Player: an enemy bullet hurts once,
-            // through the body's capsule, and the solid hitbox only stops it).
+            // through the body's capsule, and the solid hitbox only stops it), alone on the damageable layer.
             var body = Part("Player", root.transform);
             body.tag = "Player";
-            body.layer = layer;
             // PlayerObject first: its Start loads the stats that Player_Health.Start and Player_Movement read.
             var playerObject = body.AddComponent<PlayerObject>();
             var stats = body.AddComponent<PlayerStats>();

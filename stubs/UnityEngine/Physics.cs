@@ -25,7 +25,8 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
-        public Transform transform => collider?.transform;
+        /// <summary>As in Unity: the transform of the rigidbody that the collider belongs to, else the collider's.</summary>
+        public Transform transform => rigidbody != null ? rigidbody.transform : collider?.transform;
         public Rigidbody rigidbody => collider?.attachedRigidbody;
     }
 

@@ -185,6 +185,49 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TwoPlayersInAPvPRoomLockItAndTheLastOneInsideUnlocksIt()
+        {
+            StartMatch();
+            var room = server.All("PvP_Room_Enabler").First().transform.parent;   // a PvP room of the map (one medium room in two)
+            string name = room.name;
+            float x = room.position.x, y = room.position.y, z = room.position.z;
+            void Move(string nickname, float dx, float dy = 1)
+            {
+                foreach (var w in new[] { server, worlds.First(c => c.Name == nickname) })
+                    w.Body(nickname).transform.position = w.Vector(x + dx, y + dy, z);
+            }
+            // The room's fences ("PvP"), door springs and post-process, in a world.
+            (string, string, bool) State(World w)
+            {
+                var e = w.All("PvP_Room_Enabler").First(p => p.transform.parent.name == name);
+                var fences = w.All("UnityEngine.Animator").Where(a => a.transform.parent == e.transform.Find("Fences")).Select(a => (bool)a.GetBool("PvP"));
+                var springs = w.All("UnityEngine.HingeJoint").Where(j => j.transform.parent.parent == e.transform.Find("Doors")).Select(j => (float)j.spring.spring);
+                return (string.Join(",", fences), string.Join(",", springs), (bool)World.Field(e, "postProcess").activeSelf);
+            }
+            bool Respawns(World w, string nickname) => (bool)World.Field(Health(w, nickname), "canRespawn");
+
+            // Above the room first, out of any room that a player stood in: a lone player leaving a PvP room ends its music.
+            Move("alice", -3, 50);
+            Move("bob", 3, 50);
+            World.Frames(20, All);
+            Move("alice", -3);
+            World.Frames(20, All);
+            Assert.Equal(("False,False", "0,0,0,0", false), State(server));   // one player: no fight
+            Move("bob", 3);
+            World.Until(() => alice.Saw("[ui] NowPlaying: Battle") && bob.Saw("[ui] NowPlaying: Battle"), "PvP music", All);
+            foreach (var w in All)
+            {
+                Assert.Equal(("True,True", "200,200,200,200", true), State(w));
+                Assert.False(Respawns(w, "alice") || Respawns(w, "bob"));
+            }
+            int mark = alice.Output.Count;
+            Move("bob", 40);   // out of the room
+            World.Until(() => alice.Saw("[ui] NowPlaying: InGame3", mark), "PvP over", All);
+            Assert.Equal(("False,False", "10,10,10,10", false), State(alice));
+            Assert.True(Respawns(alice, "alice"));   // the one left inside
+        }
+
+        [Fact]
         public void APlayerKillIsFinalAndTheDeadSpectateThenLeave()
         {
             var carol = new World("client", "carol");

@@ -186,11 +186,93 @@ public class OfflineJobTests : IDisposable
         Assert.Null(Find("InfoZonePanel"));
         WalkTo("TutoProgress: 100%");
         Assert.Equal(1f, S("Tuto_Manager:instance.tutoProgressBar.fillAmount"));
+        Place("Player", 0, 1, 310);   // past the zone, the dummy and the fight room
         WalkTo("RangeCountdown: Go to the shooting range in : 3");
         Steps(2f);
         Assert.True(Saw("RangeCountdown: Go to the shooting range in : 1"));
         Steps(2f);
         Assert.Equal("ShootingRange", Scene());
+    }
+
+    [Fact]
+    public void TutorialZoneStartsOnEntryHurtsOutsideAndMovesTheRespawnPoint()
+    {
+        Start("zone", "Tutorial");
+        var zone = Component("Zone", "Zone_Manager");
+        Assert.Same(zone, Get(Component("RangeZone", "Keybind_Range_Trigger"), "zm"));   // the range resets this zone
+        Place("Player", 0, 1, 100);   // into the zone's trigger
+        Steps(0.2f);
+        Assert.True(Saw("ZoneTimer: 00:14") && (bool)Get(Component("Zone", "MeshRenderer"), "enabled"));
+        Assert.Equal(("7.5", "100"), ($"{Get(zone, "transform.position.x")}", $"{Get(zone, "transform.position.z")}"));
+        Assert.InRange((float)Call(zone, "GetRadius"), 35f, 36f);   // 18 wide, closing
+        for (int i = 0; i < 400 && !Saw("DiedByBot"); i++) w.Step(0.05f);
+        Assert.True(Saw("Health: 80%") && Saw("ZoneTimer: 00:05"));   // hurt outside once the zone has closed past the player
+        int death = w.Output.Count;
+        for (int i = 0; i < 200 && !Saw("Health: 100%", death); i++) w.Step(0.05f);
+        var body = Get(Find("Player"), "transform.position");
+        Assert.Equal((7.5f, 190.5f), ((float)Get(body, "x"), (float)Get(body, "z")));   // respawned at the new point
+        Steps(0.1f);
+        Assert.Null(Find("ZoneTrigger"));   // left: the setup ran once
+        Assert.False((bool)Get(zone, "zoneInit"));   // reset by the respawn
+    }
+
+    [Fact]
+    public void TutorialFightCountsTheEnemiesToComeAndTheyFightThePlayer()
+    {
+        Start("fight", "Tutorial");
+        Place("Player", 0, 1, 235);   // in the fight room, within the spawner's reach
+        Steps(0.1f);
+        Assert.True(Saw("EnemyCount: Enemies : 4"));
+        var panel = Find("EnemyCounterPanel");
+        for (int i = 0; i < 200 && !Saw("EnemyCount: Enemies : 0"); i++) w.Step(0.05f);
+        Assert.True((bool)Get(panel, "activeSelf"));
+        Steps(1.1f);
+        Assert.False((bool)Get(panel, "activeSelf"));
+        Assert.Null(Find("FightRoom"));   // gone 1 s after the last one came
+        var enemies = w.All("Enemy");
+        Assert.Equal(4, enemies.Length);
+        var first = enemies[0];
+        for (int i = 0; i < 20 && (float)World.Field(first, "life") == (float)World.Field(first, "maxLife"); i++)
+        {
+            first.transform.position = w.Vector(0, 0, 240);   // ahead of the player
+            Go("press Attack");
+            Steps(0.3f);
+        }
+        Assert.True((float)World.Field(first, "life") < (float)World.Field(first, "maxLife"));
+        for (int i = 0; i < 200 && !w.Output.Any(l => l.StartsWith("[ui] Health: ") && l != "[ui] Health: 100%"); i++) w.Step(0.05f);
+        Assert.True((float)Call(Component("Player", "Player_Health"), "GetHealth") < 100f);   // they fight back
+    }
+
+    [Fact]
+    public void TutorialDummyRoamsChasesThePlayerItSeesRagdollsWhenShotAndGoes()
+    {
+        Start("dummy", "Tutorial");
+        var dummy = Find("Dummy");
+        Steps(0.5f);
+        Assert.True((bool)Call(Component("Dummy", "Animator"), "GetBool", "IsMoving"));   // roams
+        Place("Dummy", 0, 1, 210, 180);   // facing the way the player comes
+        Place("Player", 0, 1, 201);   // 9 m ahead of it
+        Steps(0.5f);
+        Assert.InRange((float)Get(dummy, "transform.position.z"), 208f, 209.5f);   // chases it
+        Go("press ChangeFireMode");
+        Go("press ChangeFireMode");   // burst, then automatic
+        Do("hold Attack");
+        for (int i = 0; i < 60 && !Saw("DummyRagdoll: Dummy ragdoll: True"); i++) w.Step(0.05f);
+        Do("release Attack");
+        Assert.True(Saw("DummyHealth: Dummy health 0") && Saw("DummyRagdoll: Dummy ragdoll: True"));
+        Assert.False((bool)Get(Component("Hips", "Rigidbody"), "isKinematic"));   // the ragdoll falls
+        Steps(1.9f);
+        Assert.NotNull(Find("Dummy"));
+        Steps(0.2f);
+        Assert.Null(Find("Dummy"));   // removed 2 s after
+    }
+
+    /// <summary>Moves an object, and turns it to a heading if one is given.</summary>
+    void Place(string name, float x, float y, float z, float? yaw = null)
+    {
+        var t = Get(Find(name), "transform");
+        t.GetType().GetProperty("position").SetValue(t, (object)w.Vector(x, y, z));
+        if (yaw.HasValue) t.GetType().GetProperty("rotation").SetValue(t, Call(T("Quaternion"), "Euler", 0f, yaw.Value, 0f));
     }
 
     [Fact]
