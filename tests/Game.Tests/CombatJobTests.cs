@@ -259,7 +259,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "alice", "carol", "alice" }, shown);
 
             bob.Do("click LeaveGame");
-            World.Until(() => server.Saw($"Player removed from lobby : [id={bob.Id}]"), "bob leaves", All);
+            Frames(() => server.Saw($"Player removed from lobby : [id={bob.Id}]"), "bob leaves", 100);
             World.Frames(50, All);
             Assert.False(server.Saw("Ending the game"));                   // alice and carol play on
         }
