@@ -521,6 +521,8 @@ namespace Host
             Set(generator, "randomSeed", true);
             Set(generator, "spawnPlayer", true);
             map.GetComponent<Dungeon_Bootstrap>().playerPrefab = OfflinePlayer(true);
+            // No server to charge the zone's damage to: the zone hurts the player itself (the prefab that the generator spawns).
+            Set(map.GetComponentInChildren<Zone_Manager>(true), "playerHealth", OfflinePlayer(true).transform.Find("Player").GetComponent<Player_Health>());
             // Room streaming follows the lobby's player: online only.
             map.GetComponent<RoomStreamManager>().enabled = false;
             var rooms = map.GetComponent<Room_Instanciate>();

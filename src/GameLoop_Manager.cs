@@ -46,6 +46,8 @@ public class GameLoop_Manager : MonoBehaviour
         {
             // SetupGameLoop can be reached both from the generator callback and from onGameStart.
             generator.gameLoopDelegate = SetupGameLoop;
+            // The player that the generator spawns offline.
+            generator.setupPlayers = SetupPlayers;
 
             // A partir du moment ou la game est lancÈ est que les joueurs sont tous co
             if (NetworkClient.GetInstance())

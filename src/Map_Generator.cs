@@ -131,8 +131,9 @@ public class Map_Generator : MonoBehaviour
         if (spawnPlayer)
         {
             // Uses the first spawn transform, so at least one spawn must exist when spawnPlayer is
-            // set. The player of the previous generation is replaced.
-            Destroy(spawnedPlayer);
+            // set. The player of the previous generation is replaced, at once: setupPlayers below
+            // counts the players.
+            DestroyImmediate(spawnedPlayer);
             spawnedPlayer = Instantiate(Dungeon_Bootstrap.GetInstance().playerPrefab, context.currentMap.spawnsTransforms[0].position + new Vector3(0, 1.22f, 0), Quaternion.identity);
             setupPlayers?.Invoke();
         }

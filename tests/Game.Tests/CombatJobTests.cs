@@ -141,6 +141,7 @@ namespace Game.Tests
             Assert.Single(alice.All("Enemy_Object"));
             Assert.Single(bob.All("Enemy_Object"));
             World.SetField(enemy, "damages", 1f);                           // alice outlives it, whatever its buff
+            World.SetField(enemy, "expPointsAmount", 200f);                 // one level-up, whatever its buff
             enemy.transform.position = Ahead(alice, 2.5f, -1);              // where she looks (it roamed before it chased)
 
             alice.Do("press ChangeFireMode");
@@ -157,6 +158,11 @@ namespace Game.Tests
             World.Until(() => F(World.Field(Level(alice, "alice"), "currentXP")) > 0, "XP on the killer's side", All);
             Assert.True(F(World.Field(Level(server, "alice"), "currentXP")) > 0);
             Assert.Equal(0f, F(World.Field(Level(bob, "bob"), "currentXP")));
+            // Her level-up's stats (+5 HEALTH) read the same on the server, on her client and on bob's.
+            float HealthStat(World w) { dynamic s = w.All("PlayerStats").First(p => p.transform.parent.name == "alice"); return F(s.GetValue((dynamic)Enum.ToObject(((object)s).GetType().Assembly.GetType("StatType"), 0))); }
+            World.Until(() => HealthStat(bob) == 105f, "her stats on bob's side", All);
+            World.Frames(20, All);
+            Assert.Equal(new[] { 105f, 105f, 105f }, new[] { server, alice, bob }.Select(HealthStat));
         }
 
         [Fact]

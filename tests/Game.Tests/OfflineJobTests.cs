@@ -323,15 +323,32 @@ public class OfflineJobTests : IDisposable
             Assert.Equal("Map open: " + open, Shown("MapOpen"));
         }
         var map = S("Dungeon_Bootstrap:Instance.dungeonContext.currentMap");
+        int mark = w.Output.Count;
         Do("press Generate Map");
         Steps(0.3f);
         Assert.NotSame(map, S("Dungeon_Bootstrap:Instance.dungeonContext.currentMap"));
         Assert.False((bool)Call(T("Object"), "op_Implicit", body));   // its player replaces the old one
         Assert.Equal("Visited rooms: 1", Shown("MapVisited"));
-        int mark = w.Output.Count;
+        Assert.Equal(1f, S("Time:timeScale"));   // one player: no game end
         Do("press ViewMap");
         Steps(0.1f);
         Assert.False(w.Saw("Exception", mark));
+    }
+
+    [Fact]
+    public void DungeonZoneDeathRespawnsBeforeTheZoneWarningAndIsFinalAfterIt()
+    {
+        Start("dungeonzone", "Dungeon");
+        var health = Component("Player", "Player_Health");
+        var spawn = Get(health, "transform.position");
+        void Leave() { Place("Player", 500, 1, 500); int mark = w.Output.Count; for (int i = 0; i < 600 && !w.Saw("DiedByBot", mark) && !Saw("ResultTitle", mark); i++) w.Step(0.05f); }
+        Leave();   // off the map: out of the zone, 5 a second
+        Assert.True(w.Saw("DiedByBot") && !Saw("ZoneWarning"));
+        for (int i = 0; i < 200 && (float)Call(health, "GetHealth") <= 0; i++) w.Step(0.05f);
+        Assert.Equal((Get(spawn, "x"), Get(spawn, "z")), (Get(health, "transform.position.x"), Get(health, "transform.position.z")));   // back at the spawn
+        for (int i = 0; i < 200 && !Saw("ZoneWarning: The zone is closing!"); i++) w.Step(0.05f);
+        Leave();
+        Assert.True(Saw("ResultTitle: Defeat") && (bool)Call(health, "IsReallyDead"));
     }
 
     [Fact]

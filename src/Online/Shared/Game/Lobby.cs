@@ -184,7 +184,7 @@ namespace Online.Shared.Game
         }
         /// <summary>
         /// Sends to every player in the lobby except the one whose ID equals _skipID. The default
-        /// of -1 sends to all of them.
+        /// of -1 sends to all of them. A client's copy of a lobby has no connections: it sends nothing.
         /// </summary>
         public void SendPacket(NetDataWriter _writer, LiteNetLib.DeliveryMethod _method, int _skipID = -1)
         {
@@ -192,7 +192,7 @@ namespace Online.Shared.Game
             {
                 if (l_Player.GetID() != _skipID)
                 {
-                    l_Player.GetPeer().Send(_writer, _method);
+                    l_Player.GetPeer()?.Send(_writer, _method);
                 }
             }
         }

@@ -55,6 +55,7 @@ namespace Online.Shared.Game
 
                 movement.SetStats(stats);
                 health.SetStats(stats);
+                stats.onStatModified += SendUpdateStat;
 
                 // Unity's object-to-bool check. The level may be absent, and then no XP updates
                 // are ever sent.
@@ -160,8 +161,9 @@ namespace Online.Shared.Game
                 _dataPacket.Put(_modifier.value);
                 _dataPacket.Put((int)_modifier.type);
 
-                // Passes -1 as the last argument, where BroadcastShot passes the shooter's ID.
-                currentLobby.GetData().SendPacket(_dataPacket, LiteNetLib.DeliveryMethod.ReliableUnordered, -1);
+                // Skips the player's own client, as BroadcastShot skips the shooter's: its level-ups are
+                // counted there when its XP arrives.
+                currentLobby.GetData().SendPacket(_dataPacket, LiteNetLib.DeliveryMethod.ReliableUnordered, playerData.GetID());
                 UtilsLogs.WritePacketSending(UtilsLogs.IMPORTANCE_LEVEL.HIGH, logsTag, ServerPacketType.SEND_SERVER_CLIENT_UPDATE_STAT, _dataPacket);
             }
         }
