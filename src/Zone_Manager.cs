@@ -77,6 +77,9 @@ public class Zone_Manager : MonoBehaviour
 
         // activate script
         zoneInit = true;
+
+        // Without a preparation the zone closes at once, and Update never ends a prep phase: warn now.
+        if (prepPhaseTimer <= 0) indicationDelegate?.Invoke();
     }
 
     public void ResetZone()

@@ -202,7 +202,7 @@ public class OfflineJobTests : IDisposable
         Assert.Same(zone, Get(Component("RangeZone", "Keybind_Range_Trigger"), "zm"));   // the range resets this zone
         Place("Player", 0, 1, 100);   // into the zone's trigger
         Steps(0.2f);
-        Assert.True(Saw("ZoneTimer: 00:14") && (bool)Get(Component("Zone", "MeshRenderer"), "enabled"));
+        Assert.True(Saw("ZoneTimer: 00:14") && Saw("ZoneWarning: The zone is closing!") && (bool)Get(Component("Zone", "MeshRenderer"), "enabled"));
         Assert.Equal(("7.5", "100"), ($"{Get(zone, "transform.position.x")}", $"{Get(zone, "transform.position.z")}"));
         Assert.InRange((float)Call(zone, "GetRadius"), 35f, 36f);   // 18 wide, closing
         for (int i = 0; i < 400 && !Saw("DiedByBot"); i++) w.Step(0.05f);
