@@ -33,6 +33,8 @@ public class OfflineJobTests : IDisposable
         w.Step();
     }
     void Steps(float seconds) { for (float t = 0; t < seconds; t += 0.05f) w.Step(0.05f); }
+    /// <summary>Steps until the condition holds, at most that many seconds.</summary>
+    void StepsUntil(Func<bool> done, float seconds) { for (float t = 0; t < seconds && !done(); t += 0.05f) w.Step(0.05f); }
     void Do(params string[] commands) { foreach (var c in commands) w.Do(c); }
     void Go(params string[] commands) { Do(commands); w.Step(); }
 
@@ -65,7 +67,7 @@ public class OfflineJobTests : IDisposable
     void WalkTo(string text)
     {
         w.Do("hold Move 0 1");
-        for (int i = 0; i < 400 && !Saw(text); i++) w.Step(0.05f);
+        StepsUntil(() => Saw(text), 20f);
         w.Do("release Move");
         Steps(0.3f);
         Assert.True(Saw(text), text);
@@ -205,10 +207,10 @@ public class OfflineJobTests : IDisposable
         Assert.True(Saw("ZoneTimer: 00:14") && Saw("ZoneWarning: The zone is closing!") && (bool)Get(Component("Zone", "MeshRenderer"), "enabled"));
         Assert.Equal(("7.5", "100"), ($"{Get(zone, "transform.position.x")}", $"{Get(zone, "transform.position.z")}"));
         Assert.InRange((float)Call(zone, "GetRadius"), 35f, 36f);   // 18 wide, closing
-        for (int i = 0; i < 400 && !Saw("DiedByBot"); i++) w.Step(0.05f);
+        StepsUntil(() => Saw("DiedByBot"), 20f);
         Assert.True(Saw("Health: 80%") && Saw("ZoneTimer: 00:05"));   // hurt outside once the zone has closed past the player
         int death = w.Output.Count;
-        for (int i = 0; i < 200 && !Saw("Health: 100%", death); i++) w.Step(0.05f);
+        StepsUntil(() => Saw("Health: 100%", death), 10f);
         var body = Get(Find("Player"), "transform.position");
         Assert.Equal((7.5f, 190.5f), ((float)Get(body, "x"), (float)Get(body, "z")));   // respawned at the new point
         Steps(0.1f);
@@ -224,7 +226,7 @@ public class OfflineJobTests : IDisposable
         Steps(0.1f);
         Assert.True(Saw("EnemyCount: Enemies : 4"));
         var panel = Find("EnemyCounterPanel");
-        for (int i = 0; i < 200 && !Saw("EnemyCount: Enemies : 0"); i++) w.Step(0.05f);
+        StepsUntil(() => Saw("EnemyCount: Enemies : 0"), 10f);
         Assert.True((bool)Get(panel, "activeSelf"));
         Steps(1.1f);
         Assert.False((bool)Get(panel, "activeSelf"));
@@ -239,7 +241,7 @@ public class OfflineJobTests : IDisposable
             Steps(0.3f);
         }
         Assert.True((float)World.Field(first, "life") < (float)World.Field(first, "maxLife"));
-        for (int i = 0; i < 200 && !w.Output.Any(l => l.StartsWith("[ui] Health: ") && l != "[ui] Health: 100%"); i++) w.Step(0.05f);
+        StepsUntil(() => w.Output.Any(l => l.StartsWith("[ui] Health: ") && l != "[ui] Health: 100%"), 10f);
         Assert.True((float)Call(Component("Player", "Player_Health"), "GetHealth") < 100f);   // they fight back
     }
 
@@ -257,7 +259,7 @@ public class OfflineJobTests : IDisposable
         Go("press ChangeFireMode");
         Go("press ChangeFireMode");   // burst, then automatic
         Do("hold Attack");
-        for (int i = 0; i < 60 && !Saw("DummyRagdoll: Dummy ragdoll: True"); i++) w.Step(0.05f);
+        StepsUntil(() => Saw("DummyRagdoll: Dummy ragdoll: True"), 3f);
         Do("release Attack");
         Assert.True(Saw("DummyHealth: Dummy health 0") && Saw("DummyRagdoll: Dummy ragdoll: True"));
         Assert.False((bool)Get(Component("Hips", "Rigidbody"), "isKinematic"));   // the ragdoll falls
@@ -341,12 +343,12 @@ public class OfflineJobTests : IDisposable
         Start("dungeonzone", "Dungeon");
         var health = Component("Player", "Player_Health");
         var spawn = Get(health, "transform.position");
-        void Leave() { Place("Player", 500, 1, 500); int mark = w.Output.Count; for (int i = 0; i < 600 && !w.Saw("DiedByBot", mark) && !Saw("ResultTitle", mark); i++) w.Step(0.05f); }
+        void Leave() { Place("Player", 500, 1, 500); int mark = w.Output.Count; StepsUntil(() => w.Saw("DiedByBot", mark) || Saw("ResultTitle", mark), 30f); }
         Leave();   // off the map: out of the zone, 5 a second
         Assert.True(w.Saw("DiedByBot") && !Saw("ZoneWarning"));
-        for (int i = 0; i < 200 && (float)Call(health, "GetHealth") <= 0; i++) w.Step(0.05f);
+        StepsUntil(() => (float)Call(health, "GetHealth") > 0, 10f);
         Assert.Equal((Get(spawn, "x"), Get(spawn, "z")), (Get(health, "transform.position.x"), Get(health, "transform.position.z")));   // back at the spawn
-        for (int i = 0; i < 200 && !Saw("ZoneWarning: The zone is closing!"); i++) w.Step(0.05f);
+        StepsUntil(() => Saw("ZoneWarning: The zone is closing!"), 10f);
         Leave();
         Assert.True(Saw("ResultTitle: Defeat") && (bool)Call(health, "IsReallyDead"));
     }
