@@ -77,11 +77,14 @@ public class Minimap_Manager : MonoBehaviour
         GenerateZoneMap();
     }
 
-    // A destroyed minimap (the player of an earlier generation) stops answering ViewMap.
+    // A destroyed minimap (the player of an earlier generation) stops answering ViewMap and frees
+    // its render textures.
     private void OnDestroy()
     {
         openMap.performed -= OnOpenMap;
         openMap.canceled -= OnCloseMap;
+        visitedMapRT.Release();
+        zoneRT.Release();
     }
 
     /// <summary>

@@ -27,8 +27,8 @@ public class Pause_Manager : MonoBehaviour
     private void Awake()
     {
 
-        // A second instance is destroyed, but its OnDestroy still resets the static isPaused, the
-        // cursor and player inputs before the Instance check.
+        // A second instance is destroyed; its OnDestroy leaves the static isPaused, the cursor and
+        // player inputs to the first one.
         if (Instance != null && Instance != this)
         {
 
@@ -54,7 +54,8 @@ public class Pause_Manager : MonoBehaviour
 
     private void Update()
     {
-        if (pauseMenuAction.WasPressedThisFrame())
+        // Online, the menu opens only in a game; offline (no connection) it always does.
+        if (pauseMenuAction.WasPressedThisFrame() && (isEnabled || Online.Client.NetworkClient.GetInstance()?.GetState() is null or Online.Client.NetworkClient.ClientState.DISCONNECTED))
         {
             TogglePauseMenu();
         }
@@ -63,6 +64,8 @@ public class Pause_Manager : MonoBehaviour
 
     void OnDestroy()
     {
+        if (Instance != this) return;
+
         // Leaves the cursor free and inputs on, so destroying the menu while paused does not leave
         // the player stuck.
         menuVisual.SetActive(false);
@@ -75,7 +78,8 @@ public class Pause_Manager : MonoBehaviour
 
         if (Instance == this)
         {
-            Online.Client.NetworkClient.GetInstance().onStateChange -= EnableOnStateChange;
+            if (Online.Client.NetworkClient.GetInstance())
+                Online.Client.NetworkClient.GetInstance().onStateChange -= EnableOnStateChange;
             Instance = null;
         }
     }

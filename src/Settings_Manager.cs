@@ -60,7 +60,8 @@ public class Settings_Manager : MonoBehaviour
     public void SetMasterVolume(float value)
     {
         masterVolume = Mathf.Clamp01(value);
-        mainMixer.SetFloat("MasterVolume", ToDb(masterVolume));
+        // While muted the master channel stays silent; the new level applies when mute is lifted.
+        mainMixer.SetFloat("MasterVolume", mute ? -80f : ToDb(masterVolume));
         // The mixer parameter and the PlayerPrefs key share this name. Renaming it breaks the
         // exposed mixer parameter or drops the saved value.
         PlayerPrefs.SetFloat("MasterVolume", masterVolume);

@@ -17,9 +17,10 @@ namespace UnityEngine
         public bool enableRandomWrite { get; set; }
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { }
-        public bool Create() => true;
-        public void Release() { }
-        public bool IsCreated() => true;
+        bool created;
+        public bool Create() => created = true;
+        public void Release() => created = false;
+        public bool IsCreated() => created;
     }
     public class Sprite : Object
     {

@@ -32,6 +32,9 @@ namespace Game.Tests
             Connect(alice, "alice");
             Assert.True(alice.Saw("Received packet : [Welcome : id=0]"));
             World.Until(() => alice.Saw("[ui] Ping: "), "ping shown", All);
+            alice.Do("press Escape");   // connected, out of a game: no pause menu
+            World.Frames(2, All);
+            Assert.False(alice.Saw("[ui] PauseTitle"));
             alice.Do("click Disconnect");
             World.Until(() => server.Saw("Client disconnected"), "disconnect", All);
             // The saved nickname is introduced again on the next run's connection.

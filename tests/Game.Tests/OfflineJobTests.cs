@@ -103,6 +103,8 @@ public class OfflineJobTests : IDisposable
         Assert.Equal(-6.02f, Master(), 2);
         Do("click Mute");
         Assert.Equal(-80f, Master());
+        SetValue("MasterVolume", "UI.Slider", 0.6f);   // muted: stays silent
+        Assert.Equal(-80f, Master());
         SetValue("DisplayMode", "TMPro.TMP_Dropdown", 2);
         Do("click VSync", "type FrameRate 500");
         Assert.Equal(("Windowed", "1", "240"), Video());
@@ -111,7 +113,7 @@ public class OfflineJobTests : IDisposable
         Do("type Sensitivity 0,25");
 
         Restart();
-        foreach (var shown in new[] { "MasterVolumeValue: 0.50", "FrameRateText: 30", "SensitivityText: 0.25", "DisplayModeLabel: Windowed" })
+        foreach (var shown in new[] { "MasterVolumeValue: 0.60", "FrameRateText: 30", "SensitivityText: 0.25", "DisplayModeLabel: Windowed" })
             Assert.True(Saw(shown), shown);
         Assert.Equal(-80f, Master());   // muted
         Assert.Equal(("Windowed", "1", "30"), Video());
@@ -325,11 +327,13 @@ public class OfflineJobTests : IDisposable
             Assert.Equal("Map open: " + open, Shown("MapOpen"));
         }
         var map = S("Dungeon_Bootstrap:Instance.dungeonContext.currentMap");
+        var textures = new[] { "visitedMapRT", "zoneRT" }.Select(f => Get(Component("Player", "Minimap_Manager"), f)).ToArray();
         int mark = w.Output.Count;
         Do("press Generate Map");
         Steps(0.3f);
         Assert.NotSame(map, S("Dungeon_Bootstrap:Instance.dungeonContext.currentMap"));
         Assert.False((bool)Call(T("Object"), "op_Implicit", body));   // its player replaces the old one
+        Assert.All(textures, t => Assert.False((bool)Call(t, "IsCreated")));   // the old minimap's are released
         Assert.Equal("Visited rooms: 1", Shown("MapVisited"));
         Assert.Equal(1f, S("Time:timeScale"));   // one player: no game end
         Do("press ViewMap");
