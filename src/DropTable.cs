@@ -12,7 +12,6 @@ public class DropTable : DatabaseObject
     /// </summary>
     [SerializeField]
     private float totalWeight;
-    [SerializeField]
     public float TotalWeight => totalWeight;
     [SerializeField]
     private List<ItemWeight> m_dropPool;
