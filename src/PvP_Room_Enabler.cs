@@ -69,10 +69,11 @@ public class PvP_Room_Enabler : MonoBehaviour
     {
         for (int i = 0; i < players.Count; i++)
         {
-            Player_Health _player = players[i]?.parent.GetComponent<Player_Health>();
-            if (_player == null)
+            // A destroyed transform compares equal to null, which ?. does not see: its members must not be read.
+            Player_Health _player = players[i] != null ? players[i].parent.GetComponent<Player_Health>() : null;
+            if (_player == null && players[i] != null)
             {
-                _player = players[i]?.GetComponent<Player_Health>();
+                _player = players[i].GetComponent<Player_Health>();
             }
             // An entry leaves the list when it is destroyed, deactivated or dead.
             if (players[i] == null || !players[i].gameObject.activeSelf || _player.IsDead())
@@ -115,10 +116,10 @@ public class PvP_Room_Enabler : MonoBehaviour
 
         foreach (Transform player in players)
         {
-            Player_Health _player = player?.parent.GetComponent<Player_Health>();
-            if (_player == null)
+            Player_Health _player = player != null ? player.parent.GetComponent<Player_Health>() : null;
+            if (_player == null && player != null)
             {
-                _player = player?.GetComponent<Player_Health>();
+                _player = player.GetComponent<Player_Health>();
             }
             if (_player != null)
             {
@@ -153,6 +154,19 @@ public class PvP_Room_Enabler : MonoBehaviour
     {
         if ((1 << other.gameObject.layer) == layer)
         {
+            // One who walks out of a fight (two or more inside) gets its respawn back, as EndPvP gives it to those still inside.
+            if (players.Count > 1 && players.Contains(other.transform))
+            {
+                Player_Health _player = other.transform.parent.GetComponent<Player_Health>();
+                if (_player == null)
+                {
+                    _player = other.GetComponent<Player_Health>();
+                }
+                if (_player != null)
+                {
+                    _player.EnableRespawn();
+                }
+            }
             players.Remove(other.transform);
 
             if (players.Count <= 1)

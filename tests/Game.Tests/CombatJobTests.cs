@@ -230,7 +230,7 @@ namespace Game.Tests
             Move("bob", 40);   // out of the room
             World.Until(() => alice.Saw("[ui] NowPlaying: InGame3", mark), "PvP over", All);
             Assert.Equal(("False,False", "10,10,10,10", false), State(alice));
-            Assert.True(Respawns(alice, "alice"));   // the one left inside
+            Assert.True(Respawns(alice, "alice") && Respawns(alice, "bob"));   // the one left inside, and the one who walked out
         }
 
         [Fact]
