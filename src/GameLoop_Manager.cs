@@ -119,6 +119,8 @@ public class GameLoop_Manager : MonoBehaviour
     public void SetupPlayers()
     {
         players = FindObjectsByType<Player_Health>(FindObjectsSortMode.None).ToList();
+        // The zone holds the list that SetupGameLoop gave it: give it the new one.
+        zone.players = players;
 
         // SetupZone
         foreach (Player_Health player in players)

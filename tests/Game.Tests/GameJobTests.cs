@@ -71,6 +71,7 @@ namespace Game.Tests
         public void MovementZoneDamageAndGameEnd()
         {
             StartMatch(All);
+            Assert.Equal(2, ((System.Collections.ICollection)World.Field(server.All("Zone_Manager")[0], "players")).Count);   // the zone knows the players
             float start = server.Body("alice").transform.position.z;
             alice.Do("hold Move 0 1");
             World.Frames(50, All);
