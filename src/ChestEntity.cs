@@ -94,7 +94,7 @@ public class ChestEntity : LootObjectMono, IInteractable
         if (dropTable != null)
         {
             LootManager.Log($"Chest ({ID}): Requesting item drop...", false, LootDebugType.EntityEvent);
-            Quaternion rot = new Quaternion { y = m_itemSpawnPoint.localRotation.y } * m_itemSpawnPoint.rotation;
+            Quaternion rot = Quaternion.Euler(0, m_itemSpawnPoint.localEulerAngles.y, 0) * m_itemSpawnPoint.rotation;
             LootManager.Instance.SpawnRandomItemFromLootTable(AssignedLobby, dropTable, m_itemSpawnPoint.position, rot, vel);
         }
         else

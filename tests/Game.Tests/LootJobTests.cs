@@ -82,9 +82,11 @@ public class LootJobTests : IDisposable
         World.Until(() => In.Ids(alice, "ChestEntity") == chests && In.Ids(bob, "ChestEntity") == chests, "chests known to the clients", All);
 
         var chest = alice.All("ChestEntity")[0];
+        ((dynamic)World.Field(In.Entity(server, chest.ID), "m_itemSpawnPoint")).localRotation = In.S(server, "UnityEngine.Quaternion", "identity");
         In.Interact(alice, chest);
         World.Until(() => All.All(w => In.Items(w).Length == 4), "four drops everywhere", All);
         foreach (var w in All) Assert.True((bool)World.Field(In.Entity(w, chest.ID), "hasBeenOpen") && In.Ids(w, "ItemEntity") == In.Ids(server, "ItemEntity"), w.Name);
+        Assert.All(In.Items(server), i => { var r = i.transform.rotation; Assert.Equal(1f, (float)(r.x * r.x + r.y * r.y + r.z * r.z + r.w * r.w), 3); });   // a true rotation
 
         In.Interact(alice, chest);   // open once: nothing more drops
         World.Frames(100, All);
