@@ -50,6 +50,8 @@ public class Room_Instanciate : MonoBehaviour
 
     public void ClearRooms()
     {
+        // The spawners go with their rooms.
+        allSpawners.Clear();
         if (spawnParent == null) return;
         // Walk backwards because DestroyImmediate removes the child at once and shifts the indices
         // after it.

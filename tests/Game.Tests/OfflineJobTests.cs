@@ -330,6 +330,7 @@ public class OfflineJobTests : IDisposable
         Steps(0.3f);
         Assert.NotSame(map, S("Dungeon_Bootstrap:Instance.dungeonContext.currentMap"));
         Assert.False((bool)Call(T("Object"), "op_Implicit", body));   // its player replaces the old one
+        Assert.All(((IEnumerable)Call(Component("Map_Generator", "Map_Generator"), "GetAllSpawners")).Cast<object>(), s => Assert.True((bool)Call(T("Object"), "op_Implicit", s)));   // the new rooms' spawners only
         Assert.Equal("Visited rooms: 1", Shown("MapVisited"));
         Assert.Equal(1f, S("Time:timeScale"));   // one player: no game end
         Do("press ViewMap");
