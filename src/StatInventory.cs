@@ -11,6 +11,8 @@ public class StatInventory : MonoBehaviour
     public List<StatItem_SO> statItems = new List<StatItem_SO>();
     public List<GameObject> statItemsList = new List<GameObject>();
     public List<RarityFactorStatItem> raritiesFactors = new List<RarityFactorStatItem>();
+    // The scaled copies given to playerStats, by entry (id plus rarity), so that a removal takes back those of every pickup.
+    private Dictionary<string, List<StatModifier>> appliedModifiers = new Dictionary<string, List<StatModifier>>();
 
 
     /// <summary>
@@ -49,7 +51,8 @@ public class StatInventory : MonoBehaviour
     }
 
     /// <summary>
-    /// Removes one list entry, but destroys the whole UI entry whatever its amount.
+    /// Removes one list entry, but destroys the whole UI entry and takes back the modifiers of every
+    /// pickup, whatever its amount.
     /// </summary>
     public void RemoveStatItem(StatItem_SO _statItem)
     {
@@ -65,23 +68,30 @@ public class StatInventory : MonoBehaviour
             }
 
             // remove modifier
-            foreach (var _modifier in _statItem.modifiers)
+            if (appliedModifiers.TryGetValue(_statItem.id + _statItem.rarity.ToString(), out List<StatModifier> _applied))
             {
-                // Stat removes by reference, so only instances that were actually added are
-                // matched.
-                playerStats.RemoveModifier(_modifier);
+                foreach (var _modifier in _applied)
+                {
+                    // Stat removes by reference, so only instances that were actually added are
+                    // matched.
+                    playerStats.RemoveModifier(_modifier);
+                }
+                appliedModifiers.Remove(_statItem.id + _statItem.rarity.ToString());
             }
         }
     }
 
     private void ApplyItemModifier(StatItem_SO _statItem)
     {
+        string _key = _statItem.id + _statItem.rarity.ToString();
+        if (!appliedModifiers.ContainsKey(_key)) appliedModifiers[_key] = new List<StatModifier>();
         // add modifier
         foreach (var _modifier in _statItem.modifiers)
         {
             StatModifier clonedMod = new StatModifier(_modifier);
             clonedMod.value = clonedMod.value * GetRarityFactor(_statItem.rarity);
             playerStats.AddModifier(clonedMod);
+            appliedModifiers[_key].Add(clonedMod);
         }
     }
 

@@ -213,6 +213,14 @@ public class LootJobTests : IDisposable
         Assert.Equal($"[ui] XPAmount: {((float)level.GetXP()):F0}/{reached * 100}", alice.Output.Last(l => l.StartsWith("[ui] XPAmount: ")));
         World.Until(() => alice.Output.Any(l => l.StartsWith("[ui] XPBarFill: ") && l != "[ui] XPBarFill: 0%"), "the level bar fills", All);
         Assert.Equal(115f + 5 * (reached - 1), (float)In.Stat(alice, "HEALTH"), 3);
+
+        // A second one, then the item taken away: the bonuses of both go with it.
+        int second = Drop("Vitality", Near("alice"));
+        In.Interact(alice, In.Entity(alice, second));
+        World.Until(() => Gone(second), "second one kept", All);
+        var inventory = alice.All("StatInventory")[0];
+        inventory.RemoveStatItem(inventory.statItems[0]);
+        Assert.Equal((100f + 5 * ((int)level.currentLevel - 1), 1f), ((float)In.Stat(alice, "HEALTH"), (float)In.Stat(alice, "DAMAGE")));
     }
 }
 
