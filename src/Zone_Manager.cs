@@ -61,6 +61,9 @@ public class Zone_Manager : MonoBehaviour
         // resize
         transform.localScale = Vector3.one * startRadius * 2;
 
+        // tp to pos center, before the shader reads the place
+        transform.position = startPos;
+
         // send shader datas
         if (playerHealth)
         {
@@ -71,9 +74,6 @@ public class Zone_Manager : MonoBehaviour
             zonePaintMat.SetVector("_Vector3", transform.localPosition);
         }
         zonePaintMat.SetFloat("_Distance", transform.localScale.x);
-
-        // tp to pos center
-        transform.position = startPos;
 
         // activate script
         zoneInit = true;

@@ -314,6 +314,9 @@ public class OfflineJobTests : IDisposable
         var rooms = ((IEnumerable)S("Dungeon_Bootstrap:Instance.dungeonContext.roomsGo")).Cast<object>().ToList();
         Assert.Equal(11, rooms.Count);   // ten rooms and the spawn
         Assert.Equal("Visited rooms: 1", Shown("MapVisited"));
+        var zone = Component("Zone", "Zone_Manager");
+        dynamic painted = ((IDictionary)Get(zone, "zonePaintMat.values"))["_Vector3"];
+        Assert.Equal((Get(zone, "transform.position.x"), Get(zone, "transform.position.z")), ((object)(float)painted.x, (object)(float)painted.z));   // the shader's zone centre
         var body = Get(Find("Player"), "transform");
         body.GetType().GetProperty("position").SetValue(body, Get(rooms.First(r => !$"{r}".StartsWith("SPAWN")), "transform.position"));   // in another room
         Steps(0.2f);
