@@ -36,6 +36,7 @@ public class Tag_Player_Behaviour : MonoBehaviour
             // The destination is reset every frame while the player is seen, so the chase follows
             // a moving player.
             agent.SetDestination(player.transform.position);
+            animator.SetBool("IsMoving", true);
         }
         else
         {

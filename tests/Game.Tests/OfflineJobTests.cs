@@ -250,12 +250,15 @@ public class OfflineJobTests : IDisposable
     {
         Start("dummy", "Tutorial");
         var dummy = Find("Dummy");
+        bool Moving() => (bool)Call(Component("Dummy", "Animator"), "GetBool", "IsMoving");
         Steps(0.5f);
-        Assert.True((bool)Call(Component("Dummy", "Animator"), "GetBool", "IsMoving"));   // roams
+        Assert.True(Moving());   // roams
+        StepsUntil(() => !Moving(), 6f);   // to its point, where it stops
         Place("Dummy", 0, 1, 210, 180);   // facing the way the player comes
         Place("Player", 0, 1, 201);   // 9 m ahead of it
         Steps(0.5f);
         Assert.InRange((float)Get(dummy, "transform.position.z"), 208f, 209.5f);   // chases it
+        Assert.True(Moving());
         Go("press ChangeFireMode");
         Go("press ChangeFireMode");   // burst, then automatic
         Do("hold Attack");
