@@ -17,8 +17,11 @@ public class Teleport_Object : MonoBehaviour
 
     public void TeleportToTransform(Transform transform, bool sameRotationAsTarget = false, bool useTransformParameterAsObjectToTeleport = true)
     {
-        objectToTeleport.position = targetTransform.position;
-        objectToTeleport.rotation = sameRotationAsTarget ? targetTransform.rotation : objectToTeleport.rotation;
+        // The argument is the object to move to the serialized target, or else the target of the serialized object.
+        if (useTransformParameterAsObjectToTeleport)
+            TeleportToTransform(transform, targetTransform, sameRotationAsTarget);
+        else
+            TeleportToTransform(objectToTeleport, transform, sameRotationAsTarget);
     }
 
     /// <summary>
