@@ -93,6 +93,13 @@ public class GrassRenderer : MonoBehaviour
         argsBuffer?.Release();
     }
 
+    // Enabled again after OnDisable released the buffers: build them anew (Start builds the first ones).
+    void OnEnable()
+    {
+        if (grassMesh != null)
+            CreateBuffers();
+    }
+
     private Mesh CreateGrassQuad()
     {
         var mesh = new Mesh();

@@ -112,9 +112,10 @@ namespace UnityEngine
         public void SetData(Array data) { }
         public void GetData(Array data) { }
         public void SetCounterValue(uint v) { }
-        public void Release() { }
+        bool released;
+        public void Release() { released = true; }
         public void Dispose() { }
-        public bool IsValid() => true;
+        public bool IsValid() => !released;
     }
     public struct RenderParams
     {

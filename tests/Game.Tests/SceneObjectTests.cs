@@ -26,5 +26,19 @@ namespace Game.Tests
             teleport.TeleportToTransform(given, true, false);
             Assert.Equal((new Vector3(7, 8, 9), given.rotation), (own.position, own.rotation));
         }
+
+        [Fact]
+        public void GrassDisabledAndEnabledAgainDrawsFromLiveBuffers()
+        {
+            Engine.Reset();
+            var grass = new GameObject("Grass").AddComponent<GrassRenderer>();
+            (grass.sizeX, grass.sizeZ, grass.density, grass.grassMaterial) = (2, 2, 1, new Material((Shader)null));
+            Engine.Step(0.02f);
+            grass.gameObject.SetActive(false);
+            grass.gameObject.SetActive(true);
+            Engine.Step(0.02f);
+            foreach (var buffer in new[] { "instanceBuffer", "argsBuffer" })
+                Assert.True(((GraphicsBuffer)World.Field(grass, buffer)).IsValid(), buffer);
+        }
     }
 }
