@@ -29,7 +29,7 @@ public class Door_Dash : MonoBehaviour
         {
             transform.Find("Anchor_Right").TryGetComponent<HingeJoint>(out joints[1]);
         }
-        ChangeSpring(100);
+        ChangeSpring(100, false);
     }
 
     void Update()
@@ -54,7 +54,7 @@ public class Door_Dash : MonoBehaviour
         }
     }
 
-    void ChangeSpring(float power)
+    void ChangeSpring(float power, bool dashSound = true)
     {
         JointSpring spring = new JointSpring();
         spring.spring = power;
@@ -64,7 +64,8 @@ public class Door_Dash : MonoBehaviour
             joints[0].spring = spring;
             joints[1].spring = spring;
         }
-        AudioManager.instance?.PlaySound("DoorDash", gameObject);
+        if (dashSound)
+            AudioManager.instance?.PlaySound("DoorDash", gameObject);
     }
 
     private void OnTriggerEnter(Collider other)

@@ -886,6 +886,11 @@ public class Enemy : TeamColorObserver, IEnemy_Basis, IDamageable, IAttacker
             SetTargetValues(_targetToAttack);
             isTargetInViewRange = true;
         }
+        else
+        {
+            // Nobody left in range: the enemy no longer chases the one it saw last.
+            target = null;
+        }
     }
 
     bool IsTargetOnNavMesh(Transform _transform)

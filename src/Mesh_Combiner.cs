@@ -41,7 +41,7 @@ public class Mesh_Combiner : MonoBehaviour
         List<MeshRenderer> renderers = new();
         foreach (MeshFilter mf in meshFilters)
         {
-            MeshRenderer mr = mf.GetComponent<MeshRenderer>();
+            MeshRenderer mr = mf != null ? mf.GetComponent<MeshRenderer>() : null;
             // Every filter adds an entry, null when it has no renderer, so renderers[i] always
             // matches meshFilters[i] in step 2.
             renderers.Add(mr != null ? mr : null);
@@ -203,7 +203,7 @@ public class Mesh_Combiner : MonoBehaviour
             List<MeshRenderer> renderers = new();
             foreach (MeshFilter mf in meshFilters)
             {
-                MeshRenderer mr = mf.GetComponent<MeshRenderer>();
+                MeshRenderer mr = mf != null ? mf.GetComponent<MeshRenderer>() : null;
                 renderers.Add(mr != null ? mr : null);
             }
 
