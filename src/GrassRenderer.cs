@@ -93,7 +93,8 @@ public class GrassRenderer : MonoBehaviour
         argsBuffer?.Release();
     }
 
-    // Enabled again after OnDisable released the buffers: build them anew (Start builds the first ones).
+    // Enabled again after OnDisable released the buffers: build them anew (Start builds the first
+    // ones).
     void OnEnable()
     {
         if (grassMesh != null)

@@ -69,7 +69,8 @@ public class PvP_Room_Enabler : MonoBehaviour
     {
         for (int i = 0; i < players.Count; i++)
         {
-            // A destroyed transform compares equal to null, which ?. does not see: its members must not be read.
+            // A destroyed transform compares equal to null, which ?. does not see: its members must
+            // not be read.
             Player_Health _player = players[i] != null ? players[i].parent.GetComponent<Player_Health>() : null;
             if (_player == null && players[i] != null)
             {
@@ -154,7 +155,8 @@ public class PvP_Room_Enabler : MonoBehaviour
     {
         if ((1 << other.gameObject.layer) == layer)
         {
-            // One who walks out of a fight (two or more inside) gets its respawn back, as EndPvP gives it to those still inside.
+            // One who walks out of a fight (two or more inside) gets its respawn back, as EndPvP
+            // gives it to those still inside.
             if (players.Count > 1 && players.Contains(other.transform))
             {
                 Player_Health _player = other.transform.parent.GetComponent<Player_Health>();

@@ -11,7 +11,8 @@ public class StatInventory : MonoBehaviour
     public List<StatItem_SO> statItems = new List<StatItem_SO>();
     public List<GameObject> statItemsList = new List<GameObject>();
     public List<RarityFactorStatItem> raritiesFactors = new List<RarityFactorStatItem>();
-    // The scaled copies given to playerStats, by entry (id plus rarity), so that a removal takes back those of every pickup.
+    // The scaled copies given to playerStats, by entry (id plus rarity), so that a removal takes
+    // back those of every pickup.
     private Dictionary<string, List<StatModifier>> appliedModifiers = new Dictionary<string, List<StatModifier>>();
 
 
@@ -51,8 +52,8 @@ public class StatInventory : MonoBehaviour
     }
 
     /// <summary>
-    /// Removes one list entry, but destroys the whole UI entry and takes back the modifiers of every
-    /// pickup, whatever its amount.
+    /// Removes one list entry, but destroys the whole UI entry and takes back the modifiers of
+    /// every pickup, whatever its amount.
     /// </summary>
     public void RemoveStatItem(StatItem_SO _statItem)
     {

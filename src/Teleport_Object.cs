@@ -17,7 +17,8 @@ public class Teleport_Object : MonoBehaviour
 
     public void TeleportToTransform(Transform transform, bool sameRotationAsTarget = false, bool useTransformParameterAsObjectToTeleport = true)
     {
-        // The argument is the object to move to the serialized target, or else the target of the serialized object.
+        // The argument is the object to move to the serialized target, or else the target of the
+        // serialized object.
         if (useTransformParameterAsObjectToTeleport)
             TeleportToTransform(transform, targetTransform, sameRotationAsTarget);
         else
