@@ -82,9 +82,11 @@ public class LootJobTests : IDisposable
         World.Until(() => In.Ids(alice, "ChestEntity") == chests && In.Ids(bob, "ChestEntity") == chests, "chests known to the clients", All);
 
         var chest = alice.All("ChestEntity")[0];
+        ((dynamic)World.Field(In.Entity(server, chest.ID), "m_itemSpawnPoint")).localRotation = In.S(server, "UnityEngine.Quaternion", "identity");
         In.Interact(alice, chest);
         World.Until(() => All.All(w => In.Items(w).Length == 4), "four drops everywhere", All);
         foreach (var w in All) Assert.True((bool)World.Field(In.Entity(w, chest.ID), "hasBeenOpen") && In.Ids(w, "ItemEntity") == In.Ids(server, "ItemEntity"), w.Name);
+        Assert.All(In.Items(server), i => { var r = i.transform.rotation; Assert.Equal(1f, (float)(r.x * r.x + r.y * r.y + r.z * r.z + r.w * r.w), 3); });   // a true rotation
 
         In.Interact(alice, chest);   // open once: nothing more drops
         World.Frames(100, All);
@@ -211,6 +213,14 @@ public class LootJobTests : IDisposable
         Assert.Equal($"[ui] XPAmount: {((float)level.GetXP()):F0}/{reached * 100}", alice.Output.Last(l => l.StartsWith("[ui] XPAmount: ")));
         World.Until(() => alice.Output.Any(l => l.StartsWith("[ui] XPBarFill: ") && l != "[ui] XPBarFill: 0%"), "the level bar fills", All);
         Assert.Equal(115f + 5 * (reached - 1), (float)In.Stat(alice, "HEALTH"), 3);
+
+        // A second one, then the item taken away: the bonuses of both go with it.
+        int second = Drop("Vitality", Near("alice"));
+        In.Interact(alice, In.Entity(alice, second));
+        World.Until(() => Gone(second), "second one kept", All);
+        var inventory = alice.All("StatInventory")[0];
+        inventory.RemoveStatItem(inventory.statItems[0]);
+        Assert.Equal((100f + 5 * ((int)level.currentLevel - 1), 1f), ((float)In.Stat(alice, "HEALTH"), (float)In.Stat(alice, "DAMAGE")));
     }
 }
 

@@ -252,12 +252,15 @@ public class OfflineJobTests : IDisposable
     {
         Start("dummy", "Tutorial");
         var dummy = Find("Dummy");
-        Steps(0.5f);
-        Assert.True((bool)Call(Component("Dummy", "Animator"), "GetBool", "IsMoving"));   // roams
+        bool Moving() => (bool)Call(Component("Dummy", "Animator"), "GetBool", "IsMoving");
+        StepsUntil(Moving, 0.5f);
+        Assert.True(Moving());   // roams
+        StepsUntil(() => !Moving(), 6f);   // to its point, where it stops
         Place("Dummy", 0, 1, 210, 180);   // facing the way the player comes
         Place("Player", 0, 1, 201);   // 9 m ahead of it
         Steps(0.5f);
         Assert.InRange((float)Get(dummy, "transform.position.z"), 208f, 209.5f);   // chases it
+        Assert.True(Moving());
         Go("press ChangeFireMode");
         Go("press ChangeFireMode");   // burst, then automatic
         Do("hold Attack");
@@ -316,6 +319,9 @@ public class OfflineJobTests : IDisposable
         var rooms = ((IEnumerable)S("Dungeon_Bootstrap:Instance.dungeonContext.roomsGo")).Cast<object>().ToList();
         Assert.Equal(11, rooms.Count);   // ten rooms and the spawn
         Assert.Equal("Visited rooms: 1", Shown("MapVisited"));
+        var zone = Component("Zone", "Zone_Manager");
+        dynamic painted = ((IDictionary)Get(zone, "zonePaintMat.values"))["_Vector3"];
+        Assert.Equal((Get(zone, "transform.position.x"), Get(zone, "transform.position.z")), ((object)(float)painted.x, (object)(float)painted.z));   // the shader's zone centre
         var body = Get(Find("Player"), "transform");
         body.GetType().GetProperty("position").SetValue(body, Get(rooms.First(r => !$"{r}".StartsWith("SPAWN")), "transform.position"));   // in another room
         Steps(0.2f);
@@ -334,6 +340,7 @@ public class OfflineJobTests : IDisposable
         Assert.NotSame(map, S("Dungeon_Bootstrap:Instance.dungeonContext.currentMap"));
         Assert.False((bool)Call(T("Object"), "op_Implicit", body));   // its player replaces the old one
         Assert.All(textures, t => Assert.False((bool)Call(t, "IsCreated")));   // the old minimap's are released
+        Assert.All(((IEnumerable)Call(Component("Map_Generator", "Map_Generator"), "GetAllSpawners")).Cast<object>(), s => Assert.True((bool)Call(T("Object"), "op_Implicit", s)));   // the new rooms' spawners only
         Assert.Equal("Visited rooms: 1", Shown("MapVisited"));
         Assert.Equal(1f, S("Time:timeScale"));   // one player: no game end
         Do("press ViewMap");
