@@ -192,9 +192,8 @@ public class Player_Health : MonoBehaviour, IDamageable
     IEnumerator RespawnCoroutine()
     {
         yield return new WaitForSeconds(2f);
-        // This adds the maximum to the current value, which is zero or below. For example, -15
-        // with a maximum of 100 gives 85.
-        playerHealth += playerMaxHealth;
+        // A respawn restores the maximum, whatever the lethal hit took beyond zero.
+        playerHealth = playerMaxHealth;
         healthDelegate?.Invoke(playerHealth / playerMaxHealth, Vector3.zero, ennemyColor);
         dieRespawnDelegate?.Invoke();
         // The localPosition is set after the health update and the respawn callback.

@@ -344,11 +344,13 @@ public class OfflineJobTests : IDisposable
         var health = Component("Player", "Player_Health");
         var spawn = Get(health, "transform.position");
         void Leave() { Place("Player", 500, 1, 500); int mark = w.Output.Count; StepsUntil(() => w.Saw("DiedByBot", mark) || Saw("ResultTitle", mark), 30f); }
-        Leave();   // off the map: out of the zone, 5 a second
+        World.SetField(Component("Zone", "Zone_Manager"), "zoneDamage", 250f);   // a hit beyond the maximum and more
+        Leave();   // off the map: out of the zone, a hit a second
         Assert.True(w.Saw("DiedByBot") && !Saw("ZoneWarning"));
         StepsUntil(() => (float)Call(health, "GetHealth") > 0, 10f);
+        Assert.Equal(100f, Call(health, "GetHealth"));   // respawned whole
         Assert.Equal((Get(spawn, "x"), Get(spawn, "z")), (Get(health, "transform.position.x"), Get(health, "transform.position.z")));   // back at the spawn
-        StepsUntil(() => Saw("ZoneWarning: The zone is closing!"), 10f);
+        StepsUntil(() => Saw("ZoneWarning: The zone is closing!"), 30f);
         Leave();
         Assert.True(Saw("ResultTitle: Defeat") && (bool)Call(health, "IsReallyDead"));
     }
