@@ -267,7 +267,8 @@ public class Player_UI_Manager : TeamColorObserver
         ChangePerfUI();
 
         Cursor.lockState = CursorLockMode.None;
-        GameObject.Find("GameLoop_Manager").GetComponent<GameLoop_Manager>().gameOverDelegate -= this.ShowWin;
+        if (GameObject.Find("GameLoop_Manager") != null)
+            GameObject.Find("GameLoop_Manager").GetComponent<GameLoop_Manager>().gameOverDelegate -= this.ShowWin;
         transform.parent.Find("Player").GetComponent<Player_Health>().dieDelegate -= this.ShowLoose;
 
         resultUI.SetActive(true);

@@ -304,6 +304,11 @@ public class OfflineJobTests : IDisposable
         Shoot(12);
         Steps(1.5f);
         Assert.Equal("Target2 life 0", Shown("Target2Life"));   // dead for good
+
+        // A player's lethal hit here, where no game loop runs, shows the loss.
+        Call(Component("Player", "Player_Health"), "TakeDamage", 150f, w.Vector(0, 0, 0), -1, false, true, false);
+        Steps(0.1f);
+        Assert.True(Saw("ResultTitle: Defeat"));
     }
 
     [Fact]
