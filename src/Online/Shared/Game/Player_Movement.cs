@@ -417,8 +417,8 @@ namespace Online.Shared.Game
                 // A zero or level projected direction while grounded turns Unity gravity off, so a
                 // player standing still on a slope is not pulled down it. Jump turns it back on.
                 playerRigidbody.useGravity = (GetSlopeMoveDir().y == 0f && grounded) ? false : true;
-                // While crouching down a slope, the velocity captured at slide start is added
-                // again every tick instead of the normal acceleration.
+                // While crouching in a slide that started down a slope, the velocity captured at
+                // slide start is added again every tick instead of the normal acceleration.
                 if (_inputs.isCrouching && slideDownSlopeDirection.y < 0.0f)
                 {
                     playerRigidbody.linearVelocity += slideDownSlopeDirection;
@@ -652,6 +652,7 @@ namespace Online.Shared.Game
                 {
                     IsSliding = false;
                     dashAnimPlayed = false; // reset for next slide
+                    slideDownSlopeDirection = Vector3.zero;
                 }
             }
 
