@@ -212,6 +212,8 @@ public class Player_Prediction : MonoBehaviour
     {
         //First Iteration
         InputsData inputToCorrect = inputBuffer[startIndexInBuffer];
+        // The stored position before the correction: each delta is taken between stored positions.
+        Vector3 previousPos = new Vector3(inputToCorrect.posX, inputToCorrect.posY, inputToCorrect.posZ);
 
         //How far are we off 
         inputToCorrect.posX = posServer.x;
@@ -228,7 +230,9 @@ public class Player_Prediction : MonoBehaviour
         // last stored entry.
         for (int i = startIndexInBuffer; i < limit - 1; i++)
         {
-            Vector3 deltaV = new Vector3(inputBuffer[i + 1].posX, inputBuffer[i + 1].posY, inputBuffer[i + 1].posZ) - new Vector3(inputBuffer[i].posX, inputBuffer[i].posY, inputBuffer[i].posZ);
+            Vector3 nextPos = new Vector3(inputBuffer[i + 1].posX, inputBuffer[i + 1].posY, inputBuffer[i + 1].posZ);
+            Vector3 deltaV = nextPos - previousPos;
+            previousPos = nextPos;
 
             targetPos += deltaV;
 
@@ -261,6 +265,8 @@ public class Player_Prediction : MonoBehaviour
     {
         //First Iteration
         InputsData inputToCorrect = inputBuffer[startIndexInBuffer];
+        // The stored view before the correction: each delta is taken between stored views.
+        Vector2 previousView = new Vector2(inputToCorrect.yaw, inputToCorrect.pitch);
 
         //How far are we off 
         inputToCorrect.yaw = view.x;
@@ -271,11 +277,15 @@ public class Player_Prediction : MonoBehaviour
         int limit = bufferIndex;
         for (int i = startIndexInBuffer; i < limit - 1; i++)
         {
-            Vector2 deltaV = new Vector2(inputBuffer[i + 1].yaw, inputBuffer[i + 1].pitch) - new Vector2(inputBuffer[i].yaw, inputBuffer[i].pitch);
+            Vector2 nextView = new Vector2(inputBuffer[i + 1].yaw, inputBuffer[i + 1].pitch);
+            Vector2 deltaV = nextView - previousView;
+            previousView = nextView;
 
             view += deltaV;
 
             inputToCorrect = inputBuffer[i + 1];
+            inputToCorrect.yaw = view.x;
+            inputToCorrect.pitch = view.y;
             inputBuffer[i + 1] = inputToCorrect;
         }
 

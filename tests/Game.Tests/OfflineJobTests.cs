@@ -361,6 +361,29 @@ public class OfflineJobTests : IDisposable
     }
 
     [Fact]
+    public void PredictionCorrectionShiftsTheInputAndEveryLaterOneByTheServersGap()
+    {
+        Start("prediction", "Tutorial");
+        var prediction = Component("Player_Network", "Player_Prediction");
+        int first = (int)Get(prediction, "bufferIndex");
+        var type = T("Online.Shared.Game.InputsData");
+        foreach (var (x, yaw) in new[] { (0f, 0f), (1f, 5f), (2f, 10f) })   // three inputs as the client stored them
+        {
+            var input = Activator.CreateInstance(type);
+            type.GetField("posX").SetValue(input, x);
+            type.GetField("yaw").SetValue(input, yaw);
+            Call(prediction, "StockInputInBuffer", input);
+        }
+        // The server had the first one at x 10 and yaw 20.
+        Call(prediction, "CorrectInputs", first, w.Vector(10, 0, 0));
+        prediction.GetType().GetMethod("CorrectInputs", new[] { typeof(int), T("Vector2") }).Invoke(prediction, new[] { first, Activator.CreateInstance(T("Vector2"), 20f, 0f) });
+        var stored = Enumerable.Range(first, 3).Select(i => ((IDictionary)Get(prediction, "inputBuffer"))[i]).ToArray();
+        Assert.Equal(new[] { 10f, 11f, 12f }, stored.Select(e => (float)type.GetField("posX").GetValue(e)));
+        Assert.Equal(new[] { 20f, 25f, 30f }, stored.Select(e => (float)type.GetField("yaw").GetValue(e)));
+        Assert.Equal(12f, Get(prediction, "targetPos.x"));   // where the correction takes the player
+    }
+
+    [Fact]
     public void PlayerLookTakesTheChosenColourAndTheCharacterOfItsId()
     {
         Start("look");
