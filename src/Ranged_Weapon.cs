@@ -211,7 +211,8 @@ public class Ranged_Weapon : TeamColorObserver, IWeapon, IWeaponFeedback
         if (aimAction.WasReleasedThisFrame())
         {
             AimWeapon(false);
-            weaponAnim.SetShooting();
+            if (weaponAnim != null)
+                weaponAnim.SetAiming(false);
         }
     }
 

@@ -289,6 +289,10 @@ public class OfflineJobTests : IDisposable
             Assert.True(Saw("RangeMenuTitle: Range options") && Cursor("Attack") == ("None", true, false));
             Go(options.Select(o => "click " + o).Append("press <Keyboard>/f3").ToArray());
         }
+        var weapon = Component("Weapon", "Ranged_Weapon_Online");
+        void Aim() { Do("hold Aim"); Steps(0.1f); Do("release Aim"); Steps(0.1f); }
+        Aim();
+        Assert.False((bool)Call(Component("Weapon_Model", "Animator"), "GetBool", "Shoot"));   // no shot, no shooting animation
         Shoot(1);
         Assert.True(Saw("DamagePopupText: 10"));
         Assert.Equal("Target2 life 90", Shown("Target2Life"));
@@ -298,12 +302,16 @@ public class OfflineJobTests : IDisposable
         Assert.True(Saw("Target2Life: Target2 life 0"));
         Steps(1f);
         Assert.Equal("Target2 life 100", Shown("Target2Life"));   // respawned
-        Assert.Equal(30f, Get(Component("Weapon", "Ranged_Weapon_Online"), "CurrentAmmo"));   // infinite
+        Assert.Equal(30f, Get(weapon, "CurrentAmmo"));   // infinite
         Assert.NotEqual(moving, Get(Find("Target3"), "transform.position"));
         Menu("Respawn");
         Shoot(12);
         Steps(1.5f);
         Assert.Equal("Target2 life 0", Shown("Target2Life"));   // dead for good
+        World.SetField(weapon, "weaponAnim", null);   // a weapon model without its animation
+        int mark = w.Output.Count;
+        Aim();
+        Assert.False(w.Saw("Exception", mark));
 
         // A player's lethal hit here, where no game loop runs, shows the loss.
         Call(Component("Player", "Player_Health"), "TakeDamage", 150f, w.Vector(0, 0, 0), -1, false, true, false);
