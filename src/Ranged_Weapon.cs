@@ -409,11 +409,12 @@ public class Ranged_Weapon : TeamColorObserver, IWeapon, IWeaponFeedback
 
     #region MeThode qui gère le spread total
 
-    public float GetCurrentTotalAngle()
+    public float GetCurrentTotalAngle(float? distance = null)
     {
         float totalAngle = spreadAngle;    // On initialise avec notre ouverture de base
 
-        totalAngle += GetDistanceExtraSpread(range); // L'ouverture en fonction de la distance
+        // Without a distance, the spread is the one at the full range.
+        totalAngle += GetDistanceExtraSpread(distance ?? range); // L'ouverture en fonction de la distance
         totalAngle += spreadWithBloom ? currentBloom : 0f; // On ajoute l'ouverture du bloom
 
         // On applique le viseur si l'arme vise
@@ -443,7 +444,7 @@ public class Ranged_Weapon : TeamColorObserver, IWeapon, IWeaponFeedback
     {
         if (!useSpread) return forward;
 
-        float totalAngle = GetCurrentTotalAngle();
+        float totalAngle = GetCurrentTotalAngle(distance);
         if (totalAngle <= 0f) return forward;
 
         // The offset is uniform inside a disc of radius totalAngle degrees, used as pitch (x) and

@@ -300,6 +300,10 @@ public class OfflineJobTests : IDisposable
         var moving = Get(Find("Target3"), "transform.position");
         Shoot(9);
         Assert.True(Saw("Target2Life: Target2 life 0"));
+        // The shots' marks on it, 12 m away, spread by the angle there (1.5 degrees, 0.3 m), not at the full range (4.5).
+        var hits = w.All("ImpactDecalRandomizer").Select(d => ((float)d.transform.position.x, (float)d.transform.position.y)).ToArray();
+        var (x, y) = (hits.Average(h => h.Item1), hits.Average(h => h.Item2));
+        Assert.All(hits, h => Assert.InRange(MathF.Sqrt(MathF.Pow(h.Item1 - x, 2) + MathF.Pow(h.Item2 - y, 2)), 0f, 0.5f));
         Steps(1f);
         Assert.Equal("Target2 life 100", Shown("Target2Life"));   // respawned
         Assert.Equal(30f, Get(weapon, "CurrentAmmo"));   // infinite
