@@ -80,6 +80,16 @@ namespace Game.Tests
             Assert.True(Math.Abs(bob.Body("alice").transform.position.z - server.Body("alice").transform.position.z) < 1, "snapshots move it on the other client");
             Assert.True(Math.Abs(alice.Body("alice").transform.position.z - server.Body("alice").transform.position.z) < 1, "the local prediction follows the server");
 
+            // A dash's cooldown (2 s) runs on the server's clock, here with half the client's frame rate.
+            alice.Do("hold Move 0 1");
+            alice.Do("press Dash");
+            World.Frames(3, All);
+            alice.Do("release Move");
+            var dasher = server.Body("alice");
+            Assert.Equal(2, (int)World.Field(dasher, "dashDecrementIteration"));
+            for (int i = 0; i < 55; i++) { server.Step(0.04f); World.Frames(2, alice, bob); }
+            Assert.Equal(1, (int)World.Field(dasher, "dashDecrementIteration"));
+
             // Outside the zone bob takes its damage, reported to the server and broadcast.
             var bobBody = server.Body("bob");
             bobBody.transform.position = bobBody.transform.position + server.Vector(5000, 0, 0);

@@ -597,7 +597,7 @@ namespace Online.Shared.Game
         /// </summary>
         private void DashCooldownTimer()
         {
-            dashTimer += lastDeltaTime;
+            dashTimer += Time.deltaTime;
             if (dashTimer >= dashCooldown)
             {
                 dashTimer = 0;
