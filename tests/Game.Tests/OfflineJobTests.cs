@@ -396,6 +396,25 @@ public class OfflineJobTests : IDisposable
     }
 
     [Fact]
+    public void PaintChangesTheGroundDampingAndAReplayedInputMovesAlongTheModel()
+    {
+        Start("movement", "Tutorial");
+        var movement = Component("Player", "Online.Shared.Game.Player_Movement");
+        Steps(0.2f);
+        Assert.Equal(8f, Get(Component("Player", "Rigidbody"), "linearDamping"));   // on the ground
+        Call(movement, "OnPaint", Enum.ToObject(T("Online.Shared.Game.Player_Movement+paintState"), 2));   // in another team's paint
+        Steps(0.05f);
+        Assert.Equal(16f, Get(Component("Player", "Rigidbody"), "linearDamping"));
+
+        Place("Player", 0, 1, 0, 90);   // facing +x
+        Steps(0.05f);
+        var input = Activator.CreateInstance(T("Online.Shared.Game.InputsData"));
+        input.GetType().GetField("z").SetValue(input, 1f);   // forward
+        Call(movement, "ReplaySequence", input);
+        Assert.Equal(1f, (float)Get(Call(movement, "GetMovement"), "x"), 3);   // as the input moved it
+    }
+
+    [Fact]
     public void PlayerLookTakesTheChosenColourAndTheCharacterOfItsId()
     {
         Start("look");

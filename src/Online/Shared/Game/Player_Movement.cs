@@ -295,6 +295,7 @@ namespace Online.Shared.Game
         public void OnPaint(paintState newState)
         {
             myPaintState = newState;
+            affectedByPaint = newState != paintState.NONE;
         }
         private void HandleInputs(InputsData _inputs)
         {
@@ -731,9 +732,10 @@ namespace Online.Shared.Game
         }
         public void ReplaySequence(InputsData _data)
         {
-            // Uses x and z directly as world axes, unlike HandleInputs, and triggers a jump from
+            // Uses the model's axes, normalised as in HandleInputs, and triggers a jump from
             // isJumping rather than hasJump.
-            movementDirection = new Vector3(_data.x, 0, _data.z);
+            movementDirection = playerModel.forward * _data.z + playerModel.right * _data.x;
+            movementDirection.Normalize();
             if (_data.isJumping && grounded)
             {
                 Jump();
