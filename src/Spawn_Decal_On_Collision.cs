@@ -48,6 +48,8 @@ public class Spawn_Decal_On_Collision : TeamColorObserver
             dp.size = new Vector3(targetSize, targetSize, dp.size.z);
 
             if (dp.material != null && dp.material.HasProperty("_BaseColor")) {
+                // Its own copy: the prefab's material is shared by every decal and is an asset.
+                dp.material = new Material(dp.material);
                 dp.material.SetColor("_BaseColor", colorTeam);
             }
         }
