@@ -46,9 +46,14 @@ public class PlayerMeshSwapper : MonoBehaviour
         }
 
         // SET SKINS
-        foreach (var mat in plrMesh.materials)
+        // The renderer's own copies (Renderer.materials instances them), not the mesh's shared
+        // material assets, which every player with this mesh uses.
+        if (skndMesh != null)
         {
-            mat.SetColor("_Swap_Color", meshColor);
+            foreach (var mat in skndMesh.materials)
+            {
+                mat.SetColor("_Swap_Color", meshColor);
+            }
         }
     }
 
