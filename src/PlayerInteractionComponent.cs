@@ -86,7 +86,8 @@ public class PlayerInteractionComponent : MonoBehaviour, IInteractor, IReference
     private void TriggerInteractAnimation(IInteractable target)
     {
         // On cherche le script qui gére les animations
-        WeaponAnimation weaponAnimation = GameObject.FindAnyObjectByType<WeaponAnimation>();
+        // This player's own weapon, in its prefab: the scene also holds the other players' weapons.
+        WeaponAnimation weaponAnimation = transform.parent.GetComponentInChildren<WeaponAnimation>();
         Debug.LogError(weaponAnimation?.ToString() + "trouvé ou pas !!");
 
         if (weaponAnimation == null)
