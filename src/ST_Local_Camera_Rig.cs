@@ -136,6 +136,9 @@ public class ST_Local_Camera_Rig : MonoBehaviour
         {
             Instance = null;
         }
+
+        if (Settings_Manager.instance != null) Settings_Manager.instance.OnSensiChanged -= SetSensitivity;
+        if (pauseManager != null) pauseManager.SensiAction -= SetSensitivity;
     }
 
     /// <summary>
@@ -171,8 +174,8 @@ public class ST_Local_Camera_Rig : MonoBehaviour
         float random = Random.Range(-_randomness, _randomness);
         float verticalScale = Random.Range(0.9f, 1.1f);
         
-        AddYaw(_recoil.x);
-        AddPitch(_recoil.y);
+        AddYaw(_recoil.x + random);
+        AddPitch(_recoil.y * verticalScale);
     }
 
     public void SetFOV(float fov, bool smooth = true, float speed = 12f)
@@ -204,7 +207,7 @@ public class ST_Local_Camera_Rig : MonoBehaviour
         targetPitch -= (_lookdelta.y * sensitivity);
 
         targetPitch = Mathf.Clamp(targetPitch, minPitch, maxPitch);
-        // -1 means use Time.deltaTime; the stored step is reused by the FOV lerp in LateUpdate.
+        // -1 means use Time.deltaTime.
         deltaTime = _dt != -1f ?  _dt : Time.deltaTime;
         cameraUpdateCounter++;
     }
@@ -254,11 +257,9 @@ public class ST_Local_Camera_Rig : MonoBehaviour
                 fovExt.CurrentFov = targetFOV;
             }
             else {
-                // At fovSpeed 12 and a 0.02 step, 24% of the remaining gap closes per frame;
-                // deltaTime stays 0 until the first ApplyLookInput, so smoothed FOV does not move
-                // before then.
+                // At fovSpeed 12 and a 0.02 step, 24% of the remaining gap closes per frame.
                 fovExt.CurrentFov = Mathf.Lerp(
-                    fovExt.CurrentFov, targetFOV, fovSpeed * deltaTime
+                    fovExt.CurrentFov, targetFOV, fovSpeed * Time.deltaTime
                 );
             }
         }
