@@ -65,8 +65,8 @@ public class ImpactDecalRandomizer : MonoBehaviour
         // 2) random scale, keep proportions if you want: multiply around one value
         float s = Random.Range(minScale, maxScale);
         // Width and height share one factor so the decal keeps its proportions. Depth stays as
-        // authored. For example, s = 1.1 turns a 1x1 decal into 1.1x1.1.
-        projector.size = new Vector3(s, s, projector.size.z);  // width, height, depth
+        // authored. For example, s = 1.1 turns a 1x2 decal into 1.1x2.2.
+        projector.size = new Vector3(projector.size.x * s, projector.size.y * s, projector.size.z);  // width, height, depth
 
         // 3) random spin around decal projection axis (forward)
         if (spinAroundAxis)
@@ -111,5 +111,8 @@ public class ImpactDecalRandomizer : MonoBehaviour
     void OnDestroy()
     {
         _decalSpawnCounter = Mathf.Max(0, _decalSpawnCounter - 1);
+        // The material copy made in Awake goes with the decal.
+        if (makeMaterialInstance && TryGetComponent(out DecalProjector projector))
+            Destroy(projector.material);
     }
 }
