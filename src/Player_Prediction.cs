@@ -118,7 +118,7 @@ public class Player_Prediction : MonoBehaviour
             }
 
             /// In case the player yeet into the sky or into an edge. Too high of a value of timerStuck when the position is reapplied leads to yeet
-            if (timerStuck > 0.5f)
+            if (correct && timerStuck > 0.5f)
             {
                 // After 0.5 s without converging, the player snaps to the raw server position
                 // instead.
@@ -324,12 +324,12 @@ public class Player_Prediction : MonoBehaviour
     {
         isPlayingBack = true;
         int limit = bufferIndex;
-        for (int i = indexToStartAt; i <= limit; i++)
+        for (int i = indexToStartAt; i < limit; i++)
         {
             inputBuffer.TryGetValue(i, out InputsData currentInput);
             Debug.Log(currentInput.x);
             playerMovement.ReplaySequence(currentInput);
-            if (i < limit)
+            if (i < limit - 1)
             {
                 inputBuffer.TryGetValue(i + 1, out InputsData nextInput);
                 // Waits the recorded gap between consecutive inputs so the replay keeps their
