@@ -583,6 +583,8 @@ public class Ranged_Weapon : TeamColorObserver, IWeapon, IWeaponFeedback
         {
             // On modifie la couleur du DECAL dans le shader (_BaseColor)
             rend.material.SetColor("_BaseColor", colorTeam);
+            // That material is this decal's own copy: it goes with the decal.
+            Destroy(rend.material, decalLifetime);
         }
 
         if(hit.collider.TryGetComponent<IDamageable>(out IDamageable _dmg))
