@@ -211,7 +211,8 @@ public class Ranged_Weapon : TeamColorObserver, IWeapon, IWeaponFeedback
         if (aimAction.WasReleasedThisFrame())
         {
             AimWeapon(false);
-            weaponAnim.SetShooting();
+            if (weaponAnim != null)
+                weaponAnim.SetAiming(false);
         }
     }
 
@@ -408,11 +409,12 @@ public class Ranged_Weapon : TeamColorObserver, IWeapon, IWeaponFeedback
 
     #region MeThode qui gère le spread total
 
-    public float GetCurrentTotalAngle()
+    public float GetCurrentTotalAngle(float? distance = null)
     {
         float totalAngle = spreadAngle;    // On initialise avec notre ouverture de base
 
-        totalAngle += GetDistanceExtraSpread(range); // L'ouverture en fonction de la distance
+        // Without a distance, the spread is the one at the full range.
+        totalAngle += GetDistanceExtraSpread(distance ?? range); // L'ouverture en fonction de la distance
         totalAngle += spreadWithBloom ? currentBloom : 0f; // On ajoute l'ouverture du bloom
 
         // On applique le viseur si l'arme vise
@@ -442,7 +444,7 @@ public class Ranged_Weapon : TeamColorObserver, IWeapon, IWeaponFeedback
     {
         if (!useSpread) return forward;
 
-        float totalAngle = GetCurrentTotalAngle();
+        float totalAngle = GetCurrentTotalAngle(distance);
         if (totalAngle <= 0f) return forward;
 
         // The offset is uniform inside a disc of radius totalAngle degrees, used as pitch (x) and
@@ -581,6 +583,8 @@ public class Ranged_Weapon : TeamColorObserver, IWeapon, IWeaponFeedback
         {
             // On modifie la couleur du DECAL dans le shader (_BaseColor)
             rend.material.SetColor("_BaseColor", colorTeam);
+            // That material is this decal's own copy: it goes with the decal.
+            Destroy(rend.material, decalLifetime);
         }
 
         if(hit.collider.TryGetComponent<IDamageable>(out IDamageable _dmg))

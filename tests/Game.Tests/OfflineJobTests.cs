@@ -294,6 +294,10 @@ public class OfflineJobTests : IDisposable
             Assert.True(Saw("RangeMenuTitle: Range options") && Cursor("Attack") == ("None", true, false));
             Go(options.Select(o => "click " + o).Append("press <Keyboard>/f3").ToArray());
         }
+        var weapon = Component("Weapon", "Ranged_Weapon_Online");
+        void Aim() { Do("hold Aim"); Steps(0.1f); Do("release Aim"); Steps(0.1f); }
+        Aim();
+        Assert.False((bool)Call(Component("Weapon_Model", "Animator"), "GetBool", "Shoot"));   // no shot, no shooting animation
         Shoot(1);
         Assert.True(Saw("DamagePopupText: 10"));
         Assert.Equal("Target2 life 90", Shown("Target2Life"));
@@ -301,14 +305,27 @@ public class OfflineJobTests : IDisposable
         var moving = Get(Find("Target3"), "transform.position");
         Shoot(9);
         Assert.True(Saw("Target2Life: Target2 life 0"));
+        // The shots' marks on it, 12 m away, spread by the angle there (1.5 degrees, 0.3 m), not at the full range (4.5).
+        var hits = w.All("ImpactDecalRandomizer").Select(d => ((float)d.transform.position.x, (float)d.transform.position.y)).ToArray();
+        var (x, y) = (hits.Average(h => h.Item1), hits.Average(h => h.Item2));
+        Assert.All(hits, h => Assert.InRange(MathF.Sqrt(MathF.Pow(h.Item1 - x, 2) + MathF.Pow(h.Item2 - y, 2)), 0f, 0.5f));
         Steps(1f);
         Assert.Equal("Target2 life 100", Shown("Target2Life"));   // respawned
-        Assert.Equal(30f, Get(Component("Weapon", "Ranged_Weapon_Online"), "CurrentAmmo"));   // infinite
+        Assert.Equal(30f, Get(weapon, "CurrentAmmo"));   // infinite
         Assert.NotEqual(moving, Get(Find("Target3"), "transform.position"));
         Menu("Respawn");
         Shoot(12);
         Steps(1.5f);
         Assert.Equal("Target2 life 0", Shown("Target2Life"));   // dead for good
+        World.SetField(weapon, "weaponAnim", null);   // a weapon model without its animation
+        int mark = w.Output.Count;
+        Aim();
+        Assert.False(w.Saw("Exception", mark));
+
+        // A player's lethal hit here, where no game loop runs, shows the loss.
+        Call(Component("Player", "Player_Health"), "TakeDamage", 150f, w.Vector(0, 0, 0), -1, false, true, false);
+        Steps(0.1f);
+        Assert.True(Saw("ResultTitle: Defeat"));
     }
 
     [Fact]
@@ -355,13 +372,57 @@ public class OfflineJobTests : IDisposable
         var health = Component("Player", "Player_Health");
         var spawn = Get(health, "transform.position");
         void Leave() { Place("Player", 500, 1, 500); int mark = w.Output.Count; StepsUntil(() => w.Saw("DiedByBot", mark) || Saw("ResultTitle", mark), 30f); }
-        Leave();   // off the map: out of the zone, 5 a second
+        World.SetField(Component("Zone", "Zone_Manager"), "zoneDamage", 250f);   // a hit beyond the maximum and more
+        Leave();   // off the map: out of the zone, a hit a second
         Assert.True(w.Saw("DiedByBot") && !Saw("ZoneWarning"));
         StepsUntil(() => (float)Call(health, "GetHealth") > 0, 10f);
+        Assert.Equal(100f, Call(health, "GetHealth"));   // respawned whole
         Assert.Equal((Get(spawn, "x"), Get(spawn, "z")), (Get(health, "transform.position.x"), Get(health, "transform.position.z")));   // back at the spawn
-        StepsUntil(() => Saw("ZoneWarning: The zone is closing!"), 10f);
+        StepsUntil(() => Saw("ZoneWarning: The zone is closing!"), 30f);
         Leave();
         Assert.True(Saw("ResultTitle: Defeat") && (bool)Call(health, "IsReallyDead"));
+    }
+
+    [Fact]
+    public void PredictionCorrectionShiftsTheInputAndEveryLaterOneByTheServersGap()
+    {
+        Start("prediction", "Tutorial");
+        var prediction = Component("Player_Network", "Player_Prediction");
+        int first = (int)Get(prediction, "bufferIndex");
+        var type = T("Online.Shared.Game.InputsData");
+        foreach (var (x, yaw) in new[] { (0f, 0f), (1f, 5f), (2f, 10f) })   // three inputs as the client stored them
+        {
+            var input = Activator.CreateInstance(type);
+            type.GetField("posX").SetValue(input, x);
+            type.GetField("yaw").SetValue(input, yaw);
+            Call(prediction, "StockInputInBuffer", input);
+        }
+        // The server had the first one at x 10 and yaw 20.
+        Call(prediction, "CorrectInputs", first, w.Vector(10, 0, 0));
+        prediction.GetType().GetMethod("CorrectInputs", new[] { typeof(int), T("Vector2") }).Invoke(prediction, new[] { first, Activator.CreateInstance(T("Vector2"), 20f, 0f) });
+        var stored = Enumerable.Range(first, 3).Select(i => ((IDictionary)Get(prediction, "inputBuffer"))[i]).ToArray();
+        Assert.Equal(new[] { 10f, 11f, 12f }, stored.Select(e => (float)type.GetField("posX").GetValue(e)));
+        Assert.Equal(new[] { 20f, 25f, 30f }, stored.Select(e => (float)type.GetField("yaw").GetValue(e)));
+        Assert.Equal(12f, Get(prediction, "targetPos.x"));   // where the correction takes the player
+    }
+
+    [Fact]
+    public void PaintChangesTheGroundDampingAndAReplayedInputMovesAlongTheModel()
+    {
+        Start("movement", "Tutorial");
+        var movement = Component("Player", "Online.Shared.Game.Player_Movement");
+        Steps(0.2f);
+        Assert.Equal(8f, Get(Component("Player", "Rigidbody"), "linearDamping"));   // on the ground
+        Call(movement, "OnPaint", Enum.ToObject(T("Online.Shared.Game.Player_Movement+paintState"), 2));   // in another team's paint
+        Steps(0.05f);
+        Assert.Equal(16f, Get(Component("Player", "Rigidbody"), "linearDamping"));
+
+        Place("Player", 0, 1, 0, 90);   // facing +x
+        Steps(0.05f);
+        var input = Activator.CreateInstance(T("Online.Shared.Game.InputsData"));
+        input.GetType().GetField("z").SetValue(input, 1f);   // forward
+        Call(movement, "ReplaySequence", input);
+        Assert.Equal(1f, (float)Get(Call(movement, "GetMovement"), "x"), 3);   // as the input moved it
     }
 
     [Fact]

@@ -295,6 +295,7 @@ namespace Online.Shared.Game
         public void OnPaint(paintState newState)
         {
             myPaintState = newState;
+            affectedByPaint = newState != paintState.NONE;
         }
         private void HandleInputs(InputsData _inputs)
         {
@@ -417,8 +418,8 @@ namespace Online.Shared.Game
                 // A zero or level projected direction while grounded turns Unity gravity off, so a
                 // player standing still on a slope is not pulled down it. Jump turns it back on.
                 playerRigidbody.useGravity = (GetSlopeMoveDir().y == 0f && grounded) ? false : true;
-                // While crouching down a slope, the velocity captured at slide start is added
-                // again every tick instead of the normal acceleration.
+                // While crouching in a slide that started down a slope, the velocity captured at
+                // slide start is added again every tick instead of the normal acceleration.
                 if (_inputs.isCrouching && slideDownSlopeDirection.y < 0.0f)
                 {
                     playerRigidbody.linearVelocity += slideDownSlopeDirection;
@@ -597,7 +598,7 @@ namespace Online.Shared.Game
         /// </summary>
         private void DashCooldownTimer()
         {
-            dashTimer += lastDeltaTime;
+            dashTimer += Time.deltaTime;
             if (dashTimer >= dashCooldown)
             {
                 dashTimer = 0;
@@ -652,6 +653,7 @@ namespace Online.Shared.Game
                 {
                     IsSliding = false;
                     dashAnimPlayed = false; // reset for next slide
+                    slideDownSlopeDirection = Vector3.zero;
                 }
             }
 
@@ -730,9 +732,10 @@ namespace Online.Shared.Game
         }
         public void ReplaySequence(InputsData _data)
         {
-            // Uses x and z directly as world axes, unlike HandleInputs, and triggers a jump from
+            // Uses the model's axes, normalised as in HandleInputs, and triggers a jump from
             // isJumping rather than hasJump.
-            movementDirection = new Vector3(_data.x, 0, _data.z);
+            movementDirection = playerModel.forward * _data.z + playerModel.right * _data.x;
+            movementDirection.Normalize();
             if (_data.isJumping && grounded)
             {
                 Jump();
