@@ -20,13 +20,13 @@ namespace Loot
         private void ReferenceLootEntity(LootObjectMono _obj, int _id)
         {
             // The same object is never referenced twice, so its ID and lobby are not reassigned. A
-            // different object with the same ID is only dropped from the list, not destroyed,
-            // which keeps one list entry per ID.
+            // different object with the same ID is destroyed and dropped from the list, which
+            // keeps one list entry per ID.
             if (m_worldEntities.Contains(_obj)) return;
 
             // Delete previously existing linked entity
             if (m_worldEntities.Any(x => x.ID == _id))
-                m_worldEntities.Remove(m_worldEntities.Find(x => x.ID == _id));
+                DeleteLinkedEntity(_id);
 
             m_worldEntities.Add(_obj);
             _obj.SetID(_id);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using LiteNetLib;
 using LiteNetLib.Utils;
 using Online.Shared.Game;
@@ -43,6 +44,9 @@ namespace Loot
         }
 
         private int globalID = 0;
+
+        // The player whose client registered each inventory (by global id): only that player's requests change it.
+        private readonly Dictionary<int, int> m_inventoryOwners = new();
 
         #region To Server
 
@@ -150,7 +154,7 @@ namespace Loot
         {
             LootObjectMono _obj = m_worldEntities.Find(x => x.ID == _chestID);
 
-            if (_obj == null)
+            if (_obj == null || _obj.AssignedLobby != _lobby)
             {
                 return;
             }
@@ -258,7 +262,7 @@ namespace Loot
             }
 
             var _inventory = FindRegisteredInventory(_eventData.InventoryID);
-            if (_inventory == null)
+            if (_inventory == null || !IsInventoryOwner(_inventory, _source))
             {
                 LootManager.LogWarning($"Could not find inventory with id {_eventData.InventoryID}", true);
                 return;
@@ -304,6 +308,7 @@ namespace Loot
                     _eventData.AdditionalData));
 
             RegisterInventory(_inventory);
+            m_inventoryOwners[_inventory.ID] = _source;
             Log(
                 $"Registerd a new inventory: GlobalId: {_inventory.ID} / For Lobby (id:{_lobby?.GetID() ?? "[NULL]"} with local id: {_eventData.ClientInventoryID}");
 
@@ -318,7 +323,7 @@ namespace Loot
             Log(
                 $"AddItem Event, trying to pickup item ID {_eventData.ItemEntityID} for inventory {_eventData.InventoryID} (lobby {_lobby.GetID()})");
             var _inventory = FindRegisteredInventory(_eventData.InventoryID);
-            if (_inventory == null)
+            if (_inventory == null || !IsInventoryOwner(_inventory, _source))
             {
                 LootManager.LogWarning($"Could not find inventory with id {_eventData.InventoryID}", true);
                 return;
@@ -328,7 +333,8 @@ namespace Loot
             if (_lootEntity == null) return;
             var itemEntity = _lootEntity as ItemEntity;
 
-            if (itemEntity == null) return;
+            // An item of another lobby is not this lobby's to take.
+            if (itemEntity == null || itemEntity.AssignedLobby != _lobby) return;
 
 
             if (_inventory.PickupOrSwap(itemEntity.Item, out int _slot, out var _rejectedItem))
@@ -357,6 +363,11 @@ namespace Loot
             }
         }
 
+
+        bool IsInventoryOwner(Inventory _inventory, int _source)
+        {
+            return m_inventoryOwners.TryGetValue(_inventory.ID, out int _owner) && _owner == _source;
+        }
 
         void RequestRandomDropEvent(RequestRandomDropNetworkEventData _eventData, LobbyObject _lobby)
         {
@@ -404,6 +415,11 @@ namespace Loot
                 Log(
                     $"Adding item {_item.Item.Data.Name} ( WorldID:{_item.ID}) to inventory (reference: {_inventory.ID}) in Slot {_slot}",
                     false, LootDebugType.InventoryEvent);
+                if (_changedItem != null)
+                {
+                    CreateItemEntity(_item.AssignedLobby, _changedItem, _pos, _rot);
+                }
+
                 DeleteLootEntity(_item.AssignedLobby, _item.ID);
             }
             else

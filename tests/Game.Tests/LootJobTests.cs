@@ -250,6 +250,11 @@ public class LootRuleTests
         // Interact on an item dropped without a lobby: into the free slot, and the item is gone.
         In.Interact(w, In.Entity(w, In.Drop(w, null, "Shotgun", w.Vector(0, 1, 3))));
         World.Until(() => w.Saw("[ui] HotbarSlots: #1 Blaster [Shotgun] Shotgun") && In.Items(w).Length == 0, "picked up", w);
+        // Full: the selected slot takes the next one, and the item it held drops back into the world.
+        int second = In.Drop(w, null, "Shotgun", w.Vector(0, 1, 3));
+        In.Interact(w, In.Entity(w, second));
+        World.Until(() => In.Entity(w, second) == null && In.Items(w).Length == 1, "swapped", w);
+        Assert.Equal("Shotgun", (string)In.Items(w)[0].Item.Data.Name);
 
         // Online afterwards, the loot manager is a client's again.
         var mode = In.T(w, "UnityEngine.SceneManagement.LoadSceneMode");
