@@ -15,7 +15,7 @@ public class Color_Selector : MonoBehaviour
     [SerializeField] private Renderer rendererPlayer2;
 
 
-    private sbyte currentColorIndex;
+    private sbyte currentColorIndex = -1;
 
     private int nbColours = 0;
 

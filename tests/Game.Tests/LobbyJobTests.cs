@@ -34,6 +34,11 @@ namespace Game.Tests
             World.Until(() => alice.Saw("[ui] Ping: "), "ping shown", All);
             alice.Do("click Disconnect");
             World.Until(() => server.Saw("Client disconnected"), "disconnect", All);
+            // A connection dropped while still pending does not stop the next one.
+            alice.Do("click Connect");
+            alice.Do("click Disconnect");
+            alice.Do("click Connect");
+            World.Until(() => alice.Output.Count(l => l.Contains("Connected to server")) == 2, "connects again", All);
             // The saved nickname is introduced again on the next run's connection.
             string prefs = Path.Combine(Path.GetTempPath(), $"prefs-again-{Guid.NewGuid():N}.txt");
             using (var first = new World("client", "first", prefs))
@@ -71,6 +76,8 @@ namespace Game.Tests
 
             bob.Do("type ChatInput hi alice");
             World.Until(() => alice.Saw("[ui] ChatMessage: hi alice"), "chat reaches alice", All);
+            // A message shows the chat for a while only: alice did not select the input.
+            World.Until(() => !(bool)((dynamic)World.Field(alice.All("Online.Client.UI.ChatManager")[0], "chatScrollRect")).gameObject.activeSelf, "chat hides again", All);
 
             // Taken colours' pickers do not answer: the first free one is sent.
             alice.Do("click CurrentColour");
@@ -95,6 +102,35 @@ namespace Game.Tests
 
             bob.Do("click Leave");
             World.Until(() => server.Saw("marked empty"), "leave empties the lobby", All);
+        }
+
+        [Fact]
+        public void APlayerJoinsWhenNoColourIsLeft()
+        {
+            Connect(alice, "alice");
+            Connect(bob, "bob");
+            alice.Do("type LobbyName Full");
+            alice.Do("type LobbyCapacity 2");
+            alice.Do("click Create");
+            World.Until(() => alice.Saw("[ui] RowPlayerName: alice"), "lobby created", All);
+            server.All("Online.Shared.Game.LobbyObject")[0].GetData().UpdateMask((ushort)0xFFF);   // all twelve colours taken
+            bob.Join("Full", alice, All);
+            Assert.Equal(-1, (int)bob.All("Online.Shared.Game.LobbyObject")[0].GetData().GetPlayer(int.Parse(bob.Id)).GetColourIndex());
+        }
+
+        [Fact]
+        public void PingsGoOnAfterAPeerLeftUnansweredForAWhile()
+        {
+            Connect(bob, "bob");
+            Connect(alice, "alice");
+            // bob's program stops answering (his connection stays up) for more than 256 pings, one each 50 frames.
+            for (int i = 0; i < 260 * 50; i++) server.Step();
+            alice.Do("type LobbyName Quiet");
+            alice.Do("type LobbyCapacity 2");
+            alice.Do("click Create");
+            World.Until(() => alice.Saw("[ui] RowPlayerName: alice"), "lobby created", server, alice);
+            alice.Do("click Leave");
+            World.Until(() => server.Saw("removed after being empty for too long"), "the empty lobby is removed", server, alice);
         }
     }
 }

@@ -40,9 +40,11 @@ namespace Game.Tests
             Assert.NotEqual(a.GetColourIndex(), b.GetColourIndex());
             Assert.Equal(0b11, lobby.GetColoursMask());
 
-            // A taken colour is refused: the player is left with no colour.
-            lobby.UpdateColours(b.GetColourIndex(), a.GetColourIndex(), a.GetID());
+            // A taken colour is refused: the player is left with no colour, and the one it had is free again.
+            int old = a.GetColourIndex();
+            lobby.UpdateColours(b.GetColourIndex(), old, a.GetID());
             Assert.Equal(-1, a.GetColourIndex());
+            Assert.Equal(0, lobby.GetColoursMask() & (1 << old));
 
             lobby.RemovePlayer(b);
             Assert.Equal(0, lobby.GetColoursMask() & (1 << b.GetColourIndex()));

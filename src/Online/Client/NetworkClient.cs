@@ -133,6 +133,8 @@ namespace Online.Client
             net.DisconnectAll();
             net.Stop();
             net = null;
+            // A pending attempt is dropped with net, and its disconnect event is never polled.
+            isConnecting = false;
             // Setting DISCONNECTED after net is cleared also stops Update from polling it again.
             ChangeState(ClientState.DISCONNECTED);
         }
@@ -365,12 +367,13 @@ namespace Online.Client
 
                     if (player_id == this.id)
                     {
-                        // For the local player the index is looked up with no -1 check, so its
-                        // entry has to carry an index that exists in colours.
-                        player.SetColour(colours[colourIndex].Item1);
+                        // The local player's entry carries -1 when no colour was left: white, as the
+                        // server's lobby gives a player without a colour.
+                        Color colour = colourIndex != -1 ? colours[colourIndex].Item1 : Color.white;
+                        player.SetColour(colour);
                         player.SetColourIndex(colourIndex);
 
-                        onTeamColourChange?.Invoke(colours[colourIndex].Item1, colourIndex);
+                        onTeamColourChange?.Invoke(colour, colourIndex);
                         // The client only becomes IN_LOBBY when its own id appears in the lobby's
                         // player list.
                         ChangeState(ClientState.IN_LOBBY);
@@ -518,13 +521,14 @@ namespace Online.Client
                 // This value is compared with player ids, not lobby ids. Each entry is: player id,
                 // colour index, r, g, b.
                 int lobbyID         = _reader.GetInt();
-                if (ID.CheckID(lobbyID) == false || lobby.TryGet(out LobbyObject lobbyObject) == false)
-                    continue;
                 int colourIndex     = _reader.GetInt();
                 float r             = _reader.GetFloat();
                 float g             = _reader.GetFloat();
                 float b             = _reader.GetFloat();
                 Color colour        = new Color(r, g, b);
+                // The whole entry is read before it is skipped, so later entries stay aligned.
+                if (ID.CheckID(lobbyID) == false || lobby.TryGet(out LobbyObject lobbyObject) == false)
+                    continue;
                 if (lobbyID == id)
                 {
                     lobbyObject.GetData().GetPlayer(id).SetColourIndex(colourIndex);

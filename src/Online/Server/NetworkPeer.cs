@@ -40,11 +40,10 @@ namespace Online.Server
 
         public void SendPing()
         {
-            // IDs wrap after 255. An ID must be answered or expired before it comes round again,
-            // since Add throws on a duplicate key.
+            // IDs wrap after 255. An ID still unanswered when it comes round again is replaced.
             byte id = nextPingID++;
             Stopwatch t = new();   // The stopwatch is used to measure time elapsed since last sent packet
-            pings.Add(id, t);
+            pings[id] = t;
 
             NetDataWriter writer = new();
             writer.Put((byte) ServerPacketType.PING);

@@ -42,7 +42,7 @@ namespace Online.Server
         [Space]
         [SerializeField] private List<Color> colours = new()
         {
-            new Color(0.839f,   0.99f,    0.203f),       // Red
+            new Color(0.839f,   0.099f,   0.203f),       // Red
             new Color(0.933f,   0.463f,   0.164f),       // Orange
             new Color(0.905f,   0.839f,   0.192f),       // Yellow
             new Color(0.386f,   0.749f,   0.215f),       // Green
@@ -199,7 +199,7 @@ namespace Online.Server
                 if (lobbies.TryGetValue(_id, out LobbyObject lo)) {
                     if (_state == Lobby.LobbyState.END && !emptyLobbies.ContainsKey(lo)) {      // Lobby ended => set its deadline to a few seconds on creation
                         emptyLobbies.Add(lo, DateTime.UtcNow.AddSeconds(2d));
-                        Logs.WriteLog(Logs.IMPORTANCE_LEVEL.HIGH, SERVER_TAG, "Lobby '{0}' marked empty and the game has ended. Will be deleted in {1}s if no updates.", lo.name, 1f);
+                        Logs.WriteLog(Logs.IMPORTANCE_LEVEL.HIGH, SERVER_TAG, "Lobby '{0}' marked empty and the game has ended. Will be deleted in {1}s if no updates.", lo.name, EMPTY_LOBBY_DEADLINE + 2f);
                     } else if (_state == Lobby.LobbyState.EMPTY && !emptyLobbies.ContainsKey(lo)) {      // Lobby is empty => set its deadline to EMPTY_LOBBY_DEADLINE seconds
                         emptyLobbies.Add(lo, DateTime.UtcNow);
                         Logs.WriteLog(Logs.IMPORTANCE_LEVEL.HIGH, SERVER_TAG, "Lobby '{0}' marked empty. Will be deleted in {1}s if no updates.", lo.name, (int)Math.Round(EMPTY_LOBBY_DEADLINE));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -131,9 +132,19 @@ namespace Online.Client.UI
 
 
             chat.Push(entry);
+            // Past the maximum the oldest entry, at the bottom of the stack, goes.
+            if (chat.Count > maxChatsAmount)
+            {
+                Destroy(chat.Last().gameObject);
+                chat = new Stack<ChatEntry>(chat.Reverse().Skip(1));
+            }
 
 
+            // A message shows the chat for the delay without holding it open: only the selected
+            // input holds it.
+            bool wasHeld = shouldBeVisible;
             ShowChat();
+            shouldBeVisible = wasHeld;
             AdaptChat();
 
 

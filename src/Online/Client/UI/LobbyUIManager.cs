@@ -140,6 +140,17 @@ namespace Online.Client.UI
                 net.onErrorReception -= OnErrorReceive;
                 net.onSuccessReception -= OnSuccessReceive;
                 net.onTeamColourChange -= SetTeamColour;
+
+                // The lobby may outlive this component: its handlers are detached here too.
+                if (net.GetLobby().TryGet(out LobbyObject lobbyObject))
+                {
+                    Lobby lobby = lobbyObject.GetData();
+                    lobby.onPlayerJoined -= AddPlayerToLobby;
+                    lobby.onPlayerLeft -= RemovePlayerFromLobby;
+                    lobby.onLobbyCaptainChanged -= ChangeLobbyCaptain;
+                    lobby.onLobbyUpdated -= UpdateCurentLobby;
+                    lobby.onColourChange -= UpdateColourPicker;
+                }
             }
         }
 
@@ -275,8 +286,8 @@ namespace Online.Client.UI
 
         private void OnClientJoinedLobby()
         {
-            // These handlers stay attached until OnClientLeftLobby finds the same lobby to detach
-            // them from.
+            // These handlers stay attached until OnClientLeftLobby (or OnDestroy) finds the same
+            // lobby to detach them from.
             if (net.GetLobby().TryGet(out LobbyObject lobbyObject))
             {
                 Lobby lobby = lobbyObject.GetData();

@@ -257,9 +257,18 @@ namespace Online.Shared.Game
             {
                 List<int> l_FreeColors = this.GetFreeColours();
                 // Random.Range with int bounds excludes the upper bound, so 3 free colours give a
-                // pick among list positions 0 to 2.
-                int l_ChosenColour = l_FreeColors[UnityEngine.Random.Range(0, l_FreeColors.Count)];
-                this.UpdateColours(l_ChosenColour, -1, _player.GetID());
+                // pick among list positions 0 to 2. With every colour taken (or none at all) the
+                // player joins without one: index -1 and white, as a refused colour change leaves it.
+                if (l_FreeColors.Count > 0)
+                {
+                    int l_ChosenColour = l_FreeColors[UnityEngine.Random.Range(0, l_FreeColors.Count)];
+                    this.UpdateColours(l_ChosenColour, -1, _player.GetID());
+                }
+                else
+                {
+                    _player.SetColourIndex(-1);
+                    _player.SetColour(Color.white);
+                }
             }
 
             this.onPlayerJoined?.Invoke(this.id, this.players[_player.GetID()]);
@@ -375,8 +384,8 @@ namespace Online.Shared.Game
         /// <summary>
         /// Sets the new bit before clearing the old one. Example: with mask 0b0101, a player
         /// holding colour 2 who picks colour 1 goes to 0b0111 and then 0b0011. If _new is already
-        /// set, the player is only reset to index -1 and white. Nothing happens if _who is not in
-        /// the lobby.
+        /// set, the player is reset to index -1 and white, and _old is freed. Nothing happens if
+        /// _who is not in the lobby.
         /// </summary>
         public void UpdateColours(int _new, int _old, int _who)
         {
@@ -392,6 +401,7 @@ namespace Online.Shared.Game
                 }
                 else 
                 {
+                    this.FreeColour(_old);
                     l_Found.SetColourIndex(-1);
                     l_Found.SetColour(Color.white);
                 }
