@@ -267,7 +267,7 @@ namespace Game.Tests
             bob.Do("click LeaveGame");
             Frames(() => server.Saw($"Player removed from lobby : [id={bob.Id}]"), "bob leaves", 100);
             World.Frames(50, All);
-            Assert.False(server.Saw("Ending the game"));                   // alice and carol play on
+            Assert.False(new[] { server, alice, carol }.Any(w => w.Saw("Ending the game")));   // alice and carol play on, on every side
         }
     }
 }

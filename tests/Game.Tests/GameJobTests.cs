@@ -65,6 +65,9 @@ namespace Game.Tests
             World.Frames(3100, server, alice);
             Assert.Contains(server.Output, l => l.Contains($"Player '{bob.Id}' was not ready on time."));
             Assert.Contains(server.Output, l => l.Contains("Every player is ready to play !"));
+            // Gone from the match too: no body, and alice alone among the living.
+            Assert.DoesNotContain(server.All("Online.Shared.Game.PlayerObject"), p => p.transform.parent.name == "bob");
+            Assert.Equal(1, (int)World.Field(server.All("Online.Shared.Game.LobbyObject")[0], "alivePlayers"));
         }
 
         [Fact]
@@ -90,8 +93,12 @@ namespace Game.Tests
             // The zone's death is final: the last one standing wins and the ended lobby goes away.
             World.SetField(bob.All("Zone_Manager")[0], "zoneDamage", 50f);
             World.Until(() => server.Saw("Only one player is still standing. Ending the game."), "game end", All);
+            // The winner dies too, right after the end: the game is not ended again, and the ended lobby goes away.
+            foreach (var w in new[] { server, alice }) w.Body("alice").transform.position = w.Body("alice").transform.position + w.Vector(5000, 0, 0);
+            World.SetField(alice.All("Zone_Manager")[0], "zoneDamage", 1000f);
             World.Until(() => alice.Saw("[ui] ResultTitle: Victory") && bob.Saw("[ui] ResultTitle: Defeat"), "win and loss panels", All);
-            World.Until(() => server.Saw("marked empty"), "ended lobby removed", All);
+            World.Until(() => server.Saw("Lobby 'LOBBY_Arena_0' removed after being empty for too long."), "ended lobby removed", All);
+            Assert.Single(server.Output, l => l.Contains("Only one player is still standing."));
         }
     }
 }

@@ -100,7 +100,11 @@ namespace Online.Shared.Game
                 case Lobby.LobbyState.END:
                     counter += Time.unscaledDeltaTime;
                     if (counter >= 10.0f)
+                    {
                         EndGame();
+                        // Cleared, the lobby is empty: the game is not ended again each frame.
+                        lobbyData.ChangeState(Lobby.LobbyState.EMPTY);
+                    }
                     break;
             }
         }
@@ -246,7 +250,7 @@ namespace Online.Shared.Game
 
             foreach(int id in idsToRemove)
             {
-                lobbyData.RemovePlayer(id);
+                RemovePlayer(id);
             }
 
             if (isReady)
@@ -303,6 +307,9 @@ namespace Online.Shared.Game
         {
             if (players.ContainsKey(_id))
             {
+                // One who leaves the match alive is no longer among the living.
+                if (!players[_id].GetHealth().IsReallyDead())
+                    alivePlayers--;
                 Destroy(players[_id].GetParent().gameObject);
                 players.Remove(_id);
             }
@@ -408,8 +415,9 @@ namespace Online.Shared.Game
                 SendDeath(_victimID, _attackerID);
                 lobbyData.KillPlayer(victim.GetID(), _victimID, _attackerID);
 
-                // A dead player stays in players: the players still alive are counted instead.
-                if (victim.GetHealth().IsReallyDead() && --alivePlayers <= 1)
+                // A dead player stays in players: the players still alive are counted instead. A game
+                // already ended is not ended again.
+                if (victim.GetHealth().IsReallyDead() && --alivePlayers <= 1 && lobbyData.GetState() != Lobby.LobbyState.END)
                 {
                     lobbyData.ChangeState(Lobby.LobbyState.END);
                     counter = 0f;
@@ -559,7 +567,8 @@ namespace Online.Shared.Game
                 Debug.Log("PLAYER IS REALLY DEAD");
                 lobbyData.KillPlayer(_victimID, _victimDamageableID, _attackerDamageableID);
 
-                if (players.Count <= 1)
+                // The local player is not in players: it counts while it is not dead for good.
+                if (players.Count + (client.TryGet(out GameObject self) && !self.GetComponentInChildren<Player_Health>(true).IsReallyDead() ? 1 : 0) <= 1)
                 {
                     lobbyData.ChangeState(Lobby.LobbyState.END);
                     counter = 0f;

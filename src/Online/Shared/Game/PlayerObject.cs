@@ -66,6 +66,9 @@ namespace Online.Shared.Game
 
         private void OnDestroy()
         {
+            // The player's data outlives this object (it stays in its lobby).
+            if (playerData != null)
+                playerData.onSettingsChange -= ChangeSettings;
             if (stats != null)
             {
                 stats.onStatModified -= SendUpdateStat;
