@@ -99,6 +99,9 @@ namespace Game.Tests
             World.Until(() => alice.Saw("[ui] ResultTitle: Victory") && bob.Saw("[ui] ResultTitle: Defeat"), "win and loss panels", All);
             World.Until(() => server.Saw("Lobby 'LOBBY_Arena_0' removed after being empty for too long."), "ended lobby removed", All);
             Assert.Single(server.Output, l => l.Contains("Only one player is still standing."));
+            // Leaving the ended game afterwards still returns to the lobby list.
+            bob.Do("click LeaveGame");
+            World.Until(() => bob.All("Online.Client.NetworkClient")[0].GetState().ToString() == "CONNECTED", "left the ended game", All);
         }
     }
 }

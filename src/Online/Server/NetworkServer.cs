@@ -158,6 +158,9 @@ namespace Online.Server
                 } else {
                     SendPlayerLeftLobby("-1", _peer);
                 }
+            } else if (peers[_peer].GetState() == PeerState.IN_LOBBY) { // Its lobby was deleted with the player in it (a game ended)
+                peers[_peer].SetState(PeerState.CONNECTED);
+                SendPlayerLeftLobby("-1", _peer);
             }
 
         }
