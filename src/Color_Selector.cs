@@ -79,14 +79,14 @@ public class Color_Selector : MonoBehaviour
         // Packet order is type byte, requested index (int), current index (int, -1 for none). The
         // reader must use the same order. Nothing changes locally until SetTeamColour is called.
         NetDataWriter writer = new NetDataWriter();
-        writer.Put((byte)ClientPacketType.CHANGE_COLOR);
+        writer.Put((byte)ClientPacketType.ChangeColour);
 
         writer.Put(i);
         writer.Put((int)currentColorIndex);
 
         NetworkClient.GetInstance().SendPacketToServer(writer, LiteNetLib.DeliveryMethod.ReliableUnordered);
 
-        Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, "CLIENT", ClientPacketType.CHANGE_COLOR, writer);
+        Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, "CLIENT", ClientPacketType.ChangeColour, writer);
     }
     public void SetTeamColour(Color _colour, int _index)
     {

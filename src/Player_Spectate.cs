@@ -83,9 +83,9 @@ public class Player_Spectate : MonoBehaviour
         // Restores normal time before telling the server that spectating is finished.
         Time.timeScale = 1;
         NetDataWriter writer = new NetDataWriter();
-        writer.Put((byte)ClientPacketType.SPECFINISH);
+        writer.Put((byte)ClientPacketType.LeaveLobby);
         NetworkClient.GetInstance().SendPacketToServer(writer, LiteNetLib.DeliveryMethod.ReliableUnordered);
-        Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, "CLIENT", ClientPacketType.SPECFINISH, writer);
+        Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, "CLIENT", ClientPacketType.LeaveLobby, writer);
     }
 
     public void SwitchSpectateTarget(int i)

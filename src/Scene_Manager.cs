@@ -30,7 +30,7 @@ public class Scene_Manager : MonoBehaviour
 
     public void LeaveOnline()
     {
-        // With a live client in a valid lobby, LEAVE is sent and no scene is loaded here.
+        // With a live client in a valid lobby, LeaveLobby is sent and no scene is loaded here.
         // Otherwise the menu loads directly.
         if (NetworkClient.GetInstance() && NetworkClient.GetInstance().GetLobby().IsValid())
         {
@@ -45,10 +45,10 @@ public class Scene_Manager : MonoBehaviour
             NetDataWriter netDataWriter = new();
 
             // The packet carries only the type byte.
-            netDataWriter.Put((byte)ClientPacketType.LEAVE);
+            netDataWriter.Put((byte)ClientPacketType.LeaveLobby);
 
             NetworkClient.GetInstance().SendPacketToServer(netDataWriter, LiteNetLib.DeliveryMethod.ReliableUnordered);
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, "CLIENT", ClientPacketType.LEAVE, netDataWriter);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, "CLIENT", ClientPacketType.LeaveLobby, netDataWriter);
             return;
         }
 

@@ -126,7 +126,7 @@ namespace Loot
         {
             NetDataWriter writer = new NetDataWriter();
 
-            writer.Put((byte)Online.Shared.Networking.ClientPacketType.LOOT_MANAGER);
+            writer.Put((byte)Online.Shared.Networking.ClientPacketType.SendLoot);
 
             LootManager.LootMessageSerialize(_event, writer);
 
@@ -145,7 +145,7 @@ namespace Loot
                 LootManager.LogError(e.ToString(), true);
             }
 
-            Logging.WritePacketSending(Logging.IMPORTANCE_LEVEL.HIGH, "LootManager", Online.Shared.Networking.ClientPacketType.LOOT_MANAGER, writer);
+            Logging.WritePacketSending(Logging.IMPORTANCE_LEVEL.HIGH, "LootManager", Online.Shared.Networking.ClientPacketType.SendLoot, writer);
         }
 
         protected override void ReadNetworkEvent(ILootNetworkEventData _event, LobbyObject _lobby, int _source = -1)

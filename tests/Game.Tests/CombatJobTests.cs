@@ -117,7 +117,7 @@ namespace Game.Tests
             alice.Do("hold Aim");
             alice.Do("press Attack");
             World.Until(() => bob.Saw("[ui] Health: 90%"), "bob's health bar", All);
-            string hit = $"UPDATE_HIT : attacker_id={Health(server, "alice").DamageableID}, victim_id={Health(server, "bob").DamageableID}, damages=10, health=90";
+            string hit = $"BroadcastHit : attacker_id={Health(server, "alice").DamageableID}, victim_id={Health(server, "bob").DamageableID}, damages=10, health=90";
             World.Until(() => server.Saw("Sending packet : [" + hit) && alice.Saw(hit) && bob.Saw(hit) && bob.Saw("Received packet : [BroadcastShot"), "the hit to all, the shot to the others", All);
             Assert.False(alice.Saw("Received packet : [BroadcastShot"));
             Assert.Equal(90f, F(Health(alice, "bob").GetHealth()));

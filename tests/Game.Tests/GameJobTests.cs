@@ -97,9 +97,9 @@ namespace Game.Tests
             // Outside the zone bob takes its damage, reported to the server and broadcast.
             var bobBody = server.Body("bob");
             bobBody.transform.position = bobBody.transform.position + server.Vector(5000, 0, 0);
-            World.Until(() => alice.Saw("UPDATE_HIT : attacker_id=2147483647, victim_id=16777217"), "zone damage broadcast", All);
+            World.Until(() => alice.Saw("BroadcastHit : attacker_id=2147483647, victim_id=16777217"), "zone damage broadcast", All);
             World.Frames(100, All);
-            Assert.DoesNotContain(server.Output, l => l.Contains("UPDATE_HIT : attacker_id=2147483647, victim_id=16777216"));
+            Assert.DoesNotContain(server.Output, l => l.Contains("BroadcastHit : attacker_id=2147483647, victim_id=16777216"));
 
             // The zone's death is final: the last one standing wins and the ended lobby goes away.
             World.SetField(bob.All("Zone_Manager")[0], "zoneDamage", 50f);

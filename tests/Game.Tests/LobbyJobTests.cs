@@ -30,7 +30,7 @@ namespace Game.Tests
             alice.Do("type Nickname  ");
             World.Until(() => alice.Saw("[ui] ErrorPopupTitle: Invalid nickname"), "empty nickname refused", All);
             Connect(alice, "alice");
-            Assert.True(alice.Saw("Received packet : [Welcome : id=0]"));
+            Assert.True(alice.Saw("Received packet : [WelcomePlayer : id=0]"));
             World.Until(() => alice.Saw("[ui] Ping: "), "ping shown", All);
             alice.Do("press Escape");   // connected, out of a game: no pause menu
             World.Frames(2, All);
@@ -90,7 +90,7 @@ namespace Game.Tests
 
             alice.Do("click bob/Promote");
             // bob's own client must know he is captain before his Kick buttons answer.
-            World.Until(() => alice.Saw("LOBBY_CAPTAIN_CHANGED : lobby_id=0, player_id=1") && bob.Saw("LOBBY_CAPTAIN_CHANGED : lobby_id=0, player_id=1"), "promote", All);
+            World.Until(() => alice.Saw("LobbyCaptainChanged : lobby_id=0, player_id=1") && bob.Saw("LobbyCaptainChanged : lobby_id=0, player_id=1"), "promote", All);
             int mark = alice.Output.Count;
             bob.Do("click alice/Kick");
             // The kicked player is back at the lobby list (its creation panel shows again).

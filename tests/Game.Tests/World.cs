@@ -113,7 +113,7 @@ namespace Game.Tests
             Until(() => captain.Saw("[ui] RowPlayerName: " + Name) && Saw("[ui] RowPlayerName: " + captain.Name), Name + " joins", all);
         }
         /// <summary>This client's id, from the server's welcome.</summary>
-        public string Id => Output.First(l => l.Contains("Received packet : [Welcome : id=")).Split("id=")[1].TrimEnd(']');
+        public string Id => Output.First(l => l.Contains("Received packet : [WelcomePlayer : id=")).Split("id=")[1].TrimEnd(']');
         /// <summary>A player's moving body in this world, by nickname.</summary>
         public dynamic Body(string nickname) => All("Online.Shared.Game.Player_Movement").First(m => m.transform.parent.name == nickname);
         /// <summary>Sets a field of an object of this world, private ones too; an int given for an enum field is that enum's value.</summary>

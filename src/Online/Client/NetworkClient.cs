@@ -765,10 +765,10 @@ namespace Online.Client
             // Every send reuses one shared writer, so each send must Reset first and must not
             // start another send before this one is written out.
             dataWriter.Reset();
-            dataWriter.Put((byte)ClientPacketType.SendPlayerSettings);
+            dataWriter.Put((byte)ClientPacketType.SendSettings);
             dataWriter.Put(_sensitivity); //mouse_sensitivity
             SendPacket(dataWriter, DeliveryMethod.ReliableUnordered);
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, CLIENT_TAG, ClientPacketType.SendPlayerSettings, dataWriter);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, CLIENT_TAG, ClientPacketType.SendSettings, dataWriter);
         }
 
         public void SendIntroduce()
@@ -783,17 +783,17 @@ namespace Online.Client
         public void SendRequestLobbyList()
         {
             dataWriter.Reset();
-            dataWriter.Put((byte)ClientPacketType.AskLobbiesList);
+            dataWriter.Put((byte)ClientPacketType.RequestLobbiesList);
             SendPacket(dataWriter, DeliveryMethod.ReliableUnordered);
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.MEDIUM, CLIENT_TAG, ClientPacketType.AskLobbiesList, dataWriter);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.MEDIUM, CLIENT_TAG, ClientPacketType.RequestLobbiesList, dataWriter);
         }
 
         private void SendReady()
         {
             dataWriter.Reset();
-            dataWriter.Put((byte)ClientPacketType.SetSceneReady);
+            dataWriter.Put((byte)ClientPacketType.SendReady);
             SendPacket(dataWriter, DeliveryMethod.ReliableUnordered);
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, CLIENT_TAG, ClientPacketType.SetSceneReady, dataWriter);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, CLIENT_TAG, ClientPacketType.SendReady, dataWriter);
         }
 
         // MOVEMENT
@@ -803,7 +803,7 @@ namespace Online.Client
             dataWriter.Reset();
             // The field order must match the server's input parser exactly. Inputs are sent
             // unreliably, so a lost packet is not resent.
-            dataWriter.Put((byte)ClientPacketType.DummyInputs);
+            dataWriter.Put((byte)ClientPacketType.SendInGameInputs);
             dataWriter.Put(_inputs.x); //x
             dataWriter.Put(_inputs.z); //z
             dataWriter.Put(_inputs.hasJump); //hasJump
@@ -823,7 +823,7 @@ namespace Online.Client
             dataWriter.Put(_inputs.deltaTime); //Delta Time
             dataWriter.Put(_inputs.bufferIndex); //bufferindex
             SendPacket(dataWriter, DeliveryMethod.Unreliable);
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.LOW, CLIENT_TAG, ClientPacketType.DummyInputs, dataWriter);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.LOW, CLIENT_TAG, ClientPacketType.SendInGameInputs, dataWriter);
         }
 
         // COMBAT
@@ -831,7 +831,7 @@ namespace Online.Client
         public void SendShoot(Vector3 _pos, Vector3 _dir, int _hitID)
         {
             dataWriter.Reset();
-            dataWriter.Put((byte)ClientPacketType.Shot);
+            dataWriter.Put((byte)ClientPacketType.SendShoot);
             dataWriter.Put(_pos.x);
             dataWriter.Put(_pos.y);
             dataWriter.Put(_pos.z);
@@ -839,7 +839,7 @@ namespace Online.Client
             dataWriter.Put(_dir.y);
             dataWriter.Put(_dir.z);
             SendPacket(dataWriter, DeliveryMethod.ReliableUnordered);
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.LOW, CLIENT_TAG, ClientPacketType.Shot, dataWriter);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.LOW, CLIENT_TAG, ClientPacketType.SendShoot, dataWriter);
         }
         // CHAT
 
@@ -859,10 +859,10 @@ namespace Online.Client
         public void SendZoneDamages(float _amount)
         {
             dataWriter.Reset();
-            dataWriter.Put((byte)ClientPacketType.ZoneDamages); //PacketType
+            dataWriter.Put((byte)ClientPacketType.GetZoneDamages); //PacketType
             dataWriter.Put(_amount); //amount
             SendPacket(dataWriter, DeliveryMethod.ReliableUnordered);
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, CLIENT_TAG, ClientPacketType.ZoneDamages, dataWriter);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, CLIENT_TAG, ClientPacketType.GetZoneDamages, dataWriter);
         }
 
         //PINGING

@@ -46,7 +46,7 @@ namespace Online.Server
             pings[id] = t;
 
             NetDataWriter writer = new();
-            writer.Put((byte) ServerPacketType.PING);
+            writer.Put((byte) ServerPacketType.Ping);
             writer.Put(id);
             // Sends the last measured ping back to the client, which is -1 until the first reply.
             writer.Put(ping);
@@ -54,7 +54,7 @@ namespace Online.Server
             // Started just before sending, so packet building is not counted.
             t.Start();                  // Stopwatch gets started
             player.GetPeer().Send(writer, DeliveryMethod.Unreliable);           // Packet is sent
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.LOW, string.Format("{0}_{1}", "PLAYER", player.GetID()), ServerPacketType.PING, writer);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.LOW, string.Format("{0}_{1}", "PLAYER", player.GetID()), ServerPacketType.Ping, writer);
         }
 
         public void ComputePing(byte _id)

@@ -541,11 +541,11 @@ namespace Online.Server
         private void SendWelcomePlayer(NetPeer _peer)
         {
             NetDataWriter writer = new();
-            writer.Put((byte)ServerPacketType.Welcome);
+            writer.Put((byte)ServerPacketType.WelcomePlayer);
             writer.Put(peers[_peer].GetID());
             _peer.Send(writer, DeliveryMethod.ReliableUnordered);
 
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, SERVER_TAG, ServerPacketType.Welcome, writer);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, SERVER_TAG, ServerPacketType.WelcomePlayer, writer);
 
             SendLobbiesList(_peer);
         }
@@ -588,7 +588,7 @@ namespace Online.Server
 
         private void SendLobbiesList(NetPeer _peer) {
             NetDataWriter lobbyWriter = new();
-            lobbyWriter.Put((byte)ServerPacketType.MaxLobbies);
+            lobbyWriter.Put((byte)ServerPacketType.SendLobbiesList);
             lobbyWriter.Put(lobbies.Count);
 
             foreach (LobbyObject lo in lobbies.Values) {
@@ -612,7 +612,7 @@ namespace Online.Server
             }
             _peer.Send(lobbyWriter, DeliveryMethod.ReliableUnordered);
 
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, SERVER_TAG, ServerPacketType.MaxLobbies, lobbyWriter);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, SERVER_TAG, ServerPacketType.SendLobbiesList, lobbyWriter);
         }
 
         private void SendLobbiesListToAll() {

@@ -62,7 +62,7 @@ namespace Online.Client.UI
             // Packet layout is the type byte, then the lobby ID string. The server must read them
             // in this order.
             NetDataWriter writer = new NetDataWriter();
-            writer.Put((byte)ClientPacketType.JOIN_LOBBY);
+            writer.Put((byte)ClientPacketType.JoinLobby);
             writer.Put(lobby.GetID());
 
 

@@ -225,13 +225,13 @@ namespace Online.Client.UI
                     NetDataWriter writer = new NetDataWriter();
                     // Packet layout is the type byte, then the name string, then the capacity as
                     // uint.
-                    writer.Put((byte)ClientPacketType.CREATE_LOBBY);
+                    writer.Put((byte)ClientPacketType.CreateLobby);
                     writer.Put(lobbyNameString);
                     writer.Put(lobbyCapacity);
 
 
                     net.SendPacketToServer(writer, DeliveryMethod.ReliableUnordered);
-                    Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, "CLIENT", ClientPacketType.CREATE_LOBBY, writer);
+                    Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, "CLIENT", ClientPacketType.CreateLobby, writer);
                 }
                 else
                     errorManager.ShowMessage("Invalid lobby capacity", "The lobby capacity is not correct.");
@@ -391,11 +391,11 @@ namespace Online.Client.UI
             NetDataWriter writer = new NetDataWriter();
             // Only the request is sent. The UI is cleared when the network reports the lobby as
             // left.
-            writer.Put((byte)ClientPacketType.LEAVE_LOBBY);
+            writer.Put((byte)ClientPacketType.LeaveLobby);
 
 
             net.SendPacketToServer(writer, DeliveryMethod.ReliableUnordered);
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, "CLIENT", ClientPacketType.LEAVE_LOBBY, writer);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, "CLIENT", ClientPacketType.LeaveLobby, writer);
         }
 
 
@@ -436,11 +436,11 @@ namespace Online.Client.UI
         {
             NetDataWriter writer = new NetDataWriter();
             // Carries only the type byte; the server decides whether the match starts.
-            writer.Put((byte)ClientPacketType.REQUEST_START);
+            writer.Put((byte)ClientPacketType.StartGame);
 
 
             net.SendPacketToServer(writer, DeliveryMethod.ReliableUnordered);
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, "CLIENT", ClientPacketType.REQUEST_START, writer);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, "CLIENT", ClientPacketType.StartGame, writer);
         }
 
 

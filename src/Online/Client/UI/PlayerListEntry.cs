@@ -129,12 +129,12 @@ namespace Online.Client.UI
         {
             NetDataWriter writer = new NetDataWriter();
             // Packet layout is the type byte, then this row's player ID as int.
-            writer.Put((byte)ClientPacketType.SET_CAPTAIN);
+            writer.Put((byte)ClientPacketType.PromoteCaptain);
             writer.Put(id);
 
 
             client.SendPacketToServer(writer, DeliveryMethod.ReliableUnordered);
-            Shared.Utils.Logs.WritePacketSending(Shared.Utils.Logs.IMPORTANCE_LEVEL.HIGH, "CLIENT", ClientPacketType.SET_CAPTAIN, writer);
+            Shared.Utils.Logs.WritePacketSending(Shared.Utils.Logs.IMPORTANCE_LEVEL.HIGH, "CLIENT", ClientPacketType.PromoteCaptain, writer);
         }
 
 
@@ -142,12 +142,12 @@ namespace Online.Client.UI
         {
             NetDataWriter writer = new NetDataWriter();
             // Same layout as SetCaptain: the type byte, then the target player ID.
-            writer.Put((byte)ClientPacketType.KICK_PLAYER);
+            writer.Put((byte)ClientPacketType.KickPlayer);
             writer.Put(id);
 
 
             client.SendPacketToServer(writer, DeliveryMethod.ReliableUnordered);
-            Shared.Utils.Logs.WritePacketSending(Shared.Utils.Logs.IMPORTANCE_LEVEL.HIGH, "CLIENT", ClientPacketType.KICK_PLAYER, writer);
+            Shared.Utils.Logs.WritePacketSending(Shared.Utils.Logs.IMPORTANCE_LEVEL.HIGH, "CLIENT", ClientPacketType.KickPlayer, writer);
         }
     }
 }

@@ -84,7 +84,7 @@ namespace Online.Shared.Game
         public void SendPlayerJoinedLobby(Player _player)
         {
             NetDataWriter l_Writer = new NetDataWriter();
-            l_Writer.Put((byte)Networking.ServerPacketType.PLAYER_JOINED_LOBBY);
+            l_Writer.Put((byte)Networking.ServerPacketType.PlayerJoinedLobby);
             l_Writer.Put(this.id);
 
             l_Writer.Put(_player.GetID());
@@ -94,25 +94,25 @@ namespace Online.Shared.Game
             l_Writer.Put(_player.GetColour().g);
             l_Writer.Put(_player.GetColour().b);
             this.SendPacket(l_Writer, LiteNetLib.DeliveryMethod.ReliableUnordered, _player.GetID());
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, this.tag, Networking.ServerPacketType.PLAYER_JOINED_LOBBY, l_Writer);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, this.tag, Networking.ServerPacketType.PlayerJoinedLobby, l_Writer);
         }
         public void SendPlayerLeftLobby(int _playerID)
         {
             NetDataWriter l_Writer = new NetDataWriter();
-            l_Writer.Put((byte)Networking.ServerPacketType.PLAYER_LEFT_LOBBY);
+            l_Writer.Put((byte)Networking.ServerPacketType.PlayerLeftLobby);
             l_Writer.Put(this.id);
             l_Writer.Put(_playerID);
             this.SendPacket(l_Writer, LiteNetLib.DeliveryMethod.ReliableUnordered);
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, this.tag, Networking.ServerPacketType.PLAYER_LEFT_LOBBY, l_Writer);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, this.tag, Networking.ServerPacketType.PlayerLeftLobby, l_Writer);
         }
         public void SendLobbyCaptainChanged()
         {
             NetDataWriter l_Writer = new NetDataWriter();
-            l_Writer.Put((byte)Networking.ServerPacketType.LOBBY_CAPTAIN_CHANGED);
+            l_Writer.Put((byte)Networking.ServerPacketType.LobbyCaptainChanged);
             l_Writer.Put(this.id);
             l_Writer.Put(this.captainID);
             this.SendPacket(l_Writer, LiteNetLib.DeliveryMethod.ReliableUnordered);
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, this.tag, Networking.ServerPacketType.LOBBY_CAPTAIN_CHANGED, l_Writer);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, this.tag, Networking.ServerPacketType.LobbyCaptainChanged, l_Writer);
         }
         /// <summary>
         /// Layout: type, id, title, captain, player count, capacity, colour count, mask, then
@@ -122,7 +122,7 @@ namespace Online.Shared.Game
         public void SendLobbyDataToPlayer(Player _player)
         {
             NetDataWriter l_Writer = new NetDataWriter();
-            l_Writer.Put((byte)Networking.ServerPacketType.LOBBY_DATA);
+            l_Writer.Put((byte)Networking.ServerPacketType.SendLobbyData);
             l_Writer.Put(this.id);
             l_Writer.Put(this.title);
             l_Writer.Put(this.captainID);
@@ -151,13 +151,13 @@ namespace Online.Shared.Game
             }
             // Sent only to this player's peer, not broadcast.
             _player.GetPeer().Send(l_Writer, LiteNetLib.DeliveryMethod.ReliableUnordered);
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, this.tag, Networking.ServerPacketType.LOBBY_DATA, l_Writer);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, this.tag, Networking.ServerPacketType.SendLobbyData, l_Writer);
         }
 
         public void SendGameStarted(int _seed, int _nbPlayers, int _nbRooms, Dictionary<int, System.Tuple<int, Vector3, Quaternion>> _spawns)
         {
             NetDataWriter l_Writer = new NetDataWriter();
-            l_Writer.Put((byte)Networking.ServerPacketType.START_GAME);
+            l_Writer.Put((byte)Networking.ServerPacketType.InitiateGame);
             l_Writer.Put(this.id);
 
             l_Writer.Put(_seed);
@@ -180,7 +180,7 @@ namespace Online.Shared.Game
             }
 
             this.SendPacket(l_Writer, LiteNetLib.DeliveryMethod.ReliableUnordered);
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, this.tag, Networking.ServerPacketType.START_GAME, l_Writer);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, this.tag, Networking.ServerPacketType.InitiateGame, l_Writer);
         }
         /// <summary>
         /// Sends to every player in the lobby except the one whose ID equals _skipID. The default
@@ -199,18 +199,18 @@ namespace Online.Shared.Game
         public void SendUpdateColours()
         {
             NetDataWriter l_Writer = new NetDataWriter();
-            l_Writer.Put((byte)Networking.ServerPacketType.COLOURS_CHANGE);
+            l_Writer.Put((byte)Networking.ServerPacketType.UpdateColourPicker);
             l_Writer.Put(this.id);
 
             l_Writer.Put(this.colourMask);
             this.SendPacket(l_Writer, LiteNetLib.DeliveryMethod.ReliableUnordered);
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, this.tag, Networking.ServerPacketType.COLOURS_CHANGE, l_Writer);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, this.tag, Networking.ServerPacketType.UpdateColourPicker, l_Writer);
         }
         public void SendPlayersColour()
         {
             // Unlike the other packets, this one carries no lobby id after the type byte.
             NetDataWriter l_Writer = new NetDataWriter();
-            l_Writer.Put((byte)Networking.ServerPacketType.PLAYERS_COLOUR);
+            l_Writer.Put((byte)Networking.ServerPacketType.SetPlayersColour);
             l_Writer.Put(this.players.Count);
             foreach(Player l_Player in this.players.Values)
             {
@@ -223,7 +223,7 @@ namespace Online.Shared.Game
             }
 
             this.SendPacket(l_Writer, LiteNetLib.DeliveryMethod.ReliableUnordered);
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, this.tag, Networking.ServerPacketType.PLAYERS_COLOUR, l_Writer);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, this.tag, Networking.ServerPacketType.SetPlayersColour, l_Writer);
         }
 
         public int GetPlayersCount()

@@ -660,7 +660,7 @@ namespace Online.Shared.Game
         public void HandlePlayerInputs(Player _player, NetPacketReader _reader)
         {
             // log
-            Logs.WritePacketReception(Logs.IMPORTANCE_LEVEL.LOW, $"{LOBBY_PREFIX}_{lobbyData.GetID()}", ClientPacketType.SEND_INPUTS, _reader);
+            Logs.WritePacketReception(Logs.IMPORTANCE_LEVEL.LOW, $"{LOBBY_PREFIX}_{lobbyData.GetID()}", ClientPacketType.SendInGameInputs, _reader);
 
             if(players.ContainsKey(_player.GetID()))
             {
@@ -696,7 +696,7 @@ namespace Online.Shared.Game
         public void HandlePlayerShoot(Player _player, NetPacketReader _reader)
         {
             // log
-            Logs.WritePacketReception(Logs.IMPORTANCE_LEVEL.MEDIUM, $"{LOBBY_PREFIX}_{lobbyData.GetID()}", ClientPacketType.SEND_SHOOT, _reader);
+            Logs.WritePacketReception(Logs.IMPORTANCE_LEVEL.MEDIUM, $"{LOBBY_PREFIX}_{lobbyData.GetID()}", ClientPacketType.SendShoot, _reader);
 
             // data
             float start_x = _reader.GetFloat();
@@ -711,7 +711,7 @@ namespace Online.Shared.Game
 
         public void HandleZoneDamages(Player _player, NetPacketReader _reader)
         {
-            Logs.WritePacketReception(Logs.IMPORTANCE_LEVEL.HIGH, this.lobbyData.GetTag(), ClientPacketType.ZONE_DAMAGE, _reader);
+            Logs.WritePacketReception(Logs.IMPORTANCE_LEVEL.HIGH, this.lobbyData.GetTag(), ClientPacketType.GetZoneDamages, _reader);
             float _damages = _reader.GetFloat();
             if (float.IsNaN(_damages) || _damages < 0.0f)
                 return;
@@ -727,14 +727,14 @@ namespace Online.Shared.Game
 
             // packet itself
             NetDataWriter writer = new NetDataWriter();
-            writer.Put((byte)ServerPacketType.PLAYER_CHAT);
+            writer.Put((byte)ServerPacketType.ChatSent);
             writer.Put(_player.GetID());
             writer.Put(lobbyData.GetID());
             writer.Put(_player.GetNickname());
             writer.Put(message);
             writer.Put(timestamp);
             lobbyData.SendPacket(writer, DeliveryMethod.ReliableUnordered);
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, lobbyData.GetTag(), ServerPacketType.PLAYER_CHAT, writer);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, lobbyData.GetTag(), ServerPacketType.ChatSent, writer);
         }
 
         #endregion
@@ -749,7 +749,7 @@ namespace Online.Shared.Game
             if (players.Count > 0)
             {
                 NetDataWriter _data = new NetDataWriter();
-                _data.Put((byte)ServerPacketType.SNAPSHOT_GAME);
+                _data.Put((byte)ServerPacketType.SendInGameSnapshot);
                 _data.Put(players.Count);
 
                 foreach (var player in players.Values)
@@ -781,7 +781,7 @@ namespace Online.Shared.Game
 
                 // send data
                 lobbyData.SendPacket(_data, DeliveryMethod.Unreliable);
-                Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.LOW, this.lobbyData.GetTag(), ServerPacketType.SNAPSHOT_GAME, _data);
+                Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.LOW, this.lobbyData.GetTag(), ServerPacketType.SendInGameSnapshot, _data);
             }
         }
 
@@ -790,7 +790,7 @@ namespace Online.Shared.Game
             if(players.Count > 0)
             {
                 NetDataWriter writer = new NetDataWriter();
-                writer.Put((byte)ServerPacketType.ENEMIES_UPDATES);
+                writer.Put((byte)ServerPacketType.SendEnemiesSnapshot);
 
                 // count placeholder
                 int count_pos = writer.Length;
@@ -840,7 +840,7 @@ namespace Online.Shared.Game
                             lobbyData.SendPacket(writer, DeliveryMethod.Sequenced);
 
                             writer.Reset();
-                            writer.Put((byte)ServerPacketType.ENEMIES_UPDATES);
+                            writer.Put((byte)ServerPacketType.SendEnemiesSnapshot);
                             count_pos = writer.Length;
                             writer.Put(ID.ZONE_ID);
                             count = 0;
@@ -857,7 +857,7 @@ namespace Online.Shared.Game
                     lobbyData.SendPacket(writer, DeliveryMethod.Sequenced);
                 }
 
-                Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.LOW, this.lobbyData.GetTag(), ServerPacketType.ENEMIES_UPDATES, writer);
+                Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.LOW, this.lobbyData.GetTag(), ServerPacketType.SendEnemiesSnapshot, writer);
 
                 foreach(int dead in deadIDs)
                 {
@@ -871,7 +871,7 @@ namespace Online.Shared.Game
             if(players.Count > 0)
             {
                 NetDataWriter writer = new NetDataWriter();
-                writer.Put((byte)ServerPacketType.UPDATE_HIT);
+                writer.Put((byte)ServerPacketType.BroadcastHit);
 
                 writer.Put(_attackerID);
                 writer.Put(_victimID);
@@ -882,7 +882,7 @@ namespace Online.Shared.Game
                 writer.Put(_dir.z);
 
                 lobbyData.SendPacket(writer, DeliveryMethod.ReliableUnordered, _skipID);
-                Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, this.lobbyData.GetTag(), ServerPacketType.UPDATE_HIT, writer);
+                Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, this.lobbyData.GetTag(), ServerPacketType.BroadcastHit, writer);
             }
         }
 
@@ -894,13 +894,13 @@ namespace Online.Shared.Game
             if (isVictimPlayer && entities[_victimID].Item1.transform.Find("Player").TryGetComponent<PlayerObject>(out PlayerObject playerObject))
             {
                 NetDataWriter writer = new NetDataWriter();
-                writer.Put((byte)ServerPacketType.UPDATE_DEATH);
+                writer.Put((byte)ServerPacketType.BroadcastKill);
                 writer.Put(playerObject.GetID());
                 writer.Put(_victimID);
                 writer.Put(_killerID);
 
                 lobbyData.SendPacket(writer, DeliveryMethod.ReliableUnordered);
-                Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, this.lobbyData.GetTag(), ServerPacketType.UPDATE_DEATH, writer);
+                Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, this.lobbyData.GetTag(), ServerPacketType.BroadcastKill, writer);
 
                 if (isKillerPlayer)
                 {
@@ -929,14 +929,14 @@ namespace Online.Shared.Game
         private void SendAlert(string _type, string _header, string _chat)
         {
             NetDataWriter writer = new NetDataWriter();
-            writer.Put((byte)ServerPacketType.SEND_ALERT);
+            writer.Put((byte)ServerPacketType.Alert);
 
             writer.Put(_type);
             writer.Put(_header);
             writer.Put(_chat);
 
             lobbyData.SendPacket(writer, DeliveryMethod.ReliableUnordered);
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, lobbyData.GetTag(), ServerPacketType.SEND_ALERT, writer);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, lobbyData.GetTag(), ServerPacketType.Alert, writer);
         }
 
         #endregion

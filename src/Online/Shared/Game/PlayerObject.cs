@@ -158,7 +158,7 @@ namespace Online.Shared.Game
                 NetDataWriter _dataPacket = new NetDataWriter();
                 // Layout: byte packet type, int player ID, int stat type, modifier value, int
                 // modifier type. Receivers must read the fields in this same order.
-                _dataPacket.Put((byte)ServerPacketType.SEND_SERVER_CLIENT_UPDATE_STAT);
+                _dataPacket.Put((byte)ServerPacketType.UpdateStat);
                 _dataPacket.Put(playerData.GetID());
                 _dataPacket.Put((int)_type);
                 _dataPacket.Put(_modifier.value);
@@ -167,7 +167,7 @@ namespace Online.Shared.Game
                 // Skips the player's own client, as BroadcastShot skips the shooter's: its level-ups are
                 // counted there when its XP arrives.
                 currentLobby.GetData().SendPacket(_dataPacket, LiteNetLib.DeliveryMethod.ReliableUnordered, playerData.GetID());
-                UtilsLogs.WritePacketSending(UtilsLogs.IMPORTANCE_LEVEL.HIGH, logsTag, ServerPacketType.SEND_SERVER_CLIENT_UPDATE_STAT, _dataPacket);
+                UtilsLogs.WritePacketSending(UtilsLogs.IMPORTANCE_LEVEL.HIGH, logsTag, ServerPacketType.UpdateStat, _dataPacket);
             }
         }
         private void SendUpdateXP(float _currentXP, float _neededXP, float _amount)
@@ -175,14 +175,14 @@ namespace Online.Shared.Game
             if (currentLobby)
             {
                 NetDataWriter _dataPacket = new NetDataWriter();
-                _dataPacket.Put((byte)ServerPacketType.SEND_SERVER_CLIENT_UPDATE_XP);
+                _dataPacket.Put((byte)ServerPacketType.UpdateXP);
                 _dataPacket.Put(playerData.GetID());
                 // Only the gained amount is sent. The current and needed XP are not part of the
                 // packet.
                 _dataPacket.Put(_amount);
 
                 currentLobby.GetData().SendPacket(_dataPacket, LiteNetLib.DeliveryMethod.ReliableUnordered, -1);
-                UtilsLogs.WritePacketSending(UtilsLogs.IMPORTANCE_LEVEL.HIGH, logsTag, ServerPacketType.SEND_SERVER_CLIENT_UPDATE_XP, _dataPacket);
+                UtilsLogs.WritePacketSending(UtilsLogs.IMPORTANCE_LEVEL.HIGH, logsTag, ServerPacketType.UpdateXP, _dataPacket);
             }
         }
 
@@ -191,7 +191,7 @@ namespace Online.Shared.Game
             if (currentLobby)
             {
                 NetDataWriter _dataPacket = new NetDataWriter();
-                _dataPacket.Put((byte)ServerPacketType.SEND_SERVER_CLIENT_RANGEDWEAPON_SHOT);
+                _dataPacket.Put((byte)ServerPacketType.BroadcastShot);
                 // Layout: byte type, int shooter ID, then nine floats: start, direction, hit
                 // position, each as x, y, z. That makes 1 + 4 + 36 = 41 bytes.
                 _dataPacket.Put(_shooterID);
@@ -209,7 +209,7 @@ namespace Online.Shared.Game
 
                 // The shooter's ID is passed here, unlike the stat and XP packets, which pass -1.
                 currentLobby.GetData().SendPacket(_dataPacket, LiteNetLib.DeliveryMethod.ReliableUnordered, _shooterID);
-                UtilsLogs.WritePacketSending(UtilsLogs.IMPORTANCE_LEVEL.MEDIUM, logsTag, ServerPacketType.SEND_SERVER_CLIENT_RANGEDWEAPON_SHOT, _dataPacket);
+                UtilsLogs.WritePacketSending(UtilsLogs.IMPORTANCE_LEVEL.MEDIUM, logsTag, ServerPacketType.BroadcastShot, _dataPacket);
             }
         }
         #endregion
