@@ -3,7 +3,6 @@ using UnityEngine;
 using LiteNetLib.Utils;
 using Online.Shared.Utils;
 using Online.Shared.Networking;
-using UtilsLogs = Online.Shared.Utils.Logs;
 
 namespace Online.Shared.Game
 {
@@ -114,12 +113,12 @@ namespace Online.Shared.Game
             // double or int makes the cast throw InvalidCastException.
             if (_settings == "sensitivity")
             {
-                UtilsLogs.WriteLog(UtilsLogs.IMPORTANCE_LEVEL.HIGH, logsTag, "Updated player's sensitivity to {0}", new object[] { (float)_value });
+                Logs.WriteLog(Logs.IMPORTANCE_LEVEL.HIGH, logsTag, "Updated player's sensitivity to {0}", new object[] { (float)_value });
 
                 movement.SetSensitivity((float)_value);
             }
             else
-                UtilsLogs.WriteLog(UtilsLogs.IMPORTANCE_LEVEL.HIGH, logsTag, "The settings' key '{0}' was not found.", new object[] { _settings });
+                Logs.WriteLog(Logs.IMPORTANCE_LEVEL.HIGH, logsTag, "The settings' key '{0}' was not found.", new object[] { _settings });
         }
         
         /// <summary>
@@ -128,7 +127,7 @@ namespace Online.Shared.Game
         /// <param name="_data"></param>
         private void LoadSettingsFromData(Player _data)
         {
-            UtilsLogs.WriteLog(UtilsLogs.IMPORTANCE_LEVEL.HIGH, logsTag, "Loading player's settings...");
+            Logs.WriteLog(Logs.IMPORTANCE_LEVEL.HIGH, logsTag, "Loading player's settings...");
             foreach (KeyValuePair<string, object> setting in _data.GetSettings())
             {
                 ChangeSettings(setting.Key, setting.Value);
@@ -145,7 +144,7 @@ namespace Online.Shared.Game
             // missing, this line throws.
             transform.Find("Player_Model").GetComponent<PlayerMeshSwapper>().meshColor = _colour;
 
-            UtilsLogs.WriteLog(UtilsLogs.IMPORTANCE_LEVEL.HIGH, logsTag, "Updating model's colour to ({0:0.00}, {1:0.00}, {2:0.00})", new object[] { _colour.r, _colour.g, _colour.b });
+            Logs.WriteLog(Logs.IMPORTANCE_LEVEL.HIGH, logsTag, "Updating model's colour to ({0:0.00}, {1:0.00}, {2:0.00})", new object[] { _colour.r, _colour.g, _colour.b });
         }
 
 
@@ -167,7 +166,7 @@ namespace Online.Shared.Game
                 // Skips the player's own client, as BroadcastShot skips the shooter's: its level-ups are
                 // counted there when its XP arrives.
                 currentLobby.GetData().SendPacket(_dataPacket, LiteNetLib.DeliveryMethod.ReliableUnordered, playerData.GetID());
-                UtilsLogs.WritePacketSending(UtilsLogs.IMPORTANCE_LEVEL.HIGH, logsTag, ServerPacketType.UpdateStat, _dataPacket);
+                Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, logsTag, ServerPacketType.UpdateStat, _dataPacket);
             }
         }
         private void SendUpdateXP(float _currentXP, float _neededXP, float _amount)
@@ -182,7 +181,7 @@ namespace Online.Shared.Game
                 _dataPacket.Put(_amount);
 
                 currentLobby.GetData().SendPacket(_dataPacket, LiteNetLib.DeliveryMethod.ReliableUnordered, -1);
-                UtilsLogs.WritePacketSending(UtilsLogs.IMPORTANCE_LEVEL.HIGH, logsTag, ServerPacketType.UpdateXP, _dataPacket);
+                Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, logsTag, ServerPacketType.UpdateXP, _dataPacket);
             }
         }
 
@@ -209,7 +208,7 @@ namespace Online.Shared.Game
 
                 // The shooter's ID is passed here, unlike the stat and XP packets, which pass -1.
                 currentLobby.GetData().SendPacket(_dataPacket, LiteNetLib.DeliveryMethod.ReliableUnordered, _shooterID);
-                UtilsLogs.WritePacketSending(UtilsLogs.IMPORTANCE_LEVEL.MEDIUM, logsTag, ServerPacketType.BroadcastShot, _dataPacket);
+                Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.MEDIUM, logsTag, ServerPacketType.BroadcastShot, _dataPacket);
             }
         }
         #endregion
@@ -248,7 +247,7 @@ namespace Online.Shared.Game
             // Shoot is called.
             if (ID.CheckEntityID(_hitEntityID, false) && currentLobby.GetEntities().ContainsKey(_hitEntityID))
             {
-                UtilsLogs.WriteLog(UtilsLogs.IMPORTANCE_LEVEL.HIGH, logsTag,
+                Logs.WriteLog(Logs.IMPORTANCE_LEVEL.HIGH, logsTag,
                     "{0} has done {1} damages to {2}, that now has {3}hp.",
                     new object[] { transform.gameObject.name, _damages,
                         currentLobby.GetEntities()[_hitEntityID].Item1.name,
