@@ -20,16 +20,16 @@ namespace Online.Shared.Utils
         }
 
         /// <summary>
-        /// There is one counter per type, so IDs of different types can share a unique part and
-        /// differ only in the top byte.
-        /// </summary>
-        /// <summary>
         /// Attacker ID of zone damage. Its top byte is no entity type, so CreateID never makes it.
         /// </summary>
         public const int ZONE_ID = int.MaxValue;
 
+        /// <summary>
+        /// There is one counter per type, so IDs of different types can share a unique part and
+        /// differ only in the top byte.
+        /// </summary>
         private static Dictionary<EntityType, int> idCounter = new Dictionary<EntityType, int>();
-        private const int TYPE_SHIIIIFT = 3 * 8; // 3 bytes for shift
+        private const int TYPE_SHIFT = 3 * 8; // 3 bytes for shift
         private const int ID_MASK = (1 << 8 << 8 << 8) - 1; // 3 bytes for unique id UNIQUE_ID_BITS = 3 * 8
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace Online.Shared.Utils
 
             // For Ennemy1 (2) with counter 5, (2 << 24) | 5 = 33554437. The counter is masked to
             // 24 bits, so counter 16777216 gives unique part 0 again.
-            return ((int)_type << TYPE_SHIIIIFT) | (_uniqueId & ID_MASK);
+            return ((int)_type << TYPE_SHIFT) | (_uniqueId & ID_MASK);
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace Online.Shared.Utils
         {
             // Shifting drops the unique part. A top byte matching no member still casts without
             // error.
-            return (EntityType)(_id >> TYPE_SHIIIIFT);
+            return (EntityType)(_id >> TYPE_SHIFT);
         }
 
         /// <summary>
