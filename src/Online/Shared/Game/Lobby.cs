@@ -22,7 +22,7 @@ namespace Online.Shared.Game
         private string title;
         private uint capacity;
         private Dictionary<int, Player> players;
-        private Dictionary<int, bool> readyPlayerOne;
+        private Dictionary<int, bool> readyPlayers;
         private LobbyState state;
         private int captainID;
         private List<int> kickedPlayers;
@@ -49,7 +49,7 @@ namespace Online.Shared.Game
             this.title = "";
             this.capacity = DEFAULT_CAPACITY;
             this.players = new Dictionary<int, Player>();
-            this.readyPlayerOne = new Dictionary<int, bool>();
+            this.readyPlayers = new Dictionary<int, bool>();
             this.state = LobbyState.EMPTY;
             this.captainID = -1;
             this.kickedPlayers = new List<int>();
@@ -66,7 +66,7 @@ namespace Online.Shared.Game
             this.capacity = _capacity;
             this.state = LobbyState.EMPTY;
             this.players = new Dictionary<int, Player>();
-            this.readyPlayerOne = new Dictionary<int, bool>();
+            this.readyPlayers = new Dictionary<int, bool>();
             this.kickedPlayers = new List<int>();
             // The dictionary passed in is stored directly, not copied.
             this.colours = _colours;
@@ -252,7 +252,7 @@ namespace Online.Shared.Game
             // reset to false.
             this.players[_player.GetID()] = _player;
             this.players[_player.GetID()].SetLobby(this.id);
-            this.readyPlayerOne[_player.GetID()] = false;
+            this.readyPlayers[_player.GetID()] = false;
             if (_giveColour)
             {
                 List<int> l_FreeColors = this.GetFreeColours();
@@ -292,17 +292,17 @@ namespace Online.Shared.Game
             bool l_Success = false;
             if(this.players.ContainsKey(_id))
             {
-                Player l_PlayerOne = this.players[_id];
+                Player l_Player = this.players[_id];
                 l_Success = this.players.Remove(_id);
                 if(l_Success)
                 {
                     Logs.WriteLog(Logs.IMPORTANCE_LEVEL.HIGH, this.tag, "Player removed from lobby : [id={0}]", _id);
-                    this.readyPlayerOne.Remove(_id);
+                    this.readyPlayers.Remove(_id);
                     // "-1" is the same id the default constructor gives a lobby.
-                    l_PlayerOne.SetLobby("-1");
+                    l_Player.SetLobby("-1");
                     // The colour is freed before the events below, so onColourChange receives the
                     // mask without the leaver's bit.
-                    this.FreeColour(l_PlayerOne.GetColourIndex());
+                    this.FreeColour(l_Player.GetColourIndex());
                     this.UpdateState();
                     this.onPlayerLeft?.Invoke(id, _id);
                     this.onColourChange?.Invoke(this.colourMask);
@@ -325,7 +325,7 @@ namespace Online.Shared.Game
                 this.RemovePlayer(l_Player);
             l_List.Clear();
             this.players.Clear();
-            this.readyPlayerOne.Clear();
+            this.readyPlayers.Clear();
             this.onLobbyCleared?.Invoke(this.id);
         }
         
@@ -346,7 +346,7 @@ namespace Online.Shared.Game
         }
         public void SetPlayerReady(int _id, bool _ready)
         {
-            this.readyPlayerOne[_id] = _ready;
+            this.readyPlayers[_id] = _ready;
             Logs.WriteLog(Logs.IMPORTANCE_LEVEL.HIGH, this.tag, "Player '{0}' is now ready to play.", _id);
         }
         /// <summary>
@@ -355,7 +355,7 @@ namespace Online.Shared.Game
         /// </summary>
         public Dictionary<int, bool> GetPlayersReady()
         {
-            return this.readyPlayerOne;
+            return this.readyPlayers;
         }
 
         public void KillPlayer(int _victimID, int _victimDamageableID, int _attackerDamageableID)
