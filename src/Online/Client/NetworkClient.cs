@@ -257,8 +257,7 @@ namespace Online.Client
         private void HandleWelcomePlayer(NetPeer _peer, NetPacketReader _reader)
         {
             Logs.WritePacketReception(Logs.IMPORTANCE_LEVEL.HIGH, CLIENT_TAG, ServerPacketType.WelcomePlayer, _reader);
-            int playerID = _reader.GetInt();
-            id = playerID;
+            id = _reader.GetInt();
             // Settings changed before the welcome were dropped by SendPacket, so the stored
             // sensitivity is sent again once the id is known. Unity returns 0 when the key has
             // never been saved.
@@ -520,16 +519,16 @@ namespace Online.Client
             {
                 // This value is compared with player ids, not lobby ids. Each entry is: player id,
                 // colour index, r, g, b.
-                int lobbyID         = _reader.GetInt();
+                int playerID        = _reader.GetInt();
                 int colourIndex     = _reader.GetInt();
                 float r             = _reader.GetFloat();
                 float g             = _reader.GetFloat();
                 float b             = _reader.GetFloat();
                 Color colour        = new Color(r, g, b);
                 // The whole entry is read before it is skipped, so later entries stay aligned.
-                if (ID.CheckID(lobbyID) == false || lobby.TryGet(out LobbyObject lobbyObject) == false)
+                if (ID.CheckID(playerID) == false || lobby.TryGet(out LobbyObject lobbyObject) == false)
                     continue;
-                if (lobbyID == id)
+                if (playerID == id)
                 {
                     lobbyObject.GetData().GetPlayer(id).SetColourIndex(colourIndex);
                     lobbyObject.GetData().GetPlayer(id).SetColour(colour);
@@ -538,10 +537,10 @@ namespace Online.Client
                     // are updated only if they are still in the lobby.
                     onTeamColourChange?.Invoke(colour, colourIndex);
                 }
-                else if (lobbyObject.GetData().ContainsPlayer(lobbyID))
+                else if (lobbyObject.GetData().ContainsPlayer(playerID))
                 {
-                    lobbyObject.GetData().GetPlayer(lobbyID).SetColourIndex(colourIndex);
-                    lobbyObject.GetData().GetPlayer(lobbyID).SetColour(colour);
+                    lobbyObject.GetData().GetPlayer(playerID).SetColourIndex(colourIndex);
+                    lobbyObject.GetData().GetPlayer(playerID).SetColour(colour);
                 }
             }
         }

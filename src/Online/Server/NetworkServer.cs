@@ -444,12 +444,12 @@ namespace Online.Server
             Logs.WritePacketReception(Logs.IMPORTANCE_LEVEL.HIGH, SERVER_TAG, ClientPacketType.ChangeColour, _reader);
 
             int playerID = peers[_peer].GetID();
-            int from = _reader.GetInt();
-            int to = _reader.GetInt();
+            int newColour = _reader.GetInt();
+            int oldColour = _reader.GetInt();
             string lobbyID = peers[_peer].GetPlayer().GetLobbyID();
 
             if (ID.CheckID(playerID) && ID.CheckID(lobbyID) && lobbies.ContainsKey(lobbyID)) {
-                lobbies[lobbyID].GetData().UpdateColours(from, to, playerID);
+                lobbies[lobbyID].GetData().UpdateColours(newColour, oldColour, playerID);
                 lobbies[lobbyID].GetData().SendUpdateColours();
                 lobbies[lobbyID].GetData().SendPlayersColour();
             }

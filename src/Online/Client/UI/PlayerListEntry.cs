@@ -96,7 +96,7 @@ namespace Online.Client.UI
         {
             bool sameID = id == client.GetID();
             bool captainState = id == _captainID;
-            bool specialState = client.GetID() == _captainID;
+            bool clientIsCaptain = client.GetID() == _captainID;
 
 
             ShowCaptainMarker(captainState);
@@ -104,7 +104,7 @@ namespace Online.Client.UI
 
             // Promote and kick appear only when the local player is captain and this row belongs
             // to someone else.
-            if (specialState && !sameID)
+            if (clientIsCaptain && !sameID)
             {
                 makeCaptainButton.gameObject.SetActive(true);
                 makeCaptainButton.onClick.AddListener(SetCaptain);

@@ -567,13 +567,13 @@ namespace Online.Shared.Game
         {
             if (dashDecrementIteration < 4)
             {
-                float grounded = this.grounded ? 1f : 0.5f;
+                float airCoeff = grounded ? 1f : 0.5f;
                 if (dashDecrementIteration == 0)
                 {
                     Debug.LogError("dashDecrementIteration is equal to 0, can't divide by 0");
                     return;
                 }
-                playerRigidbody.AddForce(movementDirection * dashPower * grounded / dashDecrementIteration, ForceMode.Impulse);
+                playerRigidbody.AddForce(movementDirection * dashPower * airCoeff / dashDecrementIteration, ForceMode.Impulse);
                 pState = playerState.DASHING;
                 dashDecrementIteration *= 2;
                 // Every dash restarts the cooldown, so dashes are restored dashCooldown seconds
