@@ -21,8 +21,7 @@ public enum ItemRarity
 }
 
 /// <summary>
-/// Any is 0 and MAX is 5. None and DEFAULT are also 0, so they compare equal to Any and a default
-/// ItemType reads as all three.
+/// Any is 0 and MAX is 5, so a default ItemType is Any.
 /// </summary>
 public enum ItemType
 {
@@ -32,9 +31,7 @@ public enum ItemType
     Melee,
     Throwable,
     [InspectorName(null)]
-    MAX, 
-    None = 0,
-    DEFAULT = 0
+    MAX
 }
 
 public enum ModifierType

@@ -52,8 +52,8 @@ public class Slot
         if (m_data == null)
             return false;
     
-        // ItemType.None accepts any type.
-        if (m_data.Type != ItemType.None)
+        // ItemType.Any accepts any type.
+        if (m_data.Type != ItemType.Any)
             if (_item.Data.Type != m_data.Type)
                 return false;
 
