@@ -11,7 +11,6 @@ using LiteNetLib;
 using LiteNetLib.Utils;
 using Online.Client;
 using Online.Shared.Game;
-using LogLevel = Loot.LootDebugType;
 
 namespace Loot
 {
@@ -292,17 +291,17 @@ namespace Loot
 
 		public static void LogError(string _message, bool createUnityMessage = true, bool includeCallstack = false)
 		{
-			Log(_message, createUnityMessage, LogLevel.Error, includeCallstack);
+			Log(_message, createUnityMessage, LootDebugType.Error, includeCallstack);
 		}
 		public static void LogWarning(string _message, bool createUnityMessage = true, bool includeCallstack = false)
 		{
-			Log(_message, createUnityMessage, LogLevel.Warning, includeCallstack);
+			Log(_message, createUnityMessage, LootDebugType.Warning, includeCallstack);
 		}
 		/// <summary>
 		/// Plain messages default to file only. LogError and LogWarning default to the Unity
 		/// console as well.
 		/// </summary>
-		public static void Log(string _message, bool createUnityMessage = false, LogLevel type = LogLevel.Message, bool includeCallstack = false)
+		public static void Log(string _message, bool createUnityMessage = false, LootDebugType type = LootDebugType.Message, bool includeCallstack = false)
 		{
 			if (!EnableLogs) return;
 
@@ -321,13 +320,13 @@ namespace Loot
 
 				switch (type)
 				{
-					case LogLevel.Warning:
+					case LootDebugType.Warning:
 						Debug.LogWarning(unityMessage);
 						break;
-					case LogLevel.Error:
+					case LootDebugType.Error:
 						Debug.LogError(unityMessage);
 						break;
-					case LogLevel.Message:
+					case LootDebugType.Message:
 					default:
 						Debug.Log(unityMessage);
 						break;
