@@ -6,7 +6,7 @@ using LiteNetLib;
 using LiteNetLib.Utils;
 using Online.Client;
 using Online.Shared.Game;
-using Logging = Online.Shared.Utils.Logs;
+using Online.Shared.Utils;
 
 namespace Loot
 {
@@ -145,7 +145,7 @@ namespace Loot
                 LootManager.LogError(e.ToString(), true);
             }
 
-            Logging.WritePacketSending(Logging.IMPORTANCE_LEVEL.HIGH, "LootManager", Online.Shared.Networking.ClientPacketType.LOOT_MANAGER, writer);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, "LootManager", Online.Shared.Networking.ClientPacketType.LOOT_MANAGER, writer);
         }
 
         protected override void ReadNetworkEvent(ILootNetworkEventData _event, LobbyObject _lobby, int _source = -1)

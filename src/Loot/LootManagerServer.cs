@@ -6,7 +6,6 @@ using Online.Shared.Game;
 using Online.Shared.Networking;
 using Online.Shared.Utils;
 using UnityEngine;
-using Logs = Online.Shared.Utils.Logs;
 
 namespace Loot
 {
@@ -17,8 +16,6 @@ namespace Loot
     public sealed class LootManagerServer : LootManager
     {
         private static readonly object padlock = new object();
-
-        private const byte LOOT_PACKET_ID = 50;
 
         public static LootManagerServer Instance
         {
@@ -198,7 +195,7 @@ namespace Loot
 
             // Creation packet
             NetDataWriter _packet = new();
-            _packet.Put(LOOT_PACKET_ID);
+            _packet.Put((byte)ServerPacketType.BroadcastLoot);
             LootMessageSerialize(_event, _packet);
 
 
@@ -222,7 +219,7 @@ namespace Loot
             {
                 LootManager.LogError(e.ToString(), true);
             }
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, "LootManager", (ServerPacketType)LOOT_PACKET_ID, _packet);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, "LootManager", ServerPacketType.BroadcastLoot, _packet);
         }
 
         protected override void ReadNetworkEvent(ILootNetworkEventData _event, LobbyObject _lobby, int _source = -1)
