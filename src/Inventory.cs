@@ -227,11 +227,6 @@ public class Inventory : IReference
         return false;
     }
 
-    public int GetSize()
-    {
-        return m_slots.Count();
-    }
-
     public void DebugPrint()
     {
         string result = "INVENTORY DEBUG :";
