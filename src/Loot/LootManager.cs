@@ -156,7 +156,7 @@ namespace Loot
 		/// <summary>
 		/// Matches the name exactly and case-sensitively.
 		/// </summary>
-		public ItemData GetItemDataObjectFromID(string _name)
+		public ItemData GetItemDataObjectFromName(string _name)
 		{
 			ItemData itemData = ItemDataDB.Instance.Datas.Find(x => x.Name == _name);
 			if (itemData == null)
@@ -179,7 +179,7 @@ namespace Loot
 
 		public int GetItemIDFromName(string _name)
 		{
-			ItemData itemData = GetItemDataObjectFromID(_name);
+			ItemData itemData = GetItemDataObjectFromName(_name);
 			// Returns -1 when no item has this name.
 			return itemData != null ? itemData.ID : -1;
 		}
