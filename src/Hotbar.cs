@@ -16,11 +16,11 @@ public class Hotbar : Inventory
     /// Tries a free accepting slot first, then a swap with the selected slot, then a swap with the
     /// first slot that accepts the item. The replaced item comes back in _itemToSwap.
     /// </summary>
-    public override bool PickupOrSwap(Item _itemEntity, out int slotOutID, out Item _itemToSwap)
+    public override bool PickupOrSwap(Item _item, out int slotOutID, out Item _itemToSwap)
     {
         _itemToSwap = null;
         slotOutID = IReference.DefaultID;
-        if (TryAddItem(_itemEntity, out slotOutID))
+        if (TryAddItem(_item, out slotOutID))
         {
             OnChanged?.Invoke();
             return true;
@@ -28,7 +28,7 @@ public class Hotbar : Inventory
         //  There's a slot selected
         if (selectedSlot != IReference.DefaultID)
         {
-            if (TestSlotAndDrop(_itemEntity, selectedSlot, out slotOutID, out _itemToSwap))
+            if (TestSlotAndDrop(_item, selectedSlot, out slotOutID, out _itemToSwap))
             {
                 OnChanged?.Invoke();
                 return true;
@@ -37,7 +37,7 @@ public class Hotbar : Inventory
         //  we attempt to swap
         for (int i = 0; i < Size; i++)
         {
-            if(TestSlotAndDrop(_itemEntity, i, out slotOutID, out _itemToSwap))
+            if(TestSlotAndDrop(_item, i, out slotOutID, out _itemToSwap))
             {
                 OnChanged?.Invoke();
                 return true;
