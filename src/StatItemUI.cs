@@ -54,7 +54,7 @@ public class StatItemUI : MonoBehaviour
             TextMeshProUGUI textMesh = inst.GetComponent<TextMeshProUGUI>();
 
             // Additive modifiers show a bare number. Every other modifier type gets a trailing %.
-            string prefix = statModifier.type == ModifierType.FLAT
+            string suffix = statModifier.type == ModifierType.FLAT
                 ? ""
                 : "%";
 
@@ -64,7 +64,7 @@ public class StatItemUI : MonoBehaviour
             formattedName = formattedName.ToLower();
             formattedName = formattedName.FirstCharacterToUpper();
 
-            textMesh.text = formattedName + "<pos=60%>+" + (statModifier.value * _factor) + prefix;
+            textMesh.text = formattedName + "<pos=60%>+" + (statModifier.value * _factor) + suffix;
 
             GameObject icon = GetStatTextIcon(statModifier.statType);
 
