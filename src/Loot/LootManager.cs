@@ -609,28 +609,28 @@ namespace Loot
 			FieldInfo[] fields = data.GetType().GetFields();
 			Log($"{data.GetType().GetType().Name}: {fields.Length} fields, {data.GetType().GetProperties().Length} properties");
 			
-			string test = $"Serializing {data.GetType()} ({fields.Length} fields):";
+			string logText = $"Serializing {data.GetType()} ({fields.Length} fields):";
 			foreach (FieldInfo field in fields)
 			{
-				test += $"\n\t[{field.Name}] ({field.GetType().Name}) ";
+				logText += $"\n\t[{field.Name}] ({field.GetType().Name}) ";
 				if(field.IsStatic)
 				{
-					test += "is static";
+					logText += "is static";
 				}
 
 				if (DictionaryReadWriteActions.TryGetValue(field.FieldType, out ILootReadWriteBehavior behavior))
 				{
-					test += $"= {field.GetValue(data)}";
+					logText += $"= {field.GetValue(data)}";
 					// GetValue boxes the field value. The write delegate unboxes it with a cast
 					// that must match the dictionary key type.
 					behavior.WriteAction.Invoke(field.GetValue(data), writer);
 				}
 				else
 				{
-					test += $"no valid methods for type = {field.FieldType}";
+					logText += $"no valid methods for type = {field.FieldType}";
 				}
 			}
-			Log("[LootNetwork] " + test);
+			Log("[LootNetwork] " + logText);
 		}
 
 		public static T LootMessageDeserialize<T>(NetDataReader reader) where T : ILootNetworkEventData
@@ -645,7 +645,7 @@ namespace Loot
 			
 			FieldInfo[] fields = typeof(T).GetFields();
 
-			string test = $"Deserializing new {typeof(T)}";
+			string logText = $"Deserializing new {typeof(T)}";
 			Log($"{typeof(T).GetType().Name}: {fields.Length} fields, {typeof(T).GetProperties().Length} properties");
 			foreach (FieldInfo field in fields)
 			{
@@ -655,26 +655,26 @@ namespace Loot
 				{
 					// The value is read before the assignment is tried, so a failed SetValue still
 					// consumes its bytes and later fields stay aligned.
-					object _field = behavior.ReadAction.Invoke(reader);
+					object _value = behavior.ReadAction.Invoke(reader);
 					try
 					{
-						test += $"\n\t[{field.Name}] ({field.GetType()}) = {_field ?? "[NULL]"}";
-						field.SetValue(instance, _field);
+						logText += $"\n\t[{field.Name}] ({field.GetType()}) = {_value ?? "[NULL]"}";
+						field.SetValue(instance, _value);
 					}
 					catch(Exception ex)
 					{
 						LogError($"Failed To Assign Value: " +
-						$"Value: {_field ?? "[NULL]"} ({_field?.GetType().Name ?? "[NULL]"}) \n" +
+						$"Value: {_value ?? "[NULL]"} ({_value?.GetType().Name ?? "[NULL]"}) \n" +
 						$"Field: {typeof(T).Name}.{field.Name} ({field.Name})\n" +
 						$"With Exception:\n<i>{ex}</i>");
 					}
 				}
 				else
 				{
-					test += $"\n\t no valid methods for type = {field.FieldType} (name: {field.Name})";
+					logText += $"\n\t no valid methods for type = {field.FieldType} (name: {field.Name})";
 				}
 			}
-			Log("[LootNetwork] " + test);
+			Log("[LootNetwork] " + logText);
 			return (T)instance;
 		}
 

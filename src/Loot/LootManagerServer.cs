@@ -200,8 +200,8 @@ namespace Loot
 
 
             // Send to clients
-            var s = _lobby.GetData();
-            if (s == null)
+            var lobbyData = _lobby.GetData();
+            if (lobbyData == null)
             {
                 LootManager.LogError("Lobby is null", true);
                 return;
@@ -212,8 +212,8 @@ namespace Loot
                 false, LootDebugType.Message);
             try
             {
-                if (target != -1) s.GetPlayer(target)?.GetPeer()?.Send(_packet, DeliveryMethod.ReliableUnordered);
-                else s.SendPacket(_packet, DeliveryMethod.ReliableUnordered);
+                if (target != -1) lobbyData.GetPlayer(target)?.GetPeer()?.Send(_packet, DeliveryMethod.ReliableUnordered);
+                else lobbyData.SendPacket(_packet, DeliveryMethod.ReliableUnordered);
             }
             catch (Exception e)
             {
