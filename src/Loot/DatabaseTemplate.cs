@@ -4,16 +4,16 @@ using UnityEngine;
 
 namespace Loot
 {
-    public abstract class DatabaseTemplate<Type, DataBase> : DataBaseTemplateBase
-        where Type : DatabaseObject, new() where DataBase : DatabaseTemplate<Type, DataBase>, new()
+    public abstract class DatabaseTemplate<TData, TDatabase> : DataBaseTemplateBase
+        where TData : DatabaseObject, new() where TDatabase : DatabaseTemplate<TData, TDatabase>, new()
     {
         //singelton 
-        protected static DataBase m_instance;
+        protected static TDatabase m_instance;
 
         //basic access by index
         public int           Count => m_dataBaseList.Count;
         
-        public Type this[int i]
+        public TData this[int i]
         {
             get => i < Instance.m_dataBaseList.Count ? Instance.m_dataBaseList[i] : default;
             set
@@ -22,19 +22,19 @@ namespace Loot
             }
         }
 
-        public static DataBase Instance
+        public static TDatabase Instance
         {
             get
             {
                 if (m_instance == null)
                 {
-                    LootManager.Log($"Received request for {typeof(DataBase)} DataBase (file name: {typeof(DataBase).Name})",
+                    LootManager.Log($"Received request for {typeof(TDatabase)} DataBase (file name: {typeof(TDatabase).Name})",
                         false, LootDebugType.Message);
                     try
                     {
-                        m_instance = Resources.Load<DataBase>(typeof(DataBase).Name);
+                        m_instance = Resources.Load<TDatabase>(typeof(TDatabase).Name);
 
-                        LootManager.Log($"Loading Database: {typeof(DataBase).Name}. Type: {m_instance?.GetType().ToString() ?? "[NULL]"}",
+                        LootManager.Log($"Loading Database: {typeof(TDatabase).Name}. Type: {m_instance?.GetType().ToString() ?? "[NULL]"}",
                             false, LootDebugType.Message);
                     }
                     catch (Exception e)
@@ -46,7 +46,7 @@ namespace Loot
                 //if still null
                 if (m_instance == null)
                 {
-                    LootManager.LogError($"Failed to fetch DataBase {typeof(DataBase).Name}", true);
+                    LootManager.LogError($"Failed to fetch DataBase {typeof(TDatabase).Name}", true);
                 }
 
                 return m_instance;
@@ -56,14 +56,14 @@ namespace Loot
         }
 
 
-        public List<Type> Datas => m_dataBaseList;
+        public List<TData> Datas => m_dataBaseList;
 
 
         //SERIALIZING
-        [SerializeField] protected List<Type> m_dataBaseList = new List<Type>();
+        [SerializeField] protected List<TData> m_dataBaseList = new List<TData>();
 
 
-        public Type GetDataByID(int _id)
+        public TData GetDataByID(int _id)
         {
             if (m_dataBaseList.Exists(x => x.ID == _id))
                 return m_dataBaseList.Find(x => (x.ID == _id));
