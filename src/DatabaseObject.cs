@@ -10,7 +10,7 @@ public class DatabaseObject : ScriptableObject, IReference
 {
     [HideInInspector]
     [SerializeField]
-    int m_id = -1;
+    int m_id = IReference.DefaultID;
     public int ID => m_id;
 
     public void SetID(int _id)

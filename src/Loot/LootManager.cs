@@ -181,7 +181,7 @@ namespace Loot
 		{
 			ItemData itemData = GetItemDataObjectFromName(_name);
 			// Returns -1 when no item has this name.
-			return itemData != null ? itemData.ID : -1;
+			return itemData != null ? itemData.ID : IReference.DefaultID;
 		}
 
 		public InventoryData GetInventoryData(int _id)
@@ -590,7 +590,7 @@ namespace Loot
 			/// <summary>
 			/// SlotID is -1 when no slot is passed.
 			/// </summary>
-			public AddItemNetworkEventData(int _inventoryID, int _itemID, int _slotID = -1)
+			public AddItemNetworkEventData(int _inventoryID, int _itemID, int _slotID = IReference.DefaultID)
 			{
 				InventoryID = _inventoryID;
 				ItemDataID = _itemID;

@@ -319,7 +319,7 @@ namespace Loot
 
         public override void TryAddInventoryItem(Inventory inventory, ItemData data)
         {
-            WriteNetworkEvent(new AddItemNetworkEventData(inventory.ID, data.ID, -1), GetLobby());
+            WriteNetworkEvent(new AddItemNetworkEventData(inventory.ID, data.ID, IReference.DefaultID), GetLobby());
         }
 
         public override void UnregisterInventory(Inventory _object)

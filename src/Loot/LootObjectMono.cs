@@ -10,7 +10,7 @@ namespace Loot
 	{
 		public LobbyObject AssignedLobby { get; protected set; }
 
-		public int ID { get; protected set; } = -1;
+		public int ID { get; protected set; } = IReference.DefaultID;
 
 		public void SetLobby(LobbyObject lobbyObject)
 		{
