@@ -740,8 +740,7 @@ namespace Loot
 		private readonly struct LootNetworkReadWrite<T> : ILootReadWriteBehavior
 		{ 
 			public delegate T ReadDelegate(NetDataReader _reader);
-			public delegate void WriteDelegate(object _field, NetDataWriter _writer);
-			public LootNetworkReadWrite(WriteDelegate _write, ReadDelegate _read)
+			public LootNetworkReadWrite(ILootReadWriteBehavior.WriteDelegate _write, ReadDelegate _read)
 			{ 
 				WriteAction = (object _field, NetDataWriter _writer) => _write(_field, _writer); ReadAction = (NetDataReader _reader) =>
 				{
