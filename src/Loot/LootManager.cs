@@ -681,7 +681,7 @@ namespace Loot
 		public static ILootNetworkEventData ReadLootMessage(NetDataReader _reader)
 		{
 			// An unknown type byte yields null and leaves the rest of the payload unread.
-			ILootNetworkEventData data = (LootNetworkEventType)_reader.GetByte() switch
+			return (LootNetworkEventType)_reader.GetByte() switch
 			{
 				LootNetworkEventType.SpawnItemEntity => LootMessageDeserialize<SpawnItemEntityNetworkEventData>(_reader),
 				LootNetworkEventType.SpawnChestEntity => LootMessageDeserialize<SpawnChestEntityNetworkEventData>(_reader),
@@ -693,7 +693,6 @@ namespace Loot
 				LootNetworkEventType.AddItem => LootMessageDeserialize<AddItemNetworkEventData>(_reader),
 				_ => null,
 			};
-			return data;
 		}
 		#endregion
 		#region Utils
@@ -744,7 +743,7 @@ namespace Loot
 			{ 
 				WriteAction = (object _field, NetDataWriter _writer) => _write(_field, _writer); ReadAction = (NetDataReader _reader) =>
 				{
-					return (object)_read(_reader);
+					return _read(_reader);
 				};
 			}
 
