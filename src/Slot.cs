@@ -12,9 +12,6 @@ public class Slot
 
     public bool IsEmpty => m_item == null;
     public Item Item => m_item;
-    // ancienne méthode, garder pour le moment pour compatibilité parfaite avec le code déjà utilisé dans le projet
-    [Obsolete]
-    public bool Empty => IsEmpty;
 
     public SlotData Data => m_data;
     
@@ -52,8 +49,8 @@ public class Slot
         if (m_data == null)
             return false;
     
-        // ItemType.None accepts any type.
-        if (m_data.Type != ItemType.None)
+        // ItemType.Any accepts any type.
+        if (m_data.Type != ItemType.Any)
             if (_item.Data.Type != m_data.Type)
                 return false;
 

@@ -11,7 +11,6 @@ using LiteNetLib;
 using LiteNetLib.Utils;
 using Online.Client;
 using Online.Shared.Game;
-using LogLevel = Loot.LootDebugType;
 
 namespace Loot
 {
@@ -157,7 +156,7 @@ namespace Loot
 		/// <summary>
 		/// Matches the name exactly and case-sensitively.
 		/// </summary>
-		public ItemData GetItemDataObjectFromID(string _name)
+		public ItemData GetItemDataObjectFromName(string _name)
 		{
 			ItemData itemData = ItemDataDB.Instance.Datas.Find(x => x.Name == _name);
 			if (itemData == null)
@@ -180,9 +179,9 @@ namespace Loot
 
 		public int GetItemIDFromName(string _name)
 		{
-			ItemData itemData = GetItemDataObjectFromID(_name);
+			ItemData itemData = GetItemDataObjectFromName(_name);
 			// Returns -1 when no item has this name.
-			return itemData != null ? itemData.ID : -1;
+			return itemData != null ? itemData.ID : IReference.DefaultID;
 		}
 
 		public InventoryData GetInventoryData(int _id)
@@ -292,17 +291,17 @@ namespace Loot
 
 		public static void LogError(string _message, bool createUnityMessage = true, bool includeCallstack = false)
 		{
-			Log(_message, createUnityMessage, LogLevel.Error, includeCallstack);
+			Log(_message, createUnityMessage, LootDebugType.Error, includeCallstack);
 		}
 		public static void LogWarning(string _message, bool createUnityMessage = true, bool includeCallstack = false)
 		{
-			Log(_message, createUnityMessage, LogLevel.Warning, includeCallstack);
+			Log(_message, createUnityMessage, LootDebugType.Warning, includeCallstack);
 		}
 		/// <summary>
 		/// Plain messages default to file only. LogError and LogWarning default to the Unity
 		/// console as well.
 		/// </summary>
-		public static void Log(string _message, bool createUnityMessage = false, LogLevel type = LogLevel.Message, bool includeCallstack = false)
+		public static void Log(string _message, bool createUnityMessage = false, LootDebugType type = LootDebugType.Message, bool includeCallstack = false)
 		{
 			if (!EnableLogs) return;
 
@@ -321,13 +320,13 @@ namespace Loot
 
 				switch (type)
 				{
-					case LogLevel.Warning:
+					case LootDebugType.Warning:
 						Debug.LogWarning(unityMessage);
 						break;
-					case LogLevel.Error:
+					case LootDebugType.Error:
 						Debug.LogError(unityMessage);
 						break;
-					case LogLevel.Message:
+					case LootDebugType.Message:
 					default:
 						Debug.Log(unityMessage);
 						break;
@@ -591,7 +590,7 @@ namespace Loot
 			/// <summary>
 			/// SlotID is -1 when no slot is passed.
 			/// </summary>
-			public AddItemNetworkEventData(int _inventoryID, int _itemID, int _slotID = -1)
+			public AddItemNetworkEventData(int _inventoryID, int _itemID, int _slotID = IReference.DefaultID)
 			{
 				InventoryID = _inventoryID;
 				ItemDataID = _itemID;
@@ -610,28 +609,28 @@ namespace Loot
 			FieldInfo[] fields = data.GetType().GetFields();
 			Log($"{data.GetType().GetType().Name}: {fields.Length} fields, {data.GetType().GetProperties().Length} properties");
 			
-			string test = $"Serializing {data.GetType()} ({fields.Length} fields):";
+			string logText = $"Serializing {data.GetType()} ({fields.Length} fields):";
 			foreach (FieldInfo field in fields)
 			{
-				test += $"\n\t[{field.Name}] ({field.GetType().Name}) ";
+				logText += $"\n\t[{field.Name}] ({field.GetType().Name}) ";
 				if(field.IsStatic)
 				{
-					test += "is static";
+					logText += "is static";
 				}
 
 				if (DictionaryReadWriteActions.TryGetValue(field.FieldType, out ILootReadWriteBehavior behavior))
 				{
-					test += $"= {field.GetValue(data)}";
+					logText += $"= {field.GetValue(data)}";
 					// GetValue boxes the field value. The write delegate unboxes it with a cast
 					// that must match the dictionary key type.
 					behavior.WriteAction.Invoke(field.GetValue(data), writer);
 				}
 				else
 				{
-					test += $"no valid methods for type = {field.FieldType}";
+					logText += $"no valid methods for type = {field.FieldType}";
 				}
 			}
-			Log("[LootNetwork] " + test);
+			Log("[LootNetwork] " + logText);
 		}
 
 		public static T LootMessageDeserialize<T>(NetDataReader reader) where T : ILootNetworkEventData
@@ -646,7 +645,7 @@ namespace Loot
 			
 			FieldInfo[] fields = typeof(T).GetFields();
 
-			string test = $"Deserializing new {typeof(T)}";
+			string logText = $"Deserializing new {typeof(T)}";
 			Log($"{typeof(T).GetType().Name}: {fields.Length} fields, {typeof(T).GetProperties().Length} properties");
 			foreach (FieldInfo field in fields)
 			{
@@ -656,33 +655,33 @@ namespace Loot
 				{
 					// The value is read before the assignment is tried, so a failed SetValue still
 					// consumes its bytes and later fields stay aligned.
-					object _field = behavior.ReadAction.Invoke(reader);
+					object _value = behavior.ReadAction.Invoke(reader);
 					try
 					{
-						test += $"\n\t[{field.Name}] ({field.GetType()}) = {_field ?? "[NULL]"}";
-						field.SetValue(instance, _field);
+						logText += $"\n\t[{field.Name}] ({field.GetType()}) = {_value ?? "[NULL]"}";
+						field.SetValue(instance, _value);
 					}
 					catch(Exception ex)
 					{
 						LogError($"Failed To Assign Value: " +
-						$"Value: {_field ?? "[NULL]"} ({_field?.GetType().Name ?? "[NULL]"}) \n" +
+						$"Value: {_value ?? "[NULL]"} ({_value?.GetType().Name ?? "[NULL]"}) \n" +
 						$"Field: {typeof(T).Name}.{field.Name} ({field.Name})\n" +
 						$"With Exception:\n<i>{ex}</i>");
 					}
 				}
 				else
 				{
-					test += $"\n\t no valid methods for type = {field.FieldType} (name: {field.Name})";
+					logText += $"\n\t no valid methods for type = {field.FieldType} (name: {field.Name})";
 				}
 			}
-			Log("[LootNetwork] " + test);
+			Log("[LootNetwork] " + logText);
 			return (T)instance;
 		}
 
 		public static ILootNetworkEventData ReadLootMessage(NetDataReader _reader)
 		{
 			// An unknown type byte yields null and leaves the rest of the payload unread.
-			ILootNetworkEventData data = (LootNetworkEventType)_reader.GetByte() switch
+			return (LootNetworkEventType)_reader.GetByte() switch
 			{
 				LootNetworkEventType.SpawnItemEntity => LootMessageDeserialize<SpawnItemEntityNetworkEventData>(_reader),
 				LootNetworkEventType.SpawnChestEntity => LootMessageDeserialize<SpawnChestEntityNetworkEventData>(_reader),
@@ -694,7 +693,6 @@ namespace Loot
 				LootNetworkEventType.AddItem => LootMessageDeserialize<AddItemNetworkEventData>(_reader),
 				_ => null,
 			};
-			return data;
 		}
 		#endregion
 		#region Utils
@@ -741,12 +739,11 @@ namespace Loot
 		private readonly struct LootNetworkReadWrite<T> : ILootReadWriteBehavior
 		{ 
 			public delegate T ReadDelegate(NetDataReader _reader);
-			public delegate void WriteDelegate(object _field, NetDataWriter _writer);
-			public LootNetworkReadWrite(WriteDelegate _write, ReadDelegate _read)
+			public LootNetworkReadWrite(ILootReadWriteBehavior.WriteDelegate _write, ReadDelegate _read)
 			{ 
 				WriteAction = (object _field, NetDataWriter _writer) => _write(_field, _writer); ReadAction = (NetDataReader _reader) =>
 				{
-					return (object)_read(_reader);
+					return _read(_reader);
 				};
 			}
 

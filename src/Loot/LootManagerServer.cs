@@ -6,7 +6,6 @@ using Online.Shared.Game;
 using Online.Shared.Networking;
 using Online.Shared.Utils;
 using UnityEngine;
-using Logs = Online.Shared.Utils.Logs;
 
 namespace Loot
 {
@@ -17,8 +16,6 @@ namespace Loot
     public sealed class LootManagerServer : LootManager
     {
         private static readonly object padlock = new object();
-
-        private const byte LOOT_PACKET_ID = 50;
 
         public static LootManagerServer Instance
         {
@@ -198,13 +195,13 @@ namespace Loot
 
             // Creation packet
             NetDataWriter _packet = new();
-            _packet.Put(LOOT_PACKET_ID);
+            _packet.Put((byte)ServerPacketType.BroadcastLoot);
             LootMessageSerialize(_event, _packet);
 
 
             // Send to clients
-            var s = _lobby.GetData();
-            if (s == null)
+            var lobbyData = _lobby.GetData();
+            if (lobbyData == null)
             {
                 LootManager.LogError("Lobby is null", true);
                 return;
@@ -215,14 +212,14 @@ namespace Loot
                 false, LootDebugType.Message);
             try
             {
-                if (target != -1) s.GetPlayer(target)?.GetPeer()?.Send(_packet, DeliveryMethod.ReliableUnordered);
-                else s.SendPacket(_packet, DeliveryMethod.ReliableUnordered);
+                if (target != -1) lobbyData.GetPlayer(target)?.GetPeer()?.Send(_packet, DeliveryMethod.ReliableUnordered);
+                else lobbyData.SendPacket(_packet, DeliveryMethod.ReliableUnordered);
             }
             catch (Exception e)
             {
                 LootManager.LogError(e.ToString(), true);
             }
-            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, "LootManager", (ServerPacketType)LOOT_PACKET_ID, _packet);
+            Logs.WritePacketSending(Logs.IMPORTANCE_LEVEL.HIGH, "LootManager", ServerPacketType.BroadcastLoot, _packet);
         }
 
         protected override void ReadNetworkEvent(ILootNetworkEventData _event, LobbyObject _lobby, int _source = -1)
