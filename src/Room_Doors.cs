@@ -1,20 +1,19 @@
 using System.Collections.Generic;
 using UnityEngine;
-using doorData = doorsData;
 
 /// <summary>
 /// Door list for one room. Each door keeps a main and a sub direction with its state.
 /// </summary>
 public class Room_Doors : MonoBehaviour
 {
-    public List<doorData> doors = new List<doorData>();
+    public List<doorsData> doors = new List<doorsData>();
     
     /// <summary>
     /// Duplicates are not checked, so the same door can be added twice.
     /// </summary>
     public void AddDoor(GridDirection mainDir, GridDirection subDir, Door_State state)
     {
-        doorData data = new doorData
+        doorsData data = new doorsData
         {
             mainDirection = mainDir,
             subDirection = subDir,
@@ -26,7 +25,7 @@ public class Room_Doors : MonoBehaviour
 	/// <summary>
 	/// Returns the live list, so callers' changes affect this component.
 	/// </summary>
-	public List<doorData> GetDoors()
+	public List<doorsData> GetDoors()
 	{
 		return doors;
 	}
