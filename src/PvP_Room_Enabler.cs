@@ -40,9 +40,9 @@ public class PvP_Room_Enabler : MonoBehaviour
             }
         }
         
-        foreach(Transform feces in fences)
+        foreach(Transform fence in fences)
         {
-            feces.GetComponent<Animator>().SetBool("PvP", true);
+            fence.GetComponent<Animator>().SetBool("PvP", true);
         }
 
         foreach (Transform player in players)
@@ -110,9 +110,9 @@ public class PvP_Room_Enabler : MonoBehaviour
             }
         }
 
-        foreach (Transform feces in fences)
+        foreach (Transform fence in fences)
         {
-            feces.GetComponent<Animator>().SetBool("PvP", false);
+            fence.GetComponent<Animator>().SetBool("PvP", false);
         }
 
         foreach (Transform player in players)
