@@ -144,7 +144,7 @@ public class Enemy : TeamColorObserver, IEnemy_Basis, IDamageable, IAttacker
         // 50 becomes 100.
         if (isBuffed)
         {
-            float greenMultiplier = 1.5f;
+            float buffMultiplier = 1.5f;
 
             if (type == EnemyTypes.FLY)
             {
@@ -153,15 +153,15 @@ public class Enemy : TeamColorObserver, IEnemy_Basis, IDamageable, IAttacker
                 Transform flyingEnemyModel = GetComponentInChildren<Animator>().transform;
                 Transform flyingEnemyWeapon = GetComponentInChildren<Enemy_Weapon>().transform;
                 // CANVAS
-                enemyHealthCanvas.localScale *= greenMultiplier;
+                enemyHealthCanvas.localScale *= buffMultiplier;
                 // The model ends 0.5 m lower overall after the down and up moves. The canvas,
                 // popup and weapon are shifted to stay aligned with the larger model.
                 enemyDamagePopUp.position -= Vector3.up * 0.15f;
                 // MODEL
-                flyingEnemyModel.localScale *= greenMultiplier;
+                flyingEnemyModel.localScale *= buffMultiplier;
                 flyingEnemyModel.position -= Vector3.up;
                 // WEAPON
-                flyingEnemyWeapon.localScale *= greenMultiplier;
+                flyingEnemyWeapon.localScale *= buffMultiplier;
                 flyingEnemyWeapon.position += new Vector3(-0.1465f, -0.2233f, -0.0196f);
                 // POSITIONS
                 enemyHealthCanvas.position += Vector3.up * 0.5f;
@@ -170,12 +170,12 @@ public class Enemy : TeamColorObserver, IEnemy_Basis, IDamageable, IAttacker
             }
             else
             {
-                transform.localScale *= greenMultiplier;
+                transform.localScale *= buffMultiplier;
             }
 
             if (type != EnemyTypes.FLY)
             {
-                attackRange *= greenMultiplier;
+                attackRange *= buffMultiplier;
             }
             else
             {
@@ -184,9 +184,9 @@ public class Enemy : TeamColorObserver, IEnemy_Basis, IDamageable, IAttacker
                 attackRange *= 1.2f;
             }
 
-            maxLife *= greenMultiplier;
-            damages *= greenMultiplier;
-            agent.speed *= greenMultiplier;
+            maxLife *= buffMultiplier;
+            damages *= buffMultiplier;
+            agent.speed *= buffMultiplier;
             expPointsAmount *= 2;
         }
 
