@@ -28,8 +28,8 @@ public class Spawn_Generation
         int maxY = map.mapData.Max(c => c.GetPosition().y);
 
         // Points
-        Vector2 min = new Vector2(minX, maxX);
-        Vector2 max = new Vector2(minY, maxY);
+        Vector2 xBounds = new Vector2(minX, maxX);
+        Vector2 yBounds = new Vector2(minY, maxY);
         // The centre may fall between cells. For x from -50 to 49 it is -0.5.
         Vector2 center = new Vector2((minX + maxX) / 2f, (minY + maxY) / 2f);
 
@@ -56,10 +56,10 @@ public class Spawn_Generation
         float width = ((maxX - minX) * 15f) + 15f;
         float height = ((maxY - minY) * 15f) + 15f;
 
-        // Grid perimeter 
-        Vector2 gridPerimeter = new Vector2(maxX - minX + 1, maxY - minY + 1);
+        // Grid size
+        Vector2 gridSize = new Vector2(maxX - minX + 1, maxY - minY + 1);
         // Create the bounding box and store it in the context
-        Dungeon_Bootstrap.GetInstance().GetDungeonContext().boundingBox = new Dungeon_Bounding_Box(min, max, width, height, center, closestCellIndex, gridPerimeter, worldCenter);
+        Dungeon_Bootstrap.GetInstance().GetDungeonContext().boundingBox = new Dungeon_Bounding_Box(xBounds, yBounds, width, height, center, closestCellIndex, gridSize, worldCenter);
     }
 
     public void GenerateSpawnRooms()
