@@ -67,7 +67,7 @@ public class Room_Grid
     }
 
     // HELPER
-    public bool GetRoof(int roof)
+    public bool IsRoof(int roof)
     {
         return m_roof == roof;
     }
@@ -245,7 +245,7 @@ public class Room_Grid
                 {
                     if (!InBounds(x, z)) continue;
                     if (grid[x, z].cellType != CellType.Walkable) continue;
-                    if (!GetRoof(zone.roof)) continue;
+                    if (!IsRoof(zone.roof)) continue;
                     switch (zone.type)
                     {
                         case SpawnType.Chest:    grid[x, z].cellType = CellType.ChestZone;    break;
@@ -266,17 +266,17 @@ public class Room_Grid
     {
         foreach (var zone in data.GetZones(SpawnType.Chest))
         {
-            int chestMinAttempts = 100;
+            int chestAttemptsLeft = 100;
             int placed = Random.Range(zone.minObjects, zone.maxObjects + 1);
 
-            while (placed > 0 && chestMinAttempts-- > 0)
+            while (placed > 0 && chestAttemptsLeft-- > 0)
             {
                 int x = Random.Range(zone.bottomLeft.x, zone.topRight.x);
                 int z = Random.Range(zone.bottomLeft.y, zone.topRight.y);
 
                 // A chest needs a free cell beside a wall with only walkable or wall neighbours. A
                 // zone for another roof spends all its attempts here.
-                if (IsAreaFree(x, z, 1, 1, 0) && IsAdjacentToWall(x, z) && Check4Dir(x, z) && GetRoof(zone.roof))
+                if (IsAreaFree(x, z, 1, 1, 0) && IsAdjacentToWall(x, z) && Check4Dir(x, z) && IsRoof(zone.roof))
                 {
                     grid[x, z].cellType = CellType.ChestZone;
                     grid[x, z].roof = zone.roof;
@@ -294,15 +294,15 @@ public class Room_Grid
         Action<int, int, T, int, int> markCenter   // (x, z, data, rotation, roof)
     ) where T : class
     {
-        // Each zone gets up to 100 attempts. remaining drops only on a success, while minAttempts
+        // Each zone gets up to 100 attempts. remaining drops only on a success, while attemptsLeft
         // drops on every try.
         foreach (var zone in zones)
         {
-            int minAttempts = 100;
+            int attemptsLeft = 100;
             // The +1 makes maxObjects reachable.
             int remaining = Random.Range(zone.minObjects, zone.maxObjects + 1);
 
-            while (remaining > 0 && minAttempts-- > 0)
+            while (remaining > 0 && attemptsLeft-- > 0)
             {
                 // --- MATERIAL ---
                 T obj = PickWeighted(objects, item => (item as ObjectData)?.weight ?? 1f);
@@ -323,7 +323,7 @@ public class Room_Grid
 
                 // Every random draw for this attempt has already happened, so a rejected attempt
                 // still advances the seeded sequence.
-                if (!GetRoof(zone.roof)
+                if (!IsRoof(zone.roof)
                     || !IsAreaFree(x, z, width, depth, 0) 
                     || !IsAreaCheck4Dir(x, z, width, depth)) continue;
                 
