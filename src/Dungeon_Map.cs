@@ -212,7 +212,7 @@ public class Dungeon_Map
     /// </summary>
     public List<Dungeon_Cell> PlaceRoom(Vector2Int position, Dungeon_Cell cell, GridDirection dir)
     {
-        List<Dungeon_Cell> ownedRooms = new List<Dungeon_Cell>();
+        List<Dungeon_Cell> ownedCells = new List<Dungeon_Cell>();
 
         cell.originPosition = position;
         cell.direction = dir;
@@ -223,10 +223,10 @@ public class Dungeon_Map
             Dungeon_Cell c = GetCellAtPosition(pos);
             c.owner = cell;
             c.originPosition = position;
-            ownedRooms.Add(c);
+            ownedCells.Add(c);
         }
 
-        return ownedRooms;
+        return ownedCells;
     }
 
     /// <summary>
@@ -270,9 +270,9 @@ public class Dungeon_Map
         rootCell.isOrigin = true;
         rootCell.SetRandomType();
 
-        List<Dungeon_Cell> ownedRooms;
+        List<Dungeon_Cell> ownedCells;
         // ExpandRoom may replace the random type chosen above with a fallback type that fits.
-        ExpandRoom(rootCell, originPosition, out ownedRooms);
+        ExpandRoom(rootCell, originPosition, out ownedCells);
         rootCell.originPosition = originPosition;
 
         // Children get their source room's depth + 1, so depth counts rooms from the root.
@@ -281,7 +281,7 @@ public class Dungeon_Map
         inFrontier.Add(originPosition);
         frontier.Add(originPosition);
         placedCells.Add(rootCell);
-        foreach (Dungeon_Cell owned in ownedRooms)
+        foreach (Dungeon_Cell owned in ownedCells)
         {
             if (!placedCells.Contains(owned))
                 placedCells.Add(owned);
@@ -327,7 +327,7 @@ public class Dungeon_Map
                 {
                     if (roomsPlaced >= Dungeon_Bootstrap.GetInstance().GetRuntimeGenerationSettings().nbRoom)
                         break;
-                    int confirm = 0;
+                    int attempts = 0;
                     bool result = false;
                     // Probes one step in dir from every cell the source room covers. A 2x2 room
                     // therefore tests up to 4 candidates per direction.
@@ -357,10 +357,10 @@ public class Dungeon_Map
 
                     // Up to 6 attempts, each with fresh random rotation orders; the loop stops at
                     // the first success.
-                    while(confirm < 6 && result == false)
+                    while(attempts < 6 && result == false)
                     {
-                        result = ExpandRoom(potentialCell, realPosition, out ownedRooms);
-                        confirm++;
+                        result = ExpandRoom(potentialCell, realPosition, out ownedCells);
+                        attempts++;
                     }
                     if (result)
                     {
@@ -374,9 +374,9 @@ public class Dungeon_Map
                         // Track **all cells** of the newly placed room
                         
                         placedCells.Add(potentialCell);
-                        // potentialCell is also in ownedRooms at offset (0,0). The Contains check
+                        // potentialCell is also in ownedCells at offset (0,0). The Contains check
                         // keeps it from being listed twice.
-                        foreach (Dungeon_Cell owned in ownedRooms)
+                        foreach (Dungeon_Cell owned in ownedCells)
                         {
                             if (!placedCells.Contains(owned))
                                 placedCells.Add(owned);
@@ -404,7 +404,7 @@ public class Dungeon_Map
     }
 
     // --- ExpandRoom outputs the list of occupied cells and handles assignment ---
-    private bool ExpandRoom(Dungeon_Cell cell, Vector2Int position, out List<Dungeon_Cell> _ownedRooms)
+    private bool ExpandRoom(Dungeon_Cell cell, Vector2Int position, out List<Dungeon_Cell> _ownedCells)
     {
         // Ensure the cell has a baseline roomType
         if (cell.GetRoomType() == RoomType.NONE)
@@ -442,7 +442,7 @@ public class Dungeon_Map
                     cell.SetFootprint(ComputeFootprint(offsets));
                     cell.direction = dir;
 
-                    _ownedRooms = PlaceRoom(position, cell, dir);
+                    _ownedCells = PlaceRoom(position, cell, dir);
 
                     Vector2Int fp1 = cell.footprint;
                     Vector2Int fp2 = ComputeFootprint(cell.occupiedOffsets);
@@ -471,7 +471,7 @@ public class Dungeon_Map
         cell.direction = GridDirection.North;
 
         // Null whenever the result is false, so callers must check the result before iterating it.
-        _ownedRooms = null;
+        _ownedCells = null;
         return false;
     }
 
