@@ -100,10 +100,8 @@ public class Room_Instanciate : MonoBehaviour
     private List<Vector2Int> GetRoomCells(Dungeon_Cell origin)
     {
         // The origin cell plus every cell it owns make up one room.
-        var mapCells = map.mapData.Where(c => c.owner == origin || c == origin)
-                                  .Select(c => c.GetPosition()).ToList();
-
-        return mapCells;
+        return map.mapData.Where(c => c.owner == origin || c == origin)
+                          .Select(c => c.GetPosition()).ToList();
     }
 
     public Vector3 GetRoomWorldPosition(Dungeon_Cell origin)
