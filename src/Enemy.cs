@@ -115,7 +115,7 @@ public class Enemy : TeamColorObserver, IEnemy_Basis, IDamageable, IAttacker
     {
         // Fixed buffer for OverlapSphereNonAlloc. Only the first 100 colliders in range are
         // considered each detection.
-        collidersList = new Collider[100];
+        collidersList = new Collider[(int)ColliderListSize.SIZE];
 
         if (isBuffedRandomised)
         {

@@ -53,7 +53,7 @@ public class Enemy_Spawner : MonoBehaviour
     private void Start()
     {
         // Fixed buffer for OverlapSphereNonAlloc; colliders beyond 100 in range are not seen.
-        collidersList = new Collider[100];
+        collidersList = new Collider[(int)ColliderListSize.SIZE];
         mask = LayerMask.GetMask("Player_Damageable");
 
         if (isActivatedByPlayerPresence == false)
