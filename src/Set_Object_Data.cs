@@ -26,6 +26,6 @@ public class Set_Object_Data : MonoBehaviour
     /// <summary>
     /// Returns againstWall.
     /// </summary>
-    public bool GetBool() { return this.againstWall; }
+    public bool GetAgainstWall() { return this.againstWall; }
     public void SetBool(bool _againstWall) {  this.againstWall = _againstWall; }
 }
