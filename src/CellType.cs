@@ -16,15 +16,3 @@ public enum CellType
     PropsZone,
     StuffZone,
 }
-///<WRAPPER>
-    public struct RoomCell
-    {
-        public CellType cellType;
-        public string platformsName;
-        public string propsName;
-        public string stuffName;
-        public bool againstWall;
-        public int rotation;
-        public int roof;
-    }
-///</WRAPPER>

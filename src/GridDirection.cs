@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// The four cardinal directions come first, so values 0 to 3 are North, East, South and West.
 /// </summary>
-public enum GridDirection //WRAPPER
+public enum GridDirection
 {
     North,
     East,

@@ -1,7 +1,6 @@
 using Online.Shared.Game;
 using UnityEngine;
 
-///<WRAPPER>
 public enum RoomType
 {
     /// <summary>
@@ -34,4 +33,3 @@ public enum RoomState
     PRELOADED,
     ACTIVE
 }
-///</WRAPPER>
