@@ -13,9 +13,9 @@ public class RoomStreamManager : MonoBehaviour
         // The player is looked up once in Start. ChangePlayer must be used when it changes later.
         // Without a client (the server) there is no player to stream rooms around.
         if (!NetworkClient.GetInstance()) { enabled = false; return; }
-        if(NetworkClient.GetInstance().GetLobby().TryGet(out LobbyObject tmp))
+        if(NetworkClient.GetInstance().GetLobby().TryGet(out LobbyObject lobbyObject))
         {
-            player = tmp.GetClientObject().transform.Find("Player").transform;
+            player = lobbyObject.GetClientObject().transform.Find("Player").transform;
         }
         else
         {
@@ -32,17 +32,17 @@ public class RoomStreamManager : MonoBehaviour
             return;
         }
         // Every room in the context is checked against the player each frame.
-        var currentInstantiate = Dungeon_Bootstrap.GetInstance().GetDungeonContext().roomsGo;
-        if (currentInstantiate.Count == 0)
+        var allRooms = Dungeon_Bootstrap.GetInstance().GetDungeonContext().roomsGo;
+        if (allRooms.Count == 0)
         {
             Debug.Log("<color=red> there is no gameObject for the rooms !!!!!!</color>");
             return;
         }
         else
         {
-            for (int i = 0; i < currentInstantiate.Count; i++)
+            for (int i = 0; i < allRooms.Count; i++)
             {
-                GameObject current = currentInstantiate[i];
+                GameObject current = allRooms[i];
                 float distance = Mathf.Abs(Distance(player.gameObject, current));
 
                 // Between 70 and 75 units a room keeps its current state. This gap stops rooms
