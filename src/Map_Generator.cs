@@ -100,12 +100,12 @@ public class Map_Generator : MonoBehaviour
         Dungeon_Bootstrap.GetInstance().ResetRuntimeGenerationSettings();
 
         // Settings are rebuilt on every call from the arguments, not from the Inspector fields.
-        Generation_Settings tmp = ScriptableObject.CreateInstance<Generation_Settings>();
-        tmp.nbRoom = _nbRoom;
-        tmp.nbPlayers = _nbPlayer;
-        tmp.useRandomSeed = false;
-        tmp.seed = _seed;
-        Dungeon_Bootstrap.SetRuntimeGenerationSettings(tmp);
+        Generation_Settings settings = ScriptableObject.CreateInstance<Generation_Settings>();
+        settings.nbRoom = _nbRoom;
+        settings.nbPlayers = _nbPlayer;
+        settings.useRandomSeed = false;
+        settings.seed = _seed;
+        Dungeon_Bootstrap.SetRuntimeGenerationSettings(settings);
 
         // Create the dungeon generator
         dungeonGenerator = new Dungeon_Generator();
