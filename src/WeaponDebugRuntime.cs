@@ -74,14 +74,14 @@ public class WeaponDebugRuntime : MonoBehaviour
         // Without Public, public fields are not found. Private fields declared on a base class are
         // not found either.
         const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
-        var type2 = typeof(Ranged_Weapon_Online);
-        fi_nextShootTime = type2.GetField("nextShootTime",  flags);
-        fi_currentAmmo   = type2.GetField("currentAmmo",    flags);
-        fi_lastShootTime = type2.GetField("lastShootTime",  flags);
-        fi_currentBloom  = type2.GetField("currentBloom",   flags);
+        var weaponType = typeof(Ranged_Weapon_Online);
+        fi_nextShootTime = weaponType.GetField("nextShootTime",  flags);
+        fi_currentAmmo   = weaponType.GetField("currentAmmo",    flags);
+        fi_lastShootTime = weaponType.GetField("lastShootTime",  flags);
+        fi_currentBloom  = weaponType.GetField("currentBloom",   flags);
 
-        var type1 = typeof(WeaponController_Online);
-        fi_isBursting = type1.GetField("isBursting", flags);
+        var controllerType = typeof(WeaponController_Online);
+        fi_isBursting = controllerType.GetField("isBursting", flags);
 
         CheckField(fi_nextShootTime, "nextShootTime");
         CheckField(fi_currentAmmo,   "currentAmmo");
