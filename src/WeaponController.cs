@@ -174,7 +174,7 @@ public class WeaponController : MonoBehaviour
             // being the last value, 2.
             fireMode = (FireMode)((int)fireMode + 1);
 
-            if ((int)fireMode > 2)
+            if (fireMode > FireMode.Automatic)
                 fireMode = FireMode.SemiAuto;
         }
     }
