@@ -694,8 +694,7 @@ public class Ranged_Weapon : TeamColorObserver, IWeapon, IWeaponFeedback
         }
 
         // 3. Reprojeter la position écran en position monde avec la profondeur souhaitée
-        Vector3 correctedWorldPos = Camera.main.ScreenToWorldPoint(new Vector3(weaponScreenPos.x, weaponScreenPos.y, maxDistance));
-        return correctedWorldPos;
+        return Camera.main.ScreenToWorldPoint(new Vector3(weaponScreenPos.x, weaponScreenPos.y, maxDistance));
     } 
 
     private void NotifyAmmoChange()

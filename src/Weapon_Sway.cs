@@ -32,8 +32,7 @@ public class Weapon_Sway : MonoBehaviour
 
     void Update()
     {
-        Vector2 input = lookAction.ReadValue<Vector2>();
-        Vector2 lookInput = input;
+        Vector2 lookInput = lookAction.ReadValue<Vector2>();
 
 
         // Si c'est une manette on applique la sens verté
