@@ -105,10 +105,10 @@ public class Player_UI_Manager : TeamColorObserver
 
         // ajouter un listenner pour la mouse ammo
         // The local player's weapon, in this HUD's prefab: the scene also holds the other players' weapons.
-        WeaponController_Online mouseAmmo = transform.parent.GetComponentInChildren<WeaponController_Online>();
-        if(mouseAmmo != null)
+        WeaponController_Online weaponController = transform.parent.GetComponentInChildren<WeaponController_Online>();
+        if(weaponController != null)
         {
-            mouseAmmo.onAmmoChanged += (current, max) => UpdateAmmoBar(current / max);
+            weaponController.onAmmoChanged += (current, max) => UpdateAmmoBar(current / max);
         }
     }
 

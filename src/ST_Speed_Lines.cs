@@ -5,7 +5,7 @@ using UnityEngine.InputSystem.LowLevel;
 using UnityEngine.InputSystem.Utilities;
 
 public class ST_Speed_Lines : MonoBehaviour {
-    private InputAction action; 
+    private InputAction dashAction; 
     
     [SerializeField] private Transform shaderCanvasTransf;
     [SerializeField] private GameObject speedLineImage;
@@ -22,7 +22,7 @@ public class ST_Speed_Lines : MonoBehaviour {
         }
         Instance = this;
     }
-    void Start() { action = InputSystem.actions.FindAction("Dash"); }
+    void Start() { dashAction = InputSystem.actions.FindAction("Dash"); }
 
     public void AddLines(bool _smoothed) {
         GameObject line; 

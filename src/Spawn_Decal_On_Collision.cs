@@ -36,8 +36,8 @@ public class Spawn_Decal_On_Collision : TeamColorObserver
         Quaternion rot = Quaternion.LookRotation(-e.normal);
 
         // Lifted 0.02 off the surface and facing into it along -normal.
-        Vector3 planarOffset = e.intersection + e.normal * 0.02f;
-        GameObject go = Instantiate(decal, planarOffset, rot);
+        Vector3 decalPosition = e.intersection + e.normal * 0.02f;
+        GameObject go = Instantiate(decal, decalPosition, rot);
         // Keeps its world pose while following the hit object if it moves.
         go.transform.SetParent(other.transform, true);
 
