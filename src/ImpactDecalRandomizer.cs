@@ -81,8 +81,8 @@ public class ImpactDecalRandomizer : MonoBehaviour
     }
 
     /// <summary>
-    /// This runs every physics step while a player overlaps the decal. The owner gets INK and
-    /// anyone else gets ANTIINK.
+    /// This runs every physics step while a player overlaps the decal. The owner gets OWN and
+    /// anyone else gets ENNEMY.
     /// </summary>
     void OnTriggerStay(Collider other)
     {
