@@ -21,9 +21,9 @@ public class Keybind_Range_Trigger : MonoBehaviour
     private bool playerInZone;
     private float timer = 3;
     /// <summary>
-    /// A timerBis of -2 means the transition has not started. -1 means it is running.
+    /// A transitionTimer of -2 means the transition has not started. -1 means it is running.
     /// </summary>
-    private float timerBis = -2f;
+    private float transitionTimer = -2f;
 
     private void Update()
     {
@@ -33,23 +33,23 @@ public class Keybind_Range_Trigger : MonoBehaviour
             {
 
                 // After entry the countdown runs from 3. At 1 the transition starts and moves
-                // timerBis from -1 to 1 over 2 s. The scene loads only once the countdown is below
-                // 0 and the transition has finished.
+                // transitionTimer from -1 to 1 over 2 s. The scene loads only once the countdown is
+                // below 0 and the transition has finished.
                 timer -= Time.deltaTime;
                 // The display rounds, so 2.6 shows as 3.
                 txt.text = "Go to the shooting range in : " + (Mathf.RoundToInt(timer).ToString("0"));
-                if (timer <= 1 && timerBis < -1)
+                if (timer <= 1 && transitionTimer < -1)
                 {
-                    timerBis = -1f;
+                    transitionTimer = -1f;
                 }
 
-                if (timerBis >= -1f && timerBis < 1f)
+                if (transitionTimer >= -1f && transitionTimer < 1f)
                 {
                     panelBis.SetActive(true);
-                    timerBis += Time.deltaTime;
-                    respawnImg.material.SetFloat("_TimerTransition", timerBis);
+                    transitionTimer += Time.deltaTime;
+                    respawnImg.material.SetFloat("_TimerTransition", transitionTimer);
                 }
-                if (timer < 0 && timerBis >= 1)
+                if (timer < 0 && transitionTimer >= 1)
                 {
                     // The zone is reset before loading the range scene.
                     zm.ResetZone();
