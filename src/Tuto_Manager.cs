@@ -40,7 +40,7 @@ public class Tuto_Manager : MonoBehaviour
     /// <summary>
     /// Adds to progress, not sets it. Nothing clamps it, so 60 plus 50 shows 110% with a full bar.
     /// </summary>
-    public void SetProgress(int _progress)
+    public void AddProgress(int _progress)
     {
         tutoProgressInt += _progress;
         SetProgressUi();
@@ -51,8 +51,8 @@ public class Tuto_Manager : MonoBehaviour
         tutoProgressBar.fillAmount = tutoProgressInt / 100f;
         tutoProgressText.text = tutoProgressInt + "%";
     }
-    public void CompleteTask(bool _bool)
+    public void CompleteTask(bool _isComplete)
     {
-        taskCompleteIcon.gameObject.SetActive(_bool);
+        taskCompleteIcon.gameObject.SetActive(_isComplete);
     }
 }

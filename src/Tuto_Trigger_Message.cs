@@ -4,7 +4,7 @@ using UnityEngine.InputSystem;
 
 /// <summary>
 /// Tutorial zone that shows its panel while the player is inside. With requiredAction set,
-/// performing that action inside the zone completes the task, then after 1 s sets progress and
+/// performing that action inside the zone completes the task, then after 1 s adds progress and
 /// destroys the zone. Without it, 5 s inside with the panel visible completes it instead.
 /// </summary>
 public class Tuto_Trigger_Message : MonoBehaviour
@@ -87,7 +87,7 @@ public class Tuto_Trigger_Message : MonoBehaviour
             if (timer> 1f)
             {
                 timer = 0f;
-                Tuto_Manager.instance.SetProgress(progress);
+                Tuto_Manager.instance.AddProgress(progress);
                 Tuto_Manager.instance.CompleteTask(false);
                 panel.SetActive(false);
                 taskComplete = false;

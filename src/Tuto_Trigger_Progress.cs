@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 
 /// <summary>
-/// One-shot progress point: the first Player entry sets progress, reports the task and removes the
+/// One-shot progress point: the first Player entry adds progress, reports the task and removes the
 /// trigger.
 /// </summary>
 public class Tuto_Trigger_Progress : MonoBehaviour{
@@ -14,7 +14,7 @@ public class Tuto_Trigger_Progress : MonoBehaviour{
     {
         if (other.CompareTag("Player"))
         {
-            Tuto_Manager.instance.SetProgress(progress);
+            Tuto_Manager.instance.AddProgress(progress);
             Tuto_Manager.instance.CompleteTask(true);
             Destroy(gameObject);
         }
