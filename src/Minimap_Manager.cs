@@ -109,7 +109,7 @@ public class Minimap_Manager : MonoBehaviour
         Vector2Int usedSize = new Vector2Int(dim.x * tileSize, dim.y * tileSize);
 
         // Calculate offset to center dungeon in the texture
-        offset = (new Vector2Int(texSize.x, texSize.y) - usedSize) / 2;
+        offset = (texSize - usedSize) / 2;
     }
 
     public void GenerateVisitedMap()
