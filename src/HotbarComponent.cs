@@ -6,6 +6,8 @@ public class HotbarComponent : MonoBehaviour
 {
     [SerializeField] private Hotbar m_hotbar;
 
+    public Hotbar Get() => m_hotbar;
+
     [SerializeField]
     private InventoryData m_inventoryData;
 

@@ -227,6 +227,11 @@ public class Inventory : IReference
         return false;
     }
 
+    public int GetSize()
+    {
+        return m_slots.Count();
+    }
+
     public void DebugPrint()
     {
         string result = "INVENTORY DEBUG :";

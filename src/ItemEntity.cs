@@ -8,6 +8,8 @@ public abstract class ItemEntity : Loot.LootObjectMono
     [SerializeField]
     protected Transform m_attachPoint;
 
+    public Item GetItem() { return m_item; }
+
     public abstract void Initialize(Item _item);
 
     public void DeleteItem()

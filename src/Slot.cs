@@ -12,6 +12,9 @@ public class Slot
 
     public bool IsEmpty => m_item == null;
     public Item Item => m_item;
+    // ancienne méthode, garder pour le moment pour compatibilité parfaite avec le code déjà utilisé dans le projet
+    [Obsolete]
+    public bool Empty => IsEmpty;
 
     public SlotData Data => m_data;
     
