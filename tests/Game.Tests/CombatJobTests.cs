@@ -150,7 +150,8 @@ namespace Game.Tests
             World.Frames(2, All);
             alice.Do("hold Aim");
             alice.Do("hold Attack");
-            Frames(() => F(enemy.GetHealth()) <= 0, "enemy shot down");
+            // It is kept where she looks: it may chase another player, and the recoil lifts her aim off it.
+            Frames(() => { enemy.transform.position = Ahead(alice, 2.5f, -1); return F(enemy.GetHealth()) <= 0; }, "enemy shot down");
             alice.Do("release Attack");
             Assert.Equal("DIE", World.Field(enemy, "state").ToString());
             Assert.True(alice.Saw("[ui] DamageText: 10") && bob.Saw("[ui] DamageText: 10"), "damage popups on the mirrors");
