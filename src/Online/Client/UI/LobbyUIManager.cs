@@ -144,12 +144,7 @@ namespace Online.Client.UI
                 // The lobby may outlive this component: its handlers are detached here too.
                 if (net.GetLobby().TryGet(out LobbyObject lobbyObject))
                 {
-                    Lobby lobby = lobbyObject.GetData();
-                    lobby.onPlayerJoined -= AddPlayerToLobby;
-                    lobby.onPlayerLeft -= RemovePlayerFromLobby;
-                    lobby.onLobbyCaptainChanged -= ChangeLobbyCaptain;
-                    lobby.onLobbyUpdated -= UpdateCurentLobby;
-                    lobby.onColourChange -= UpdateColourPicker;
+                    DetachFromLobby(lobbyObject.GetData());
                 }
             }
         }
@@ -311,16 +306,21 @@ namespace Online.Client.UI
 
             if (net.GetLobby().TryGet(out LobbyObject lobbyObject))
             {
-                Lobby lobby = lobbyObject.GetData();
-                lobby.onPlayerJoined -= AddPlayerToLobby;
-                lobby.onPlayerLeft -= RemovePlayerFromLobby;
-                lobby.onLobbyCaptainChanged -= ChangeLobbyCaptain;
-                lobby.onLobbyUpdated -= UpdateCurentLobby;
-                lobby.onColourChange -= UpdateColourPicker;
+                DetachFromLobby(lobbyObject.GetData());
 
 
                 selector.Reset();
             }
+        }
+
+
+        private void DetachFromLobby(Lobby _lobby)
+        {
+            _lobby.onPlayerJoined -= AddPlayerToLobby;
+            _lobby.onPlayerLeft -= RemovePlayerFromLobby;
+            _lobby.onLobbyCaptainChanged -= ChangeLobbyCaptain;
+            _lobby.onLobbyUpdated -= UpdateCurentLobby;
+            _lobby.onColourChange -= UpdateColourPicker;
         }
 
 
